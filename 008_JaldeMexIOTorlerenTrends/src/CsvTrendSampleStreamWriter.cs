@@ -42,9 +42,11 @@ namespace JaldeMex.IO.Torleren.Trends
             ThrowHelper.ThrowIfArgumentNull(sample, "sample");
             if (this.excludeInvalidSamples)
             {
-                // Only date, time and value are written, so these rows match the shorter header.
+                // Gated and not-available samples are omitted; only date, time and value are
+                // written, so these rows match the shorter header.
                 // Unquoted "/" and ":" take the culture's date and time separators.
-                this.writer.WriteLine("{0:yyyy/MM/dd},{0:HH:mm:ss.fff},{1}", sample.EventTime, sample.Value);
+                if (!sample.Gated && !sample.NotAvailable)
+                    this.writer.WriteLine("{0:yyyy/MM/dd},{0:HH:mm:ss.fff},{1}", sample.EventTime, sample.Value);
             }
             else
             {

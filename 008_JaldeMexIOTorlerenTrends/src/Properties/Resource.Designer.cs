@@ -48,7 +48,7 @@ namespace JaldeMex.IO.Torleren.Trends.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &quot;Date&quot;,{0},&quot;Time&quot;,&quot;Quality&quot;,{0}.
+        ///   Looks up a localized string similar to &quot;Date&quot;,&quot;Time&quot;,&quot;Value&quot;,&quot;Gated&quot;,&quot;Not Available&quot;.
         /// </summary>
         internal static string Csv_Format_All {
             get {
@@ -57,7 +57,7 @@ namespace JaldeMex.IO.Torleren.Trends.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to &quot;Date&quot;,{0},&quot;Time&quot;.
+        ///   Looks up a localized string similar to &quot;Date&quot;,&quot;Time&quot;,&quot;Value&quot;.
         /// </summary>
         internal static string Csv_Format_ExcludesInvalid {
             get {
