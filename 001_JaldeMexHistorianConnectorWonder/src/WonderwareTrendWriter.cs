@@ -351,7 +351,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
             // The scalar result arrives in numRecords, which is then used as the hour count.
             if (Historian.ExecuteSqlCommand(SqlGetHoursPerBlock, HistorianSqlExecuteOption.ExecuteScalar, ref numRecords, ref dataTable, out error))
             {
-                logger.LogInfo(Resource.Log_BlockSizeNotFound, numRecords);
+                logger.LogInfo(Resource.Log_BlockSizeFound, numRecords);
                 SetWriteBlockTimeSpan(numRecords);
             }
             else

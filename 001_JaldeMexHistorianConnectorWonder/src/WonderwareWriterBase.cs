@@ -275,7 +275,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
                 logger.LogTrace(Resource.Log_CloseFailed, error.ErrorType, error.ErrorCode, error.ErrorDescription);
             }
 
-            logger.LogTrace(Resource.Log_CloseIn);
+            logger.LogTrace(Resource.Log_CloseOut);
         }
 
         #endregion

@@ -568,9 +568,9 @@ namespace JaldeMex.Data.CitectClient
         public IntPtr CreateNewList(ListCreationMode mode)
         {
             ThrowHelper.ThrowInvalidOperation(ctapiInstance == IntPtr.Zero, Resource.Exception_ConnectionNotOpen);
-            // Only OneActiveList maps to its native mode. Every other ListCreationMode value,
-            // including undefined ones, creates multiple concurrent lists.
-            CitectListModes creationMode = mode == ListCreationMode.OneActiveList ? CitectListModes.OneActiveList : CitectListModes.MultipleConcurrentLists;
+            // Only Event maps to the native event mode. Every other ListCreationMode value,
+            // including undefined ones, creates a lightweight list.
+            CitectListModes creationMode = mode == ListCreationMode.Event ? CitectListModes.Event : CitectListModes.Lightweight;
             IntPtr result = NativeMethods.ListNew(ctapiInstance, creationMode);
             return CheckLastResultAndThrow(result);
         }

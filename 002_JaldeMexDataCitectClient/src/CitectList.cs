@@ -212,7 +212,7 @@ namespace JaldeMex.Data.CitectClient
             int recordCount = ReadLightweight();
 
             // read status changes
-            if (mode == ListCreationMode.Events)
+            if (mode == ListCreationMode.Event)
             {
                 recordCount = ReadEvents();
             }
@@ -224,7 +224,7 @@ namespace JaldeMex.Data.CitectClient
         {
             ThrowHelper.ThrowInvalidOperation(listHandle == IntPtr.Zero, Resource.Exception_ListClosed);
 
-            if (mode == ListCreationMode.Events)
+            if (mode == ListCreationMode.Event)
             {
                 // Unlike the parameterless ReadAll, Events mode here skips the lightweight
                 // refresh.

@@ -627,7 +627,7 @@ namespace JaldeMex.Data.CitectClient
                 sampleCount,
                 TagBaseExtensions.ToFullTagName(cluster, tag),
                 displayMode.ToUInt32(),
-                dataMode == TrendDataMode.FullTimestampPrecision ? 0 : 1);
+                dataMode == TrendDataMode.FullTimestampPrecision ? 1 : 0);
         }
 
         /// <summary>
@@ -726,7 +726,7 @@ namespace JaldeMex.Data.CitectClient
                                displayMode.ToUInt32(),
 
                                // {6} The data mode to use. (Inverse)
-                               dataMode == TrendDataMode.FullTimestampPrecision ? 0 : 1, 
+                               dataMode == TrendDataMode.FullTimestampPrecision ? 1 : 0, 
 
                                // {7} Gets a value indicating whether log (historical) data is to be read from the magnetic media (false) 
                                //      or the buffer memory (true).   

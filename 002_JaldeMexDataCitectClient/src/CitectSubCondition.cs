@@ -23,7 +23,7 @@ namespace JaldeMex.Data.CitectClient
 
         // Multi-Digital Alarm
 
-        State0,
+        MultiDigitalState0,
         /// <summary>
         /// State0 follows Minor and takes 8, so State7 is 15.
         /// </summary>

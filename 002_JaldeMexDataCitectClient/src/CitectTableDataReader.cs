@@ -364,7 +364,7 @@ namespace JaldeMex.Data.CitectClient
                 {
                     DataRow row = schemaTable.NewRow();
                     row["ColumnName"] = name;
-                    row["ColumnOrdinal"] = 10;
+                    row["ColumnOrdinal"] = schemaTable.Rows.Count;
                     row["ColumnSize"] = 256;
                     row["DataType"] = typeof(string);
                     row["IsUnique"] = false;

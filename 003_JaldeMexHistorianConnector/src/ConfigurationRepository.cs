@@ -1,5 +1,6 @@
 namespace JaldeMex.HistorianConnector
 {
+    using System;
     using System.IO;
     using System.Linq;
     using System.Windows;
@@ -12,7 +13,7 @@ namespace JaldeMex.HistorianConnector
         /// <summary>
         /// The storage path for configuration directory.
         /// </summary>
-        private static readonly string storagePath = Path.Combine(Contracts.Paths.ConfigurationFolder, HistorianConnector.Properties.Settings.Default.ConfigStoragePath);
+        private static readonly string storagePath = Path.Combine(global::JaldeMex.Contracts.Paths.ConfigurationFolder, HistorianConnector.Properties.Settings.Default.ConfigStoragePath);
 
         /// <summary>
         /// The storage provider to use for configuration.

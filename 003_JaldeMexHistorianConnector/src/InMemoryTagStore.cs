@@ -46,7 +46,7 @@ namespace JaldeMex.HistorianConnector
                 {
                     // The id is assigned and the counter advanced under one lock, so concurrent
                     // creations still get distinct ids.
-                    persistedTagResult.Id = this.nextTrendTagId;
+                    ((PersistedTrendTag)persistedTagResult).Id = this.nextTrendTagId;
                     ++this.nextTrendTagId;
                     this.tags[sourceName] = persistedTagResult;
                 }

@@ -99,7 +99,7 @@ namespace JaldeMex.HistorianConnector.Citect
                         }
                         catch (Exception e)
                         {
-                            logger.LogException(e, Resource.Exception_AlarmManager_AddingAlarmTag, alarmTag.SourceName);
+                            logger.LogException(e, Resource.Exception_AlarmManager_AddingAlarmTag, alarmTag.SourceName, alarmTag.AlarmType);
                             throw;
                         }
                         return;

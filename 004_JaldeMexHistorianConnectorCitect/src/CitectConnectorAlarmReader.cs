@@ -138,7 +138,7 @@ namespace JaldeMex.HistorianConnector.Citect
         /// <summary>
         ///     State change of the connection.
         /// </summary>
-        public event EventHandler<ConnectionStateChangedEventArgs> StateChanged;
+        public event EventHandler<HistorianConnector.ConnectionStateChangedEventArgs> StateChanged;
 
         /// <summary>
         ///     Gets Citect fields.
@@ -259,7 +259,7 @@ namespace JaldeMex.HistorianConnector.Citect
             {
                 // This error code is thrown when a Cluster server is not running an Alarm Service - 
                 // for example in situations where a Citect I/O server is in a cluster but not running an alarm server.
-                if (ex.ErrorCode == CitectErrorCodes.CTAPI_CLUSTER_INVAL || ex.ErrorCode == CitectErrorCodes.CTAPI_CLUSTER_DOWN)
+                if (ex.ErrorCode == CitectApiError.DataBrowseNoNextCluster || ex.ErrorCode == CitectApiError.ClusterNoServer)
                 {
                     // The failed cluster is taken out of this call's list and recorded in
                     // clustersWithNoAlarmServer, but the exception is still rethrown, so tags
@@ -340,7 +340,7 @@ namespace JaldeMex.HistorianConnector.Citect
                     allCitectAlarms.AddRange(
                         this.citectConnection
                             .ReadAlarmEvents(cluster, this.observer)
-                            .Where(alarm => alarm.EventType == AlarmEvent.AlarmEventType.Raise || alarm.EventType == AlarmEvent.AlarmEventType.Active || alarm.EventType == AlarmEvent.AlarmEventType.Acknowledge)
+                            .Where(alarm => alarm.EventType == AlarmEvent.AlarmEventType.Set || alarm.EventType == AlarmEvent.AlarmEventType.Clear || alarm.EventType == AlarmEvent.AlarmEventType.Acknowledge)
                             .ToList());
 
                     // Events whose tag configuration the observer does not know are dropped, so
@@ -541,21 +541,21 @@ namespace JaldeMex.HistorianConnector.Citect
             switch (alarmTypeUpper)
             {
                 case "DIGITAL":
-                    return CitectAlarmType.DIGITAL;
+                    return CitectAlarmType.Digital;
                 case "ANALOG":
-                    return CitectAlarmType.ANALOG;
+                    return CitectAlarmType.Analog;
                 case "ADVANCED":
-                    return CitectAlarmType.ADVANCED;
+                    return CitectAlarmType.Advanced;
                 case "MULTIDIGITAL":
-                    return CitectAlarmType.MULTIDIGITAL;
+                    return CitectAlarmType.MultiDigital;
                 case "ARGYLEANALOG":
-                    return CitectAlarmType.ARGYLEANALOG;
+                    return CitectAlarmType.ArgyleAnalog;
                 case "TIMESTAMPED":
-                    return CitectAlarmType.TIMESTAMPED;
+                    return CitectAlarmType.TimeStamped;
                 case "TIMESTAMPEDDIGITAL":
-                    return CitectAlarmType.TIMESTAMPEDDIGITAL;
+                    return CitectAlarmType.TimeStampedDigital;
                 case "TIMESTAMPEDANALOG":
-                    return CitectAlarmType.TIMESTAMPEDANALOG;
+                    return CitectAlarmType.TimeStampedAnalog;
                 default:
                     logger.LogError(Resource.Log_AlarmTypeNotFound, alarmType);
                     return (CitectAlarmType)(-1);

@@ -28,10 +28,10 @@ namespace JaldeMex.HistorianConnector.Citect
 		// Version of Citect that the Historian flag is supported
 		private static readonly Version citectVersionWithHistorianFlag = new Version(7, 30);
 		private static readonly TrendDisplayMode findLastSampleDisplayMode = new TrendDisplayMode(
-			TrendOrderingMethod.WithinGroup,
-			TrendCondenseMethod.InOrder,
-			TrendStretchMethod.Step | TrendStretchMethod.StringState,
-			0);
+			TrendCondenseMethod.Newest,
+			TrendStretchMethod.Step,
+			0,
+			false);
 
 		private readonly ICitectConnectionFactory connectionFactory;
 		private readonly IRuntimeTagReader citectConnection;
@@ -193,7 +193,7 @@ namespace JaldeMex.HistorianConnector.Citect
 				// stored as Float64.
 				tag.SourceName = targetName;
 				tag.TargetName = targetName;
-				tag.DataType = TagDataType.Float64;
+				tag.DataType = TagDataType.Double;
 			}
 
 			logger.LogTrace(CitectResource.Log_ReadTagsOut, tags.Count);
@@ -219,7 +219,7 @@ namespace JaldeMex.HistorianConnector.Citect
 				{
 					// This asks for a single sample over the window ending now, using the display
 					// mode defined above.
-					var trendRecords = this.citectConnection.ReadTrendData(tag.Tag, tag.Cluster, endTime, period, 1, findLastSampleDisplayMode);
+					var trendRecords = this.citectConnection.ReadTrendData(tag.Tag, tag.Cluster, endTime, period, 1, findLastSampleDisplayMode, TrendDataMode.FullTimestampPrecision);
 					var trendRecord = trendRecords.FirstOrDefault();
 					if (trendRecord != null)
 					{
@@ -291,7 +291,7 @@ namespace JaldeMex.HistorianConnector.Citect
 					samples
 						.Where(s => s.Timestamp >= startTime && s.Timestamp < endTime) // samples within the requested range
 						.ToReadOnlyCollection(),
-					isDataAvailableAfterEndTime : (nextSample == null),
+					moreDataInRequestedRange : (nextSample == null),
 					nextSampleTime : nextSample?.Timestamp
 				);
 

@@ -1,5 +1,4 @@
 using JaldeMex.HistorianConnector;
-using JaldeMex.Utility.Citect.IO;
 
 namespace JaldeMex.HistorianConnector.Citect
 {

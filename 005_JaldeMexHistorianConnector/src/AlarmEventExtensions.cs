@@ -36,7 +36,7 @@ namespace JaldeMex.HistorianConnector
         /// Null entries are dropped and the rest sorted by EventTime; an empty input gives an empty
         /// list. An unknown event type throws NotSupportedException.
         /// </summary>
-        public static IReadOnlyCollection<AlarmEventSample> ToAnalyticsAlarmEventRecord(IConnectorAlarmTag alarmTag, IReadOnlyCollection<AlarmEvent> records, IDataSourceFields citectFields)
+        public static IReadOnlyCollection<AlarmEventSample> ToAnalyticsAlarmEventRecord(this IConnectorAlarmTag alarmTag, IReadOnlyCollection<AlarmEvent> records, IDataSourceFields citectFields)
         {
             ThrowHelper.ThrowIfArgumentNull(alarmTag, "alarmTag");
             ThrowHelper.ThrowIfArgumentNull(records, "records");

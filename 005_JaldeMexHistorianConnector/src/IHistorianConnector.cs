@@ -9,7 +9,7 @@ namespace JaldeMex.HistorianConnector
     /// </summary>
     public class TrendReadResult
     {
-        public TrendReadResult(IReadOnlyCollection<TrendSample> samples, bool moreDataInRequestedRange, DateTimeOffset? nextSampleTime)
+        public TrendReadResult(IReadOnlyCollection<TrendSample> samples, bool moreDataInRequestedRange, DateTimeOffset? nextSampleTime = null)
         {
             this.Samples = samples;
             this.MoreDataInRequestRange = moreDataInRequestedRange;

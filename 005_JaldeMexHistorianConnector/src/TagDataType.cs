@@ -57,5 +57,10 @@ namespace JaldeMex.HistorianConnector
         /// VT_UI4
         /// </summary>
         UInt32 = 9,
+        // The names the historian writer maps; a name that shares a value is the same type.
+        Signed16 = Int16, Signed32 = Int32, UInt = UInt32, String = SingleByteString, WideString = DoubleByteString,
+        Analog = 10,
+        Boolean = 11,
+        Int = 12,
     }
 }

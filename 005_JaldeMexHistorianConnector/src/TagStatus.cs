@@ -11,6 +11,14 @@ namespace JaldeMex.HistorianConnector
 		Failed,
 		Reconfiguration,
 		ReadyForDeletion,
-		Deleted
+		Deleted,
+		// The names the engines, the writer and the managers use; names that share a value are
+		// the same state seen from different parts.
+		WaitingToBeCreated = Uninitialized, Unknown = Uninitialized, Configure = Uninitialized,
+		ConfiguredAndValid = Succeeded, Ready = Succeeded, ValidKey = Succeeded, DataSent = Succeeded,
+		ConfigurationError = Failed, Error = Failed,
+		PendingUpdate = Reconfiguration, TagAlreadyExists = Reconfiguration, Updated = Reconfiguration,
+		MarkedForDeletion = Deleted, SuccessfullyDeleted = Deleted, Removed = Deleted,
+		NoMatch, NoLicense, NotFound, InvalidAlias
 	}
 }

@@ -49,5 +49,14 @@ namespace JaldeMex.HistorianConnector
         /// The transfer engine is doe transferring data samples all of the tags it manages
         /// </summary>
         Complete,
+        // The names the engines use; names that share a value are the same step.
+        NotRunning = Uninitialized, Initializing = Uninitialized, NotStarted = Uninitialized, Stopped = Uninitialized,
+        VerifyConnections = OpeningConnection, OpeningConnections = OpeningConnection, NotConnected = OpeningConnection, FindingSources = OpeningConnection,
+        VerifyTags = FindingTagsToTransfer, ReadingTrendTags = FindingTagsToTransfer,
+        Connected = FindingAlarmTags, ReadingTags = FindingAlarmTags,
+        CachePreviousTagValuesOrWait = CreatingTags, AddingHistorianTags = CreatingTags, AddingOrUpdatingHistorianTags = CreatingTags,
+        OldestTags = CalculatingBackfillTimes, ReadingOldestTagTimes = CalculatingBackfillTimes,
+        BuildOutputPoints = TransferringData, TransferringTrendData = TransferringData,
+        ReadyForBackfill = TransferringAlarms, TransferringEvents = TransferringAlarms,
     }
 }

@@ -113,7 +113,7 @@ namespace JaldeMex.HistorianConnector.Wonderware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to AddOrUpdateTag successful. Key: {0}, status code {1}, date time {2}.
+        ///   Looks up a localized string similar to AddOrUpdateTag successful. Key: {0}, status code {1}.
         /// </summary>
         internal static string Log_AddOrUpdateTagOutSuccess {
             get {
@@ -127,6 +127,15 @@ namespace JaldeMex.HistorianConnector.Wonderware.Properties {
         internal static string Log_AlarmSamplesSent {
             get {
                 return ResourceManager.GetString("Log_AlarmSamplesSent", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Using historian block size of {0} hour(s)..
+        /// </summary>
+        internal static string Log_BlockSizeFound {
+            get {
+                return ResourceManager.GetString("Log_BlockSizeFound", resourceCulture);
             }
         }
         
@@ -195,7 +204,7 @@ namespace JaldeMex.HistorianConnector.Wonderware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection error: Description = \&quot;{0}\&quot;, Severity = \&quot;{1}\&quot;, Severity value = \&quot;{2}\&quot;.
+        ///   Looks up a localized string similar to Connection error: Description = \&quot;{0}\&quot;.
         /// </summary>
         internal static string Log_ConnectionErrorWithDescription {
             get {
@@ -294,7 +303,7 @@ namespace JaldeMex.HistorianConnector.Wonderware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to GetTagStatus successful. DateTime {0}, status 0x{1}, tag count {2}.
+        ///   Looks up a localized string similar to GetTagStatus successful. DateTime {0}, status 0x{1}.
         /// </summary>
         internal static string Log_GetTagStatusTagFound {
             get {
@@ -303,7 +312,7 @@ namespace JaldeMex.HistorianConnector.Wonderware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Using Historian time zone: {0} for connection: {1}.
+        ///   Looks up a localized string similar to Using Historian time zone: {0}.
         /// </summary>
         internal static string Log_HistorianTimeZoneFound {
             get {
@@ -339,7 +348,7 @@ namespace JaldeMex.HistorianConnector.Wonderware.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Time zone not found using {0} Using local time zone {1}  for connection {2}.
+        ///   Looks up a localized string similar to Time zone not found using {0} Using local time zone.
         /// </summary>
         internal static string Log_TimeZoneNotFoundUsingLocal {
             get {

@@ -66,7 +66,7 @@ namespace JaldeMex.Data.CitectClient.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Connection failed due to timeout expired..
+        ///   Looks up a localized string similar to Connection failed due to timeout expired ({0} ms)..
         /// </summary>
         internal static string Exception_ConnectionTimeout {
             get {
@@ -84,7 +84,7 @@ namespace JaldeMex.Data.CitectClient.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error reading property from 
+        ///   Looks up a localized string similar to Error reading property {0} from 
         ///current object..
         /// </summary>
         internal static string Exception_ErrorReadingProperty {

@@ -57,7 +57,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error reading data for historian tag &apos;{0}&apos; from &apos;{1}&apos;.
+        ///   Looks up a localized string similar to Error reading data for historian tag &apos;{0}&apos;.
         /// </summary>
         internal static string Exception_AlarmEngine_ErrorReadingData {
             get {
@@ -93,7 +93,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error occurred adding trend tag &apos;{0}&apos; (type {1}) to trend engine..
+        ///   Looks up a localized string similar to Error occurred adding trend tag &apos;{0}&apos; to trend engine..
         /// </summary>
         internal static string Exception_TagManager_AddingTag {
             get {
@@ -102,7 +102,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error reading data for historian tag &apos;{0}&apos; from &apos;{1}&apos;.
+        ///   Looks up a localized string similar to Error reading data for historian tag &apos;{0}&apos;.
         /// </summary>
         internal static string Exception_TrendEngine_ErrorReadingData {
             get {
@@ -210,7 +210,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error response for transfer between &apos;{0}&apos; and &apos;{1}&apos;: {2}..
+        ///   Looks up a localized string similar to Error response for transfer of &apos;{0}&apos;..
         /// </summary>
         internal static string Log_AlarmEngine_DataTransferErrorResponse {
             get {
@@ -1218,7 +1218,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Error response for transfer between &apos;{0}&apos; and &apos;{1}&apos;: {2}..
+        ///   Looks up a localized string similar to Error response for transfer of &apos;{0}&apos;..
         /// </summary>
         internal static string Log_TrendEngine_DataTransferErrorResponse {
             get {
@@ -1353,7 +1353,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Found &apos;{0}&apos; queued tag(s) to add to historian {1}..
+        ///   Looks up a localized string similar to Found &apos;{0}&apos; queued tag(s) to add to historian..
         /// </summary>
         internal static string Log_TrendEngine_FoundPendingTags {
             get {
@@ -1623,7 +1623,7 @@ namespace JaldeMex.HistorianConnector.Properties {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Updated &apos;{0}&apos; historian tag(s) with &apos;{1}&apos; sample(s) from internal database..
+        ///   Looks up a localized string similar to Updated historian tag(s) with &apos;{0}&apos; sample(s) from internal database..
         /// </summary>
         internal static string Log_TrendEngine_SamplesWritten {
             get {

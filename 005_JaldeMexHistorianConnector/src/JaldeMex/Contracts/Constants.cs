@@ -95,7 +95,10 @@ namespace JaldeMex.HistorianConnector
 
         Running,
 
-        Stopping
+        Stopping,
+
+        // The names the trend test app shows for its transfer worker.
+        TransferStop = Stopped, TransferInitialize = Starting, TransferProcessing = Running, TransferCompleting = Stopping
     }
 }
 

@@ -34,18 +34,25 @@ namespace JaldeMex.Data.Orm
     /// </summary>
     public static IReadOnlyCollection<T> ConvertToList<T>(this IDataReader reader, IFormatProvider culture, int? top = null) where T : new()
     {
-      var properties = typeof(T).GetTypeDescriptor().Properties.Where(p => p.SetterMethod != null)
-                                .ToDictionary(p => p.DataStoreName, StringComparer.OrdinalIgnoreCase);
+      var properties = typeof(T).GetTypeDescriptor().Properties.Where(p => p.SetterMethod != null).ToList();
       var result = new List<T>();
       while ((top == null || result.Count < top) && reader.Read())
       {
-        var item = new T();
+        var row = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         for (var i = 0; i < reader.FieldCount; i++)
         {
-          if (properties.TryGetValue(reader.GetName(i), out var property) && !reader.IsDBNull(i))
-          {
-            property.SetterMethod.Invoke(item, new[] { ConvertValue(reader.GetValue(i), property.PropertyType, culture) });
-          }
+          row[reader.GetName(i)] = reader.IsDBNull(i) ? null : reader.GetValue(i);
+        }
+
+        var item = new T();
+        foreach (var property in properties)
+        {
+          var values = property.FieldNames.Select(f => row.TryGetValue(f, out var v) ? v : null).ToList();
+          if (values.Any(v => v == null)) { continue; }
+          var value = property.TimeConversion != null
+            ? property.TimeConversion.Convert(values.Select(v => Convert.ToString(v, culture)).ToList(), culture)
+            : ConvertValue(values[0], property.PropertyType, culture);
+          property.SetterMethod.Invoke(item, new[] { value });
         }
         result.Add(item);
       }
@@ -60,7 +67,7 @@ namespace JaldeMex.Data.Orm
       var result = new List<T>();
       while (reader.Read())
       {
-        result.Add(reader.IsDBNull(0) ? default(T) : (T)ConvertValue(reader.GetValue(0), typeof(T), culture));
+        result.Add(!reader.IsDBNull(0) && ConvertValue(reader.GetValue(0), typeof(T), culture) is T value ? value : default(T));
       }
       return result;
     }
@@ -68,17 +75,19 @@ namespace JaldeMex.Data.Orm
     private static object ConvertValue(object value, Type type, IFormatProvider culture)
     {
       type = Nullable.GetUnderlyingType(type) ?? type;
-      if (type.IsInstanceOfType(value)) { return value; }
       var text = value as string;
-      if (text != null)
+      // Blank text reads as no value for any type but string, e.g. an empty ENG_ZERO field.
+      if (text != null && type != typeof(string) && string.IsNullOrWhiteSpace(text)) { return null; }
+      if (type.IsInstanceOfType(value) || text == null || type.IsPrimitive && type != typeof(bool) || type == typeof(decimal))
       {
-        if (type.IsEnum) { return Enum.Parse(type, text, true); }
-        if (type == typeof(bool) && int.TryParse(text, out var number)) { return number != 0; }
-        if (type == typeof(DateTimeOffset)) { return DateTimeOffset.Parse(text, culture); }
-        if (type == typeof(TimeSpan)) { return TimeSpan.Parse(text, culture); }
-        if (type == typeof(Guid)) { return Guid.Parse(text); }
+        return type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type, culture);
       }
-      return Convert.ChangeType(value, type, culture);
+      if (type.IsEnum) { return Enum.Parse(type, text, true); }
+      if (type == typeof(bool)) { return int.TryParse(text, out var number) ? number != 0 : bool.Parse(text); }
+      if (type == typeof(DateTimeOffset)) { return DateTimeOffset.Parse(text, culture); }
+      if (type == typeof(TimeSpan)) { return TimeSpan.Parse(text, culture); }
+      // Other types, such as Guid or a value type of the caller, read themselves from text.
+      return type.GetMethod("Parse", new[] { typeof(string) }).Invoke(null, new object[] { text });
     }
   }
 }

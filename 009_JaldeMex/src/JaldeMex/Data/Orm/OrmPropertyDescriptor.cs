@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 
@@ -15,6 +16,7 @@ namespace JaldeMex.Data.Orm
       Alias = property.GetCustomAttribute<AliasAttribute>()?.Name;
       IsKey = property.IsDefined(typeof(KeyAttribute));
       MinimumVersion = property.GetCustomAttribute<MinimumVersionAttribute>()?.Version;
+      TimeConversion = property.GetCustomAttribute<TimeConversionAttribute>();
       PropertyType = property.PropertyType;
       GetterMethod = property.GetGetMethod();
       SetterMethod = property.GetSetMethod();
@@ -38,6 +40,20 @@ namespace JaldeMex.Data.Orm
     /// Gets the first data store version that has the field, or null when every version has it.
     /// </summary>
     public Version MinimumVersion { get; private set; }
+
+    /// <summary>
+    /// Gets the conversion of a time read from several fields, or null.
+    /// </summary>
+    public TimeConversionAttribute TimeConversion { get; private set; }
+
+    /// <summary>
+    /// Gets the fields that the value is read from: those of <see cref="TimeConversion" />, or
+    /// <see cref="DataStoreName" />.
+    /// </summary>
+    public IReadOnlyList<string> FieldNames
+    {
+      get { return TimeConversion?.FieldNames ?? new[] { DataStoreName }; }
+    }
 
     public Type PropertyType { get; private set; }
 

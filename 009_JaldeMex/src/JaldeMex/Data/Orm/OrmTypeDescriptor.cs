@@ -18,7 +18,7 @@ namespace JaldeMex.Data.Orm
                        .Where(p => p.GetIndexParameters().Length == 0 && !p.IsDefined(typeof(IgnoreAttribute)))
                        .Select(p => new OrmPropertyDescriptor(p))
                        .ToList();
-      DataStoreNames = Properties.Select(p => p.DataStoreName).ToList();
+      DataStoreNames = Properties.SelectMany(p => p.FieldNames).Distinct().ToList();
       KeyNames = Properties.Where(p => p.IsKey).Select(p => p.DataStoreName).ToList();
     }
 
@@ -39,7 +39,8 @@ namespace JaldeMex.Data.Orm
     public IReadOnlyCollection<string> GetDataStoreNamesForVersion(Version version)
     {
       return Properties.Where(p => p.MinimumVersion == null || p.MinimumVersion <= version)
-                       .Select(p => p.DataStoreName)
+                       .SelectMany(p => p.FieldNames)
+                       .Distinct()
                        .ToList();
     }
   }
