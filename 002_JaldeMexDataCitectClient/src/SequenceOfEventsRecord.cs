@@ -19,6 +19,7 @@ namespace JaldeMex.Data.CitectClient
             Cluster = cluster;
             Value = record.Value;
             EventTime = record.Timestamp;
+            ReceiptTime = record.Timestamp;
             Message = record.Comment;
         }
 
