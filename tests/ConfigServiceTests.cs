@@ -35,6 +35,32 @@ namespace JaldeMex.Tests
         }
 
         [Fact]
+        public void HostProgramListensUntilEnter()
+        {
+            // The README's start command: the host in the build output, under Mono, on the port of
+            // its IHCApplicationHost.exe.config (8731).
+            var start = new System.Diagnostics.ProcessStartInfo("mono", "IHCApplicationHost.exe")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true
+            };
+            using (var process = System.Diagnostics.Process.Start(start))
+            {
+                Assert.StartsWith("Listening on net.tcp://localhost:8731/ConfigService", process.StandardOutput.ReadLine());
+                using (var client = new TcpClient())
+                {
+                    client.Connect(IPAddress.Loopback, 8731);
+                }
+
+                process.StandardInput.WriteLine();
+                Assert.True(process.WaitForExit(30000));
+                Assert.Equal(0, process.ExitCode);
+            }
+        }
+
+        [Fact]
         public void WriteThenReadConfigRoundTripsAndABlankKeyFaults()
         {
             ConfigStorageForTests.UseTemporaryFile();
