@@ -1,4 +1,5 @@
 using System;
+using JaldeMex.Diagnostics;
 
 namespace JaldeMex.HistorianConnector.TrendTestApp
 {

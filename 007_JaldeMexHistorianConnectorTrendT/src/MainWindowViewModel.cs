@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight;
-using GalaSoft.MvvmLight.Command;
+using GalaSoft.MvvmLight.CommandWpf;
 using JaldeMex.HistorianConnector.Citect;
 using JaldeMex.HistorianConnector.Simulation;
 using MELSALIO.HistorianConnector.TrendTestApp.Properties;
@@ -34,7 +34,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
         /// These names are used both as logger factory keys and as the persisted LoggerType value.
         /// </summary>
         private const string LoggerArchestra = "ARCHESTRA";
-        private const string LoggerWindow = "WINDOW";
+        internal const string LoggerWindow = "WINDOW";
 
         private const string TrendSourceSimulator = "Simulator";
         private const string TrendSourceCitect = "Citect";
@@ -87,6 +87,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             var settings = Settings.Default;
             WonderwareServer = settings.WonderwareServer;
             WonderwareUserName = settings.WonderwareUserName;
+            ClusterName = settings.ClusterFilter;
             // Fractional seconds are dropped, so 90.7 s becomes 90. The default of 00:01:00 gives
             // 60.
             UpdateIntervalSeconds = (int)Math.Floor(settings.UpdateInterval.TotalSeconds);
@@ -457,6 +458,10 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
                 if (archestraLoggerSelected)
                 {
                     logFactory.SelectLogger(LoggerArchestra);
+                }
+                else
+                {
+                    logFactory.SelectLogger(LoggerWindow);
                 }
             }
         }
@@ -862,8 +867,8 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
         private void WorkerOnRunWorkerCompleted(object sender, RunWorkerCompletedEventArgs runWorkerCompletedEventArgs)
         {
             // The event args are null when this is called directly rather than by the worker. The
-            // state returns to stopped whether or not there was an error, which re-enables Start
-            // and Configure.
+            // state returns to stopped whether or not there was an error, which re-enables Start,
+            // Configure and the settings.
             if (runWorkerCompletedEventArgs != null && runWorkerCompletedEventArgs.Error != null)
             {
                 MessageBox.Show(string.Format(
@@ -873,6 +878,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             }
 
             WorkerState = ActivityState.TransferStop;
+            CanEditSettings = true;
         }
 
         /// <summary>

@@ -95,6 +95,15 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             return ss;
         }
 
+        /// <summary>
+        /// Registers a named factory; loggers already handed out switch to it on the next
+        /// SelectLogger naming it.
+        /// </summary>
+        public void AddFactory(string factoryName, ILogFactory factory)
+        {
+            this.factories[factoryName] = factory;
+        }
+
         public void SelectLogger(string factoryName)
         {
             ThrowHelper.ThrowIfArgumentNullOrWhiteSpace(
