@@ -5,6 +5,7 @@ using System.Net.Sockets;
 using System.ServiceModel;
 using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Host;
+using JaldeMex.Tests.Support;
 using Xunit;
 
 namespace JaldeMex.Tests
@@ -15,6 +16,11 @@ namespace JaldeMex.Tests
     /// </summary>
     public class ConfigServiceTests
     {
+        public ConfigServiceTests()
+        {
+            ConfigStorage.UseTemporaryStore();
+        }
+
         private sealed class Callback : IConfigServiceCallback
         {
             public readonly System.Collections.Concurrent.ConcurrentQueue<ActivityNotificationEventArgs> Received = new System.Collections.Concurrent.ConcurrentQueue<ActivityNotificationEventArgs>();
@@ -63,7 +69,6 @@ namespace JaldeMex.Tests
         [Fact]
         public void WriteThenReadConfigRoundTripsAndABlankKeyFaults()
         {
-            ConfigStorageForTests.UseTemporaryFile();
             using (var host = new IHCApplicationHost(FreePort()))
             {
                 host.Open();
