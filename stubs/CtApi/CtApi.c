@@ -10,8 +10,11 @@
  * for a NULL, unknown, freed or not-open handle, PropertyDoesNotExist (348) for an unknown field
  * or list item property, TagNotFound (424), InvalidFunction (292) for a Cicode command the data
  * file does not answer, InvalidArgument (274) for a NULL string or a malformed query, BufferOverrun
- * (258) when the answer does not fit the buffer (it is cut), FileDoesNotExist (261) when ctOpenEx
- * finds no data file. A successful call sets errno to 0 (ctListEvent: NULL with errno 0 = drained).
+ * (258) when the answer does not fit the buffer (it is cut), NoServer (281) for a server listed
+ * offline. When ctOpenEx finds no data file at the path named (the server cannot be reached) it
+ * fails with the plain system code 2 (ERROR_FILE_NOT_FOUND), below 0x10000000, as the real library
+ * passes system errors on. A successful call sets errno to 0 (ctListEvent: NULL with errno 0 =
+ * drained).
  * All calls are serialised by one mutex.
  *
  * DATA FILE: its path is the environment variable CTAPI_STUB_DATA. ctOpenEx reads it; ctOpenEx,
@@ -47,6 +50,10 @@
  *       A row for ALMQUERY.
  *   soe | TIMEDATE=<s> | MSEC=<ms> | LOGTIME=<filetime> | TAG=<t> | CLUSTER=<c> | ... any fields
  *       A row for SOEQUERY. TIMEDATE is in seconds since 1970 UTC (the unit the C# filter uses).
+ *   offline <computer>
+ *       The server <computer> does not answer (compared without case with the computer argument
+ *       of ctOpenEx): ctOpenEx to it fails, and so do ctCicode, ctFindFirst(Ex), ctTagReadEx,
+ *       ctTagWrite and ctListNew on a client opened to it.
  *   A field value cannot contain '|'. Rows hand back exactly the fields given; ctGetProperty of
  *   a field the row lacks fails, so give every field the reader asks for. Other lines are
  *   reported on stderr and skipped.
@@ -91,18 +98,20 @@
 typedef int BOOL;
 
 enum { E_BUFFER_OVERRUN = 258, E_FILE_DOES_NOT_EXIST = 261, E_BAD_HANDLE = 269, E_INVALID_ARGUMENT = 274,
-       E_INVALID_FUNCTION = 292, E_OBJECT_NOT_FOUND = 347, E_PROPERTY_DOES_NOT_EXIST = 348, E_TAG_NOT_FOUND = 424 };
+       E_NO_SERVER = 281, E_INVALID_FUNCTION = 292, E_OBJECT_NOT_FOUND = 347, E_PROPERTY_DOES_NOT_EXIST = 348, E_TAG_NOT_FOUND = 424 };
 
 static pthread_mutex_t mutex = PTHREAD_MUTEX_INITIALIZER;
 #define LOCK() pthread_mutex_lock(&mutex)
+/* A plain system code (negated in DONE's code argument): the data file is not found. */
+#define SYS_FILE_NOT_FOUND (-2)
 /* Takes the result under the lock, unlocks, sets errno last (nothing may change it after) and
- * returns. */
+ * returns. A negative code is a plain system code, a positive one a Citect code. */
 #define DONE(ret, code) do { __typeof__(ret) r_ = (ret); int e_ = (code); \
-    pthread_mutex_unlock(&mutex); errno = e_ ? 0x10000000 + e_ : 0; return r_; } while (0)
+    pthread_mutex_unlock(&mutex); errno = e_ < 0 ? -e_ : e_ ? 0x10000000 + e_ : 0; return r_; } while (0)
 
 /* ---- data ---- */
 
-enum { K_CICODE, K_ROW, K_TAG, K_TREND, K_ALMQUERY, K_SOE };
+enum { K_CICODE, K_ROW, K_TAG, K_TREND, K_ALMQUERY, K_SOE, K_OFFLINE = 7 };
 struct field { char *name, *value; };
 struct row { int kind; char *key; int nf; struct field *f; };
 struct db { int refs, n, cap; struct row *rows; };
@@ -158,7 +167,7 @@ static void db_release(struct db *d)
 
 static struct db *db_load(const char *path)
 {
-    static const char *kinds[] = { "cicode", "row", "tag", "trend", "almquery", "soe", "cluster" };
+    static const char *kinds[] = { "cicode", "row", "tag", "trend", "almquery", "soe", "cluster", "offline" };
     FILE *fp = fopen(path, "r");
     char *line = NULL, *s, *rest, *bar, *eq, word[16];
     size_t cap = 0, len;
@@ -176,9 +185,9 @@ static struct db *db_load(const char *path)
         len = strcspn(s, " \t|");
         snprintf(word, sizeof word, "%.*s", (int)len, s);
         rest = s + len;
-        for (kind = 0; kind < 7 && strcasecmp(word, kinds[kind]); kind++) {}
+        for (kind = 0; kind < 8 && strcasecmp(word, kinds[kind]); kind++) {}
         eq = strchr(rest, '=');
-        if (kind == 7 || (kind == K_CICODE && !eq)) {
+        if (kind == 8 || (kind == K_CICODE && !eq)) {
             fprintf(stderr, "CtApi stub: %s:%d: line skipped\n", path, lineno);
             continue;
         }
@@ -429,7 +438,7 @@ static int filter_holds(const char *filter, const struct row *r)
 
 enum { H_CLIENT = 0x43540001, H_FIND, H_OBJECT, H_LIST, H_ITEM };
 struct hdr { int kind; struct hdr *next; };
-struct client { struct hdr h; int open; };
+struct client { struct hdr h; int open; char *computer; };
 struct find { struct hdr h, obj; struct db *db; struct row **rows; int n, pos; };
 struct list { struct hdr h; int n; struct item **items; };
 #define NPROPS 12
@@ -481,10 +490,22 @@ static int copy_out(char *buf, int len, const char *s)
     return 0;
 }
 
-static struct client *open_client(void *h)
+/* Whether the data file lists the computer as offline. */
+static int offline(const char *computer)
+{
+    for (int i = 0; db && i < db->n; i++)
+        if (db->rows[i].kind == K_OFFLINE && !strcasecmp(db->rows[i].key, computer)) return 1;
+    return 0;
+}
+
+/* The open client behind h, after re-reading the data file; NULL with *e set when h is not an
+ * open client or its server is offline. */
+static struct client *open_client(void *h, int *e)
 {
     struct client *c = handle(h, H_CLIENT);
-    return c && c->open ? c : NULL;
+    *e = c && c->open ? db_refresh() : E_BAD_HANDLE;
+    if (!*e && offline(c->computer)) *e = E_NO_SERVER;
+    return *e ? NULL : c;
 }
 
 /* ---- session and Cicode ---- */
@@ -498,11 +519,17 @@ void *ctClientCreate(void)
 BOOL ctOpenEx(const char *computer, const char *user, const char *password, unsigned mode, void *h)
 {
     struct client *c;
+    const char *path = getenv("CTAPI_STUB_DATA");
+    struct stat st;
     int e;
-    (void)computer; (void)user; (void)password; (void)mode;
+    (void)user; (void)password; (void)mode;
     LOCK();
     if (!(c = handle(h, H_CLIENT))) DONE(0, E_BAD_HANDLE);
+    if (!path || stat(path, &st) != 0) DONE(0, SYS_FILE_NOT_FOUND);
     if ((e = db_refresh())) DONE(0, e);
+    if (offline(computer ? computer : "")) DONE(0, E_NO_SERVER);
+    free(c->computer);
+    c->computer = dup(computer);
     c->open = 1;
     DONE(1, 0);
 }
@@ -524,6 +551,7 @@ BOOL ctCloseEx(void *h, BOOL destroy)
     c->open = 0;
     if (destroy) {
         drop_handle(&c->h);
+        free(c->computer);
         free(c);
     }
     DONE(1, 0);
@@ -550,9 +578,8 @@ BOOL ctCicode(void *h, const char *cmd, void *hwin, unsigned mode, char *buf, in
     int e;
     (void)hwin; (void)mode; (void)overlapped;
     LOCK();
-    if (!open_client(h)) DONE(0, E_BAD_HANDLE);
+    if (!open_client(h, &e)) DONE(0, e);
     if (!cmd) DONE(0, E_INVALID_ARGUMENT);
-    if ((e = db_refresh())) DONE(0, e);
     text = dup(cmd);
     cmd = trim(text);
     for (int i = 0; i < db->n && !answer; i++)
@@ -661,9 +688,8 @@ void *ctFindFirstEx(void *h, const char *table, const char *filter, const char *
     (void)flags;
     LOCK();
     if (obj) *obj = NULL;
-    if (!open_client(h)) DONE(NULL, E_BAD_HANDLE);
+    if (!open_client(h, &e)) DONE(NULL, e);
     if (!table) DONE(NULL, E_INVALID_ARGUMENT);
-    if ((e = db_refresh())) DONE(NULL, e);
     f = alloc(sizeof *f);
     if ((e = run_query(f, table, filter, cluster))) {
         free(f->rows);
@@ -746,8 +772,7 @@ BOOL ctTagReadEx(void *h, const char *tag, char *buf, int len, void *items)
     int e;
     (void)items;
     LOCK();
-    if (!open_client(h)) DONE(0, E_BAD_HANDLE);
-    if ((e = db_refresh())) DONE(0, e);
+    if (!open_client(h, &e)) DONE(0, e);
     if (!(r = find_tag(tag))) DONE(0, tag ? E_TAG_NOT_FOUND : E_INVALID_ARGUMENT);
     e = copy_out(buf, len, (v = get(r, "Value")) ? v : "");
     DONE(!e, e);
@@ -758,8 +783,7 @@ BOOL ctTagWrite(void *h, const char *tag, const char *value)
     struct row *r;
     int e;
     LOCK();
-    if (!open_client(h)) DONE(0, E_BAD_HANDLE);
-    if ((e = db_refresh())) DONE(0, e);
+    if (!open_client(h, &e)) DONE(0, e);
     if (!(r = find_tag(tag))) DONE(0, tag ? E_TAG_NOT_FOUND : E_INVALID_ARGUMENT);
     set(r, "Value", value);
     DONE(1, 0);
@@ -800,9 +824,10 @@ static void item_free(struct item *it)
 
 void *ctListNew(void *h, unsigned mode)
 {
+    int e;
     (void)mode;
     LOCK();
-    if (!open_client(h)) DONE(NULL, E_BAD_HANDLE);
+    if (!open_client(h, &e)) DONE(NULL, e);
     DONE(add_handle(alloc(sizeof(struct list)), H_LIST), 0);
 }
 
