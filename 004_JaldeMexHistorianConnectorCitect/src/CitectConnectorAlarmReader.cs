@@ -335,7 +335,7 @@ namespace JaldeMex.HistorianConnector.Citect
                 // untouched.
                 if (this.parsedClusters.Contains(string.Empty) || this.parsedClusters.Contains(cluster, StringComparer.OrdinalIgnoreCase))
                 {
-                    // Only Raise, Active and Acknowledge events are kept. Every other event type
+                    // Only Set, Clear and Acknowledge events are kept. Every other event type
                     // is dropped before conversion.
                     allCitectAlarms.AddRange(
                         this.citectConnection
