@@ -170,7 +170,7 @@ namespace ArchestrA
 
         /// <summary>
         /// Stores the tag and gives its key (also set on the tag). A new name gets a new key; a
-        /// known name is redefined and keeps its key. Either way the tag reports pending on its
+        /// known name is redefined and keeps its key. Either way the tag reports ready on its
         /// next status check.
         /// </summary>
         public bool AddTag(HistorianTag tag, out uint tagKey, out HistorianAccessError error)
@@ -192,7 +192,7 @@ namespace ArchestrA
 
         /// <summary>
         /// Fills in the status of the tag named in TagName: an error for an unknown tag or a closed
-        /// connection; pending on the first check after AddTag; otherwise ready.
+        /// connection; otherwise ready (never pending).
         /// </summary>
         public bool GetTagStatusByName(ref HistorianTagStatus tagStatus)
         {
@@ -200,11 +200,10 @@ namespace ArchestrA
                 return false;
 
             var connected = Connected;
-            var pending = false;
-            var found = connected != null && connected.CheckTagStatus(tagStatus.TagName, out pending);
+            var found = connected != null && connected.CheckTagStatus(tagStatus.TagName);
 
             tagStatus.ErrorOccurred = !found;
-            tagStatus.Pending = pending;
+            tagStatus.Pending = false;
             return found;
         }
 

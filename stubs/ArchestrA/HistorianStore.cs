@@ -195,7 +195,7 @@ namespace ArchestrA
             }
 
             /// <summary>
-            /// Stores a copy of the tag, pending until its next status check. A tag of the same name
+            /// Stores a copy of the tag, ready from its next status check on. A tag of the same name
             /// is replaced and keeps its key.
             /// </summary>
             internal uint AddTag(HistorianTag tag)
@@ -218,27 +218,18 @@ namespace ArchestrA
                     }
 
                     entry.Tag = stored;
-                    entry.Pending = true;
                     return stored.TagKey;
                 }
             }
 
             /// <summary>
-            /// False for an unknown tag. Reports a newly added tag pending once, then ready.
+            /// False for an unknown tag. A stored tag is ready, never pending.
             /// </summary>
-            internal bool CheckTagStatus(string tagName, out bool pending)
+            internal bool CheckTagStatus(string tagName)
             {
                 lock (sync)
                 {
-                    if (tagName == null || !tagsByName.TryGetValue(tagName.Trim(), out var entry))
-                    {
-                        pending = false;
-                        return false;
-                    }
-
-                    pending = entry.Pending;
-                    entry.Pending = false;
-                    return true;
+                    return tagName != null && tagsByName.ContainsKey(tagName.Trim());
                 }
             }
 
@@ -298,7 +289,6 @@ namespace ArchestrA
             private class TagEntry
             {
                 internal HistorianTag Tag;
-                internal bool Pending;
             }
         }
     }
