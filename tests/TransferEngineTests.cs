@@ -72,7 +72,8 @@ namespace JaldeMex.Tests
             var started = DateTimeOffset.Now;
 
             Assert.True(threaded.Start());
-            Assert.True(WaitFor(() => historian.ValueLines().Select(l => l.Split(',')[2]).Distinct().Count() >= 5, TimeSpan.FromSeconds(40)));
+            // The engine thread may be appending a line while it is read: count whole lines only.
+            Assert.True(WaitFor(() => historian.ValueLines().Select(l => l.Split(',')).Where(f => f.Length == 5).Select(f => f[2]).Distinct().Count() >= 5, TimeSpan.FromSeconds(40)));
             Assert.Equal(ActivityState.Running, threaded.ActivityState);
             threaded.Stop();
             var stopped = DateTimeOffset.Now;
