@@ -67,7 +67,9 @@ namespace ServiceStack.OrmLite
                 this.filePath = Path.DirectorySeparatorChar == '/' ? connectionString.Replace('\\', '/') : connectionString;
                 // Mono.Data.Sqlite sets journal_mode=DELETE on every Open unless told "Default";
                 // "Default" keeps the mode the callers set (WAL), which SQLite stores in the file.
-                var builder = new DbConnectionStringBuilder { { "Data Source", this.filePath }, { "Journal Mode", "Default" } };
+                // The callers begin their own transactions, so a connection never enlists in an
+                // ambient one (Mono's WCF leaves one on the thread that opens a service host).
+                var builder = new DbConnectionStringBuilder { { "Data Source", this.filePath }, { "Journal Mode", "Default" }, { "Enlist", "N" } };
                 this.connectionString = builder.ConnectionString;
             }
         }
