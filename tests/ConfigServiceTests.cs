@@ -31,33 +31,6 @@ namespace JaldeMex.Tests
             }
         }
 
-        /// <summary>
-        /// Mono's WCF leaves an ambient System.Transactions transaction on the thread that opens a
-        /// service host or a channel, and SQLite connections opened later on that thread enlist in
-        /// it; so each test talks to the service from a thread of its own.
-        /// </summary>
-        private static void OnOwnThread(Action test)
-        {
-            Exception error = null;
-            var thread = new System.Threading.Thread(() =>
-            {
-                try
-                {
-                    test();
-                }
-                catch (Exception e)
-                {
-                    error = e;
-                }
-            });
-            thread.Start();
-            thread.Join();
-            if (error != null)
-            {
-                System.Runtime.ExceptionServices.ExceptionDispatchInfo.Capture(error).Throw();
-            }
-        }
-
         private static int FreePort()
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -96,8 +69,6 @@ namespace JaldeMex.Tests
         [Fact]
         public void WriteThenReadConfigRoundTripsAndABlankKeyFaults()
         {
-            OnOwnThread(() =>
-            {
             using (var host = new IHCApplicationHost(FreePort()))
             {
                 host.Open();
@@ -108,7 +79,6 @@ namespace JaldeMex.Tests
                 Assert.ThrowsAny<FaultException>(() => client.ReadConfig(" "));
                 factory.Abort();
             }
-            });
         }
     }
 }
