@@ -1,6 +1,8 @@
 using System;
 using System.Data;
+using System.IO;
 using System.Linq;
+using JaldeMex.Data.CitectClient;
 using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Citect;
 using JaldeMex.Tests.Support;
@@ -11,9 +13,19 @@ namespace JaldeMex.Tests
     /// <summary>
     /// The connector's Citect sources and their runtime transfers into the historian stand-in.
     /// </summary>
-    public class CitectTransferTests
+    public class CitectTransferTests : IDisposable
     {
         private const string Connection = "Data Source=ScadaSrv";
+
+        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+
+        public void Dispose()
+        {
+            if (Directory.Exists(folder))
+            {
+                Directory.Delete(folder, true);
+            }
+        }
 
         [Fact]
         public void TrendReaderReadsHistorizedTagsTheirRangesAndSamplesByTime()
@@ -46,6 +58,97 @@ namespace JaldeMex.Tests
                 var last = reader.ReadData(tag, now.AddHours(-15), now).Samples.Single();
                 Assert.Equal(new object[] { 3.5, "3.5", OpcQuality.Bad }, new object[] { last.Value, last.StringValue, last.Quality });
             }
+        }
+
+        [Fact]
+        public void AlarmReaderTurnsAlarmHistoryIntoEventsAndANewReaderContinuesWhereTheStoreStopped()
+        {
+            var now = Now();
+            var store = Path.Combine(folder, "Events.sqlite");
+            using (var data = Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump", "Valve")
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-30), 0x09)
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-20), 0x19, "USERNAME", "op")
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-10), 0x11))
+            {
+                using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(store)), "C1", false, "Node1"))
+                {
+                    Assert.True(reader.Open());
+                    Assert.Equal(new[] { "C1.Pump" }, reader.ReadAlarmTags().Select(t => t.SourceName).ToArray());
+
+                    var samples = reader.ReadEvents("C1");
+
+                    Assert.Equal(new[] { "Alarm.Set", "Alarm.Acknowledge", "Alarm.Clear" }, samples.Select(s => s.EventType).ToArray());
+                    Assert.Equal(new[] { now.AddMinutes(-30), now.AddMinutes(-20), now.AddMinutes(-10) }, samples.Select(s => s.EventTime).ToArray());
+                    Assert.All(samples, s => Assert.Equal("C1.Pump", s.Properties.Single(p => p.EventPropertyName == "Source_Object").EventPropertyValue));
+                    Assert.Empty(reader.ReadEvents("C1"));
+                }
+
+                data.SequenceOfEvents("C1", "Pump", now.AddMinutes(-5), 0x09);
+                using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(store)), "C1", false, "Node1"))
+                {
+                    Assert.True(reader.Open());
+                    reader.ReadAlarmTags();
+
+                    var samples = reader.ReadEvents("C1");
+
+                    Assert.Equal(new[] { "Alarm.Set" }, samples.Select(s => s.EventType).ToArray());
+                    Assert.Equal(now.AddMinutes(-5), samples.Single().EventTime);
+                }
+            }
+        }
+
+        [Theory]
+        [InlineData(CitectApiError.ClusterNoServer, true)]
+        [InlineData(CitectApiError.DataBrowseNoNextCluster, true)]
+        [InlineData(CitectApiError.NoServer, false)]
+        public void ReadersLeaveOutAClusterWithoutServerFromTheNextReadOn(CitectApiError error, bool leftOut)
+        {
+            using (var data = Alarms(new CtApiData().Server().Cluster("C1").Cluster("C2").Cluster("C3", false), "C1", "Pump")
+                       .Row("Trend", "TAG", "Flow", "CLUSTER", "C1", "COMMENT", "", "ENG_UNITS", "", "ENG_ZERO", "0", "ENG_FULL", "1", "HISTORIAN", "1")
+                       .Line("fail Trend | CLUSTER=C2 | CODE=" + (int)error)
+                       .Line("fail Alarm | CLUSTER=C2 | CODE=" + (int)error))
+            using (var trends = new CitectTrendReader(Connection, "C1, C2, C3", false))
+            using (var alarms = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(), "C1, C2, C3", false, "Node1"))
+            {
+                Assert.True(trends.Open());
+                Assert.True(alarms.Open());
+
+                Assert.Equal(error, Assert.Throws<CitectException>(() => trends.ReadTags()).ErrorCode);
+                Assert.Equal(error, Assert.Throws<CitectException>(() => alarms.ReadAlarmTags()).ErrorCode);
+
+                if (leftOut)
+                {
+                    Assert.Equal(new[] { "C1.Flow" }, trends.ReadTags().Select(t => t.SourceName).ToArray());
+                    Assert.Equal(new[] { "C1.Pump" }, alarms.ReadAlarmTags().Select(t => t.SourceName).ToArray());
+                    Assert.Equal(new[] { "C1" }, alarms.CitectClusters.ToArray());
+                }
+                else
+                {
+                    Assert.Equal(error, Assert.Throws<CitectException>(() => trends.ReadTags()).ErrorCode);
+                    Assert.Equal(error, Assert.Throws<CitectException>(() => alarms.ReadAlarmTags()).ErrorCode);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds the alarm server and configuration time of a cluster, the project name, and a
+        /// digital alarm tag of the cluster for each name; the first is historized, the others are not.
+        /// </summary>
+        private static CtApiData Alarms(CtApiData data, string cluster, params string[] tags)
+        {
+            data.Cicode("ServerInfoEx(\"Server\",0,\"Alarm\",\"" + cluster + "\")", "AlarmSrv")
+                .Cicode("ServerGetProperty(\"AlarmSrv\",\"RDBMemTime\",\"" + cluster + "\")", "1700000000")
+                .Cicode("ProjectInfo(\"0\",\"0\")", "Plant");
+            foreach (var tag in tags)
+            {
+                data.Row("Alarm", new object[]
+                {
+                    "TAG", tag, "CLUSTER", cluster, "COMMENT", "", "TYPE", (int)CitectAlarmType.Digital, "NAME", tag + " alarm", "DESC", "",
+                    "AREA", "1", "CATEGORY", 2, "PRIORITY", 3, "EQUIPMENT", "Plant.Area1", "ITEM", "", "HIGH", "", "HIGHHIGH", "", "LOW", "",
+                    "LOWLOW", "", "RATE", "", "DEVIATION", "", "HISTORIAN", tag == tags[0] ? 1 : 0,
+                }.Concat(Enumerable.Range(1, 8).SelectMany(i => new object[] { "CUSTOM" + i, "" })).ToArray());
+            }
+            return data;
         }
 
         /// <summary>The time now in whole seconds, as the CtApi data file keeps it.</summary>

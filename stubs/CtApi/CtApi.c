@@ -11,10 +11,10 @@
  * or list item property, TagNotFound (424), InvalidFunction (292) for a Cicode command the data
  * file does not answer, InvalidArgument (274) for a NULL string or a malformed query, BufferOverrun
  * (258) when the answer does not fit the buffer (it is cut), NoServer (281) for a server listed
- * offline. When ctOpenEx finds no data file at the path named (the server cannot be reached) it
- * fails with the plain system code 2 (ERROR_FILE_NOT_FOUND), below 0x10000000, as the real library
- * passes system errors on. A successful call sets errno to 0 (ctListEvent: NULL with errno 0 =
- * drained).
+ * offline, the code of a fail line for a table read it names. When ctOpenEx finds no data file
+ * at the path named (the server cannot be reached) it fails with the plain system code 2
+ * (ERROR_FILE_NOT_FOUND), below 0x10000000, as the real library passes system errors on. A
+ * successful call sets errno to 0 (ctListEvent: NULL with errno 0 = drained).
  * All calls are serialised by one mutex.
  *
  * DATA FILE: its path is the environment variable CTAPI_STUB_DATA. ctOpenEx reads it; ctOpenEx,
@@ -54,6 +54,11 @@
  *       The server <computer> does not answer (compared without case with the computer argument
  *       of ctOpenEx): ctOpenEx to it fails, and so do ctCicode, ctFindFirst(Ex), ctTagReadEx,
  *       ctTagWrite and ctListNew on a client opened to it.
+ *   fail <table> | CLUSTER=<c> | CODE=<n>
+ *       A read of <table> (ctFindFirstEx) for cluster <c> fails with CitectApiError <n>, as a
+ *       server does for a cluster it cannot reach, e.g. 418 (ClusterNoServer: the cluster has no
+ *       server for that table) or 416 (DataBrowseNoNextCluster). Reads with another or no cluster
+ *       argument are not affected.
  *   A field value cannot contain '|'. Rows hand back exactly the fields given; ctGetProperty of
  *   a field the row lacks fails, so give every field the reader asks for. Other lines are
  *   reported on stderr and skipped.
@@ -111,7 +116,7 @@ static pthread_mutex_t mutex = PTHREAD_MUTEX_INITIALIZER;
 
 /* ---- data ---- */
 
-enum { K_CICODE, K_ROW, K_TAG, K_TREND, K_ALMQUERY, K_SOE, K_OFFLINE = 7 };
+enum { K_CICODE, K_ROW, K_TAG, K_TREND, K_ALMQUERY, K_SOE, K_OFFLINE = 7, K_FAIL };
 struct field { char *name, *value; };
 struct row { int kind; char *key; int nf; struct field *f; };
 struct db { int refs, n, cap; struct row *rows; };
@@ -167,7 +172,7 @@ static void db_release(struct db *d)
 
 static struct db *db_load(const char *path)
 {
-    static const char *kinds[] = { "cicode", "row", "tag", "trend", "almquery", "soe", "cluster", "offline" };
+    static const char *kinds[] = { "cicode", "row", "tag", "trend", "almquery", "soe", "cluster", "offline", "fail" };
     FILE *fp = fopen(path, "r");
     char *line = NULL, *s, *rest, *bar, *eq, word[16];
     size_t cap = 0, len;
@@ -185,9 +190,9 @@ static struct db *db_load(const char *path)
         len = strcspn(s, " \t|");
         snprintf(word, sizeof word, "%.*s", (int)len, s);
         rest = s + len;
-        for (kind = 0; kind < 8 && strcasecmp(word, kinds[kind]); kind++) {}
+        for (kind = 0; kind < 9 && strcasecmp(word, kinds[kind]); kind++) {}
         eq = strchr(rest, '=');
-        if (kind == 8 || (kind == K_CICODE && !eq)) {
+        if (kind == 9 || (kind == K_CICODE && !eq)) {
             fprintf(stderr, "CtApi stub: %s:%d: line skipped\n", path, lineno);
             continue;
         }
@@ -638,6 +643,15 @@ static int run_query(struct find *f, const char *table, const char *filter, cons
     double lo = -HUGE_VAL, hi = HUGE_VAL, t;
     struct hit *hits = alloc((db->n + 1) * sizeof *hits), *first = hits;
     while (n < 10 && (a[n] = next_part(&s))) n++;
+    for (int i = 0; cluster && *cluster && i < db->n; i++) {   /* fail <table> | CLUSTER=<c> */
+        struct row *r = &db->rows[i];
+        if (r->kind == K_FAIL && !strcasecmp(r->key, trim(a[0])) && (v = get(r, "CLUSTER")) && !strcasecmp(v, cluster)
+            && (v = get(r, "CODE")) && atoi(v) > 0) {
+            free(hits);
+            free(q);
+            return atoi(v);
+        }
+    }
     if (!strcasecmp(trim(a[0]), "TRNQUERY")) {
         if (n < 6) goto bad;
         kind = K_TREND; name = trim(a[5]);
