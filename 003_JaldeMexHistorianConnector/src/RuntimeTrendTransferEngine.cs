@@ -461,10 +461,10 @@ namespace JaldeMex.HistorianConnector
             try {
                 TrendSample lastSample;
                 samplesWritten = Writer.WriteStreamedSamples(tag, data.Samples, out lastSample);
-                // The tag's position moves only when something was written, and it moves to the
-                // last written timestamp, which becomes the start of the next read.
+                // The tag's position moves only when something was written, and it moves one tick
+                // past the last written timestamp, so the next read starts after that sample.
                 if (samplesWritten > 0) {
-                    TagManager.UpdateTrendTagStartTime(tag, lastSample.Timestamp, true, false);
+                    TagManager.UpdateTrendTagStartTime(tag, lastSample.Timestamp.AddTicks(1), true, false);
                 }
             }
             catch (Exception ex) {
