@@ -128,6 +128,8 @@ namespace JaldeMex.HistorianConnector.Citect
             this.observer = new CitectAlarmEventObserver(
                 TimeSpan.FromDays(Settings.Default.MaxBackfillRange),
                 Settings.Default.MaxRecordsToRead);
+            // The observer reads the tags whose events pass with the same filter as ReadAlarmTags.
+            this.observer.IsHistorize = !allTags;
 
             // Clusters must be parsed last, because they may need to call other methods for defaults.
             this.parsedClusters = ParseClusterFilter(clusterFilter);
