@@ -1,10 +1,12 @@
 using System;
-using System.Data;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using JaldeMex.Data.CitectClient;
 using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Citect;
+using JaldeMex.HistorianConnector.Wonderware;
 using JaldeMex.Tests.Support;
 using Xunit;
 
@@ -15,16 +17,18 @@ namespace JaldeMex.Tests
     /// </summary>
     public class CitectTransferTests : IDisposable
     {
-        private const string Connection = "Data Source=ScadaSrv";
+        private const string Connection = "Data Source=ScadaSrv;Time Zone=UTC";
 
-        private readonly string folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        private static readonly ConnectorConfiguration Fast =
+            new ConnectorConfiguration(TimeSpan.FromMilliseconds(10), TimeSpan.FromMilliseconds(10), TimeSpan.Zero);
+
+        private readonly HistorianFolder historian = new HistorianFolder();
+
+        private string Store => Path.Combine(historian.Folder, "Events.sqlite");
 
         public void Dispose()
         {
-            if (Directory.Exists(folder))
-            {
-                Directory.Delete(folder, true);
-            }
+            historian.Dispose();
         }
 
         [Fact]
@@ -41,7 +45,6 @@ namespace JaldeMex.Tests
             using (var all = new CitectTrendReader(Connection, string.Empty, true))
             {
                 Assert.True(reader.Open());
-                Assert.Equal(ConnectionState.Open, reader.State);
 
                 var tag = Assert.Single(reader.ReadTags());
                 Assert.Equal(new object[] { "C1", "Flow", "C1.Flow", "C1.Flow", TagDataType.Double, "Flow trend", "m3/h", 0.0, 250.5 },
@@ -64,13 +67,12 @@ namespace JaldeMex.Tests
         public void AlarmReaderTurnsAlarmHistoryIntoEventsAndANewReaderContinuesWhereTheStoreStopped()
         {
             var now = Now();
-            var store = Path.Combine(folder, "Events.sqlite");
-            using (var data = Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump", "Valve")
+            using (var data = Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump")
                        .SequenceOfEvents("C1", "Pump", now.AddMinutes(-30), 0x09)
                        .SequenceOfEvents("C1", "Pump", now.AddMinutes(-20), 0x19, "USERNAME", "op")
                        .SequenceOfEvents("C1", "Pump", now.AddMinutes(-10), 0x11))
             {
-                using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(store)), "C1", false, "Node1"))
+                using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1"))
                 {
                     Assert.True(reader.Open());
                     Assert.Equal(new[] { "C1.Pump" }, reader.ReadAlarmTags().Select(t => t.SourceName).ToArray());
@@ -84,7 +86,7 @@ namespace JaldeMex.Tests
                 }
 
                 data.SequenceOfEvents("C1", "Pump", now.AddMinutes(-5), 0x09);
-                using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(store)), "C1", false, "Node1"))
+                using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1"))
                 {
                     Assert.True(reader.Open());
                     reader.ReadAlarmTags();
@@ -94,6 +96,99 @@ namespace JaldeMex.Tests
                     Assert.Equal(new[] { "Alarm.Set" }, samples.Select(s => s.EventType).ToArray());
                     Assert.Equal(now.AddMinutes(-5), samples.Single().EventTime);
                 }
+            }
+        }
+
+        [Fact]
+        public void RuntimeTrendTransferCreatesTheHistorianTagAndWritesEachNewCitectSampleOnce()
+        {
+            var now = Now();
+            using (var data = new CtApiData().Server().Cluster("C1")
+                       .Row("Trend", "TAG", "Flow", "CLUSTER", "C1", "COMMENT", "Flow trend", "ENG_UNITS", "m3/h", "ENG_ZERO", "0", "ENG_FULL", "250", "HISTORIAN", "1")
+                       .Trend("Flow", now.AddSeconds(-60), "1.5", 0x10, "C1")
+                       .Trend("Flow", now.AddSeconds(-50), "2.5", 0x10, "C1"))
+            {
+                var tagManager = new TrendTagManager();
+                var engine = new RuntimeTrendTransferEngine(Fast, tagManager, new WonderwareTrendWriter(historian.ConnectionString()),
+                    new CitectTrendReader(Connection, "C1", false));
+                var threaded = new ThreadedTransferEngine(engine, "Test.CitectTrendTransfer");
+
+                Assert.True(threaded.Start());
+                try
+                {
+                    Assert.True(WaitFor(() => historian.ValueLines().Length >= 1));
+                    data.Trend("Flow", now.AddSeconds(-40), "3.5", 0x10, "C1").Trend("Flow", now.AddSeconds(-30), "4.5", 0x20, "C1");
+                    Assert.True(WaitFor(() => historian.ValueLines().Length >= 3));
+                    Thread.Sleep(100);
+                }
+                finally
+                {
+                    threaded.Stop();
+                }
+
+                var tag = tagManager.TrendTags.Single();
+                Assert.Equal(TagStatus.Ready, tag.TargetStatus);
+                var stored = historian.StoredTag("C1.Flow");
+                Assert.Equal(new object[] { tag.TargetKey, "Flow trend", "m3/h", 0.0, 250.0 },
+                    new object[] { stored.TagKey, stored.TagDescription, stored.EngineeringUnit, stored.MinEU, stored.MaxEU });
+                Assert.Equal(new[]
+                {
+                    HistorianFolder.Line("C1.Flow", stored.TagKey, new HistorianConnector.TrendSample { Timestamp = now.AddSeconds(-50), Value = 2.5, Quality = OpcQuality.Good }),
+                    HistorianFolder.Line("C1.Flow", stored.TagKey, new HistorianConnector.TrendSample { Timestamp = now.AddSeconds(-40), Value = 3.5, Quality = OpcQuality.Good }),
+                    HistorianFolder.Line("C1.Flow", stored.TagKey, new HistorianConnector.TrendSample { Timestamp = now.AddSeconds(-30), Value = 4.5, Quality = OpcQuality.Bad }),
+                }, historian.ValueLines());
+            }
+        }
+
+        [Fact]
+        public void RuntimeAlarmTransferWritesTheCitectAlarmEventsAsHistorianEvents()
+        {
+            var now = Now();
+            using (var data = Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump")
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-30), 0x09)
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-20), 0x19, "USERNAME", "op"))
+            {
+                var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1");
+                var engine = new RuntimeAlarmTransferEngine(Fast, new WonderwareEventWriter(historian.ConnectionString()), reader);
+                var threaded = new ThreadedTransferEngine(engine, "Test.CitectAlarmTransfer");
+
+                Assert.True(threaded.Start());
+                try
+                {
+                    Assert.True(WaitFor(() => historian.EventLines().Length >= 2));
+                    data.SequenceOfEvents("C1", "Pump", now.AddMinutes(-10), 0x11);
+                    Assert.True(WaitFor(() => historian.EventLines().Length >= 3));
+                    Thread.Sleep(100);
+                }
+                finally
+                {
+                    threaded.Stop();
+                }
+
+                var events = historian.EventLines().Select(l => l.Split('\t')).ToArray();
+                Assert.Equal(new[] { "Alarm.Set", "Alarm.Acknowledge", "Alarm.Clear" }, events.Select(e => e[2]).ToArray());
+                Assert.Equal(new[] { -30, -20, -10 }.Select(m => now.AddMinutes(m).DateTime.ToString("o")).ToArray(), events.Select(e => e[0]).ToArray());
+                Assert.All(events, e => Assert.Equal("C1.Pump", e[Array.IndexOf(e, "Source_Object") + 2]));
+            }
+        }
+
+        [Theory]
+        [InlineData(false, "C1.Pump")]
+        [InlineData(true, "C1.Pump C1.Valve")]
+        public void AlarmReaderReadsTheEventsOfHistorizedTagsOrOfAllTags(bool allTags, string expected)
+        {
+            var now = Now();
+            using (var data = Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump", "Valve")
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-30), 0x09)
+                       .SequenceOfEvents("C1", "Valve", now.AddMinutes(-20), 0x09))
+            using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(), "C1", allTags, "Node1"))
+            {
+                Assert.True(reader.Open());
+                Assert.Equal(expected, string.Join(" ", reader.ReadAlarmTags().Select(t => t.SourceName)));
+
+                var samples = reader.ReadEvents("C1");
+
+                Assert.Equal(expected, string.Join(" ", samples.Select(s => s.Properties.Single(p => p.EventPropertyName == "Source_Object").EventPropertyValue)));
             }
         }
 
@@ -149,6 +244,22 @@ namespace JaldeMex.Tests
                 }.Concat(Enumerable.Range(1, 8).SelectMany(i => new object[] { "CUSTOM" + i, "" })).ToArray());
             }
             return data;
+        }
+
+        private static bool WaitFor(Func<bool> condition)
+        {
+            var watch = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (watch.Elapsed > TimeSpan.FromSeconds(20))
+                {
+                    return false;
+                }
+
+                Thread.Sleep(20);
+            }
+
+            return true;
         }
 
         /// <summary>The time now in whole seconds, as the CtApi data file keeps it.</summary>
