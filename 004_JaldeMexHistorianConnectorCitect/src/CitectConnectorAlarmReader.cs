@@ -462,12 +462,13 @@ namespace JaldeMex.HistorianConnector.Citect
         public void SaveToStore()
         {
             // Save the cluster sequence data we have at this time
-            IDictionary<string, DateTimeOffset> states = this.observer.LastClusterSequenceTimes;
-            // For every cluster the observer has seen, this stores its last sequence time together
-            // with its last tag configuration change time.
+            IDictionary<string, DateTimeOffset> states = this.observer.LastClusterConfigurationChangeTimes;
+            // For every cluster the observer has seen (each read checks its configuration first,
+            // also on versions that keep only per-tag sequence times), this stores its last
+            // sequence time together with its last tag configuration change time.
             foreach (string cluster in states.Keys)
             {
-                this.AlarmManager.AddOrUpdateCluster(cluster, states[cluster], this.observer.GetLastTagConfigurationChangeTime(cluster));
+                this.AlarmManager.AddOrUpdateCluster(cluster, this.observer.GetLastClusterSequenceTime(cluster), states[cluster]);
             }
 
             // Save alarm tag records to the store
