@@ -63,15 +63,19 @@ namespace JaldeMex.Tests
             }
         }
 
-        [Fact]
-        public void AlarmReaderTurnsAlarmHistoryIntoEventsAndANewReaderContinuesWhereTheStoreStopped()
+        [Theory]
+        // From 7.30 on the events come from the sequence of events, read on per cluster.
+        [InlineData(7, 40)]
+        // Before, they come from alarm queries, read on per tag.
+        [InlineData(7, 0)]
+        public void AlarmReaderTurnsAlarmHistoryIntoEventsAndANewReaderContinuesWhereTheStoreStopped(int major, int minor)
         {
             var now = Now();
-            using (var data = Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump")
-                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-30), 0x09)
-                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-20), 0x19, "USERNAME", "op")
-                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-10), 0x11))
+            using (var data = Alarms(new CtApiData().Server(major, minor).Cluster("C1"), "C1", "Pump"))
             {
+                History(data, now.AddMinutes(-30), 0x09);
+                History(data, now.AddMinutes(-20), 0x19);
+                History(data, now.AddMinutes(-10), 0x11);
                 using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1"))
                 {
                     Assert.True(reader.Open());
@@ -85,7 +89,7 @@ namespace JaldeMex.Tests
                     Assert.Empty(reader.ReadEvents("C1"));
                 }
 
-                data.SequenceOfEvents("C1", "Pump", now.AddMinutes(-5), 0x09);
+                History(data, now.AddMinutes(-5), 0x09);
                 using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1"))
                 {
                     Assert.True(reader.Open());
@@ -244,6 +248,15 @@ namespace JaldeMex.Tests
                 }.Concat(Enumerable.Range(1, 8).SelectMany(i => new object[] { "CUSTOM" + i, "" })).ToArray());
             }
             return data;
+        }
+
+        /// <summary>
+        /// Adds the alarm value mask of C1.Pump at a time to the server's history, as the sequence of
+        /// events (read from 7.30 on) and the alarm query (read before) give it.
+        /// </summary>
+        private static void History(CtApiData data, DateTimeOffset time, uint mask)
+        {
+            data.SequenceOfEvents("C1", "Pump", time, mask).AlarmQuery("Pump", time, mask, "", "C1");
         }
 
         private static bool WaitFor(Func<bool> condition)
