@@ -61,7 +61,7 @@ namespace JaldeMex.Tests
                 Assert.Equal(new[] { "Set", "Clear", "Acknowledge" }, events.Select(e => e.EventType.ToString()).ToArray());
                 Assert.Equal(new[] { -30, -20, -10 }, events.Select(e => (int)Math.Round((e.EventTime - now).TotalMinutes)).ToArray());
                 Assert.All(events, e => Assert.Equal("C1.Pump", e.ToFullTagName()));
-                Assert.Equal(1, events.Select(e => e.AlarmId).Distinct().Count());
+                Assert.Single(events.Select(e => e.AlarmId).Distinct());
                 Assert.Equal("op", events.Last().UserName);
                 Assert.Empty(reader.ReadAlarmEvents("C1", observer));
             }
@@ -71,7 +71,7 @@ namespace JaldeMex.Tests
         [InlineData(7, 30, "cleared by SOE")]
         [InlineData(6, 0, "cleared by ALMQUERY")]
         [InlineData(5, 40, null)]
-        public void AlarmEventsComeFromSequenceOfEventsFromVersion730AndAlarmQueriesFromVersion60(int major, int minor, string clearMessage)
+        public void AlarmEventsComeFromSequenceOfEventsFromVersion730AndAlarmQueriesFromVersion60(int major, int minor, string? clearMessage)
         {
             var now = DateTimeOffset.UtcNow;
             using (var data = Alarms(new CtApiData().Server(major, minor), "Pump", CitectAlarmType.Digital)

@@ -233,7 +233,7 @@ namespace JaldeMex.Tests
         /// Adds the alarm server and configuration time of a cluster, the project name, and a
         /// digital alarm tag of the cluster for each name; the first is historized, the others are not.
         /// </summary>
-        private static CtApiData Alarms(CtApiData data, string cluster, params string[] tags)
+        internal static CtApiData Alarms(CtApiData data, string cluster, params string[] tags)
         {
             data.Cicode("ServerInfoEx(\"Server\",0,\"Alarm\",\"" + cluster + "\")", "AlarmSrv")
                 .Cicode("ServerGetProperty(\"AlarmSrv\",\"RDBMemTime\",\"" + cluster + "\")", "1700000000")
@@ -259,7 +259,7 @@ namespace JaldeMex.Tests
             data.SequenceOfEvents("C1", "Pump", time, mask).AlarmQuery("Pump", time, mask, "", "C1");
         }
 
-        private static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
@@ -276,7 +276,7 @@ namespace JaldeMex.Tests
         }
 
         /// <summary>The time now in whole seconds, as the CtApi data file keeps it.</summary>
-        private static DateTimeOffset Now()
+        internal static DateTimeOffset Now()
         {
             return DateTimeOffset.FromUnixTimeSeconds(DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         }

@@ -3,7 +3,9 @@ using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
+using System.Linq;
 using JaldeMex.HistorianConnector;
+using JaldeMex.HistorianConnector.Contracts;
 using JaldeMex.HistorianConnector.Host;
 using JaldeMex.Tests.Support;
 using Xunit;
@@ -79,6 +81,52 @@ namespace JaldeMex.Tests
                 Assert.ThrowsAny<FaultException>(() => client.ReadConfig(" "));
                 factory.Abort();
             }
+        }
+    
+        [Fact]
+        public void StartedActivityMovesCitectTrendsAndAlarmsIntoTheHistorianUntilStopped()
+        {
+            var now = CitectTransferTests.Now();
+            var dataFolder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            using (var historian = new HistorianFolder())
+            using (CitectTransferTests.Alarms(new CtApiData().Server(7, 40, 2).Cluster("C1"), "C1", "Pump")
+                       .Row("Trend", "TAG", "Flow", "CLUSTER", "C1", "COMMENT", "Flow", "ENG_UNITS", "m3/h", "ENG_ZERO", "0", "ENG_FULL", "100", "HISTORIAN", "1")
+                       .Trend("Flow", now.AddMinutes(-30), "1.5", 0x10, "C1")
+                       .Trend("Flow", now.AddMinutes(-20), "2.5", 0x10, "C1")
+                       .SequenceOfEvents("C1", "Pump", now.AddMinutes(-10), 0x09))
+            using (var host = new IHCApplicationHost(FreePort()))
+            {
+                host.Open();
+                var callback = new Callback();
+                var factory = new DuplexChannelFactory<IConfigServiceContract>(new InstanceContext(callback), new NetTcpBinding(SecurityMode.None), new EndpointAddress(host.Address));
+                var client = factory.CreateChannel();
+                var connector = ConnectorSetting.CreateDefault();
+                connector.DataFolderPath = dataFolder;
+                connector.InputSource = InputSource.Historian;
+                var hcal = HcalSetting.CreateDefault();
+                hcal.Host = historian.ServerName;
+                var ctapi = CtapiSetting.CreateDefault();
+                ctapi.Host = "ScadaSrv";
+                ctapi.EventsAcquisition = true;
+                Assert.True(client.WriteConfig(typeof(ConnectorSetting).ToPersistenceKey(), connector.SerializeToString()));
+                Assert.True(client.WriteConfig(typeof(HcalSetting).ToPersistenceKey(), hcal.SerializeToString()));
+                Assert.True(client.WriteConfig(typeof(CtapiSetting).ToPersistenceKey(), ctapi.SerializeToString()));
+                client.RegisterCallback();
+
+                Assert.True(client.StartActivity());
+                // The runtime engine starts at the newest Citect sample of the tag.
+                Assert.True(CitectTransferTests.WaitFor(() => historian.ValueLines().Length == 1 && historian.EventLines().Length == 1));
+                Assert.True(client.StopActivity());
+
+                Assert.StartsWith("C1.Flow,", historian.ValueLines().Single());
+                var states = client.GetNotifications().OfType<ActivityStateChangedEventArgs>().Select(n => n.NewState).ToArray();
+                Assert.Equal(new[] { ActivityState.Starting, ActivityState.Running, ActivityState.Stopping, ActivityState.Stopped }, states);
+                Assert.Contains(callback.Received, n => n is TransferStateChangedEventArgs);
+                Assert.Contains(callback.Received, n => (n as ActivityStateChangedEventArgs)?.NewState == ActivityState.Running);
+                factory.Abort();
+            }
+
+            Directory.Delete(dataFolder, true);
         }
     }
 }

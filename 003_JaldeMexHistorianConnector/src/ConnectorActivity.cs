@@ -111,7 +111,8 @@ namespace JaldeMex.HistorianConnector
                     threads.Add(new ThreadedTransferEngine(engine, "vjcHist." + engine.GetType().Name));
                 }
 
-                var success = threads.All(t => t.Start());
+                // Every thread is started, so that StopActivity stops only started threads.
+                var success = threads.Aggregate(true, (started, thread) => thread.Start() && started);
                 SetStatus(success ? ActivityState.Running : ActivityState.Unknown);
                 return success;
             }

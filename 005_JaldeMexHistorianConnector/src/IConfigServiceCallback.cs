@@ -5,9 +5,11 @@ namespace JaldeMex.HistorianConnector
     public interface IConfigServiceCallback
     {
         /// <summary>
-        /// The service calls this on the client through the duplex channel.
+        /// The service calls this on the client through the duplex channel, one way: the activity
+        /// raises notifications inside service operations and on engine threads, and waits for no
+        /// reply.
         /// </summary>
-        [OperationContract]
+        [OperationContract(IsOneWay = true)]
         void Notify(ActivityNotificationEventArgs eventArgs);
     }
 }
