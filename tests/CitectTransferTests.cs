@@ -259,12 +259,12 @@ namespace JaldeMex.Tests
             data.SequenceOfEvents("C1", "Pump", time, mask).AlarmQuery("Pump", time, mask, "", "C1");
         }
 
-        internal static bool WaitFor(Func<bool> condition)
+        internal static bool WaitFor(Func<bool> condition, int timeoutSeconds = 20)
         {
             var watch = Stopwatch.StartNew();
             while (!condition())
             {
-                if (watch.Elapsed > TimeSpan.FromSeconds(20))
+                if (watch.Elapsed > TimeSpan.FromSeconds(timeoutSeconds))
                 {
                     return false;
                 }

@@ -73,7 +73,7 @@ namespace JaldeMex.Tests
 
             Assert.True(threaded.Start());
             // The engine thread may be appending a line while it is read: count whole lines only.
-            Assert.True(WaitFor(() => historian.ValueLines().Select(l => l.Split(',')).Where(f => f.Length == 5).Select(f => f[2]).Distinct().Count() >= 5, TimeSpan.FromSeconds(40)));
+            Assert.True(CitectTransferTests.WaitFor(() => historian.ValueLines().Select(l => l.Split(',')).Where(f => f.Length == 5).Select(f => f[2]).Distinct().Count() >= 5, 40));
             Assert.Equal(ActivityState.Running, threaded.ActivityState);
             threaded.Stop();
             var stopped = DateTimeOffset.Now;
@@ -206,22 +206,6 @@ namespace JaldeMex.Tests
                 Value = p.Gated ? 0 : p.Value,
                 Quality = p.Gated ? OpcQuality.Bad : OpcQuality.Good,
             }));
-        }
-
-        private static bool WaitFor(Func<bool> condition, TimeSpan timeout)
-        {
-            var watch = Stopwatch.StartNew();
-            while (!condition())
-            {
-                if (watch.Elapsed > timeout)
-                {
-                    return false;
-                }
-
-                Thread.Sleep(20);
-            }
-
-            return true;
         }
     }
 }

@@ -6,7 +6,7 @@
 //
 // Written values and events are appended to files in the folder named by the environment variable
 // ARCHESTRA_HISTORIAN_FOLDER (read on every write; the folder is created if missing). When the
-// variable is unset or blank, the lines are kept in memory only. UTF-8, lines end with "\n", no
+// variable is unset or blank, they are not kept. UTF-8, lines end with "\n", no
 // header line, one file per kind for all servers.
 //
 // values.csv: one line per value, comma separated, fields with a comma, quote or line break in
@@ -46,12 +46,10 @@ namespace ArchestrA
         private const string EventsFileName = "events.txt";
 
         /// <summary>
-        /// Guards every table, the key counter, the memory lines and the files.
+        /// Guards every table, the key counter and the files.
         /// </summary>
         private static readonly object sync = new object();
         private static readonly Dictionary<string, Server> servers = new Dictionary<string, Server>(StringComparer.OrdinalIgnoreCase);
-        private static readonly List<string> memoryValueLines = new List<string>();
-        private static readonly List<string> memoryEventLines = new List<string>();
         private static uint lastTagKey;
 
         internal static Server GetServer(string serverName)
@@ -110,14 +108,13 @@ namespace ArchestrA
         }
 
         /// <summary>
-        /// Appends the lines to the file, or to memory when no folder is set. Call inside the lock.
+        /// Appends the lines to the file; without a folder they are dropped. Call inside the lock.
         /// </summary>
-        private static bool Append(string fileName, List<string> memoryLines, List<string> lines, out HistorianAccessError error)
+        private static bool Append(string fileName, List<string> lines, out HistorianAccessError error)
         {
             var folder = Environment.GetEnvironmentVariable(FolderVariable);
             if (string.IsNullOrWhiteSpace(folder))
             {
-                memoryLines.AddRange(lines);
                 error = null;
                 return true;
             }
@@ -257,7 +254,7 @@ namespace ArchestrA
                             value.OpcQuality.ToString(CultureInfo.InvariantCulture)));
                     }
 
-                    return Append(ValuesFileName, memoryValueLines, lines, out error);
+                    return Append(ValuesFileName, lines, out error);
                 }
             }
 
@@ -282,7 +279,7 @@ namespace ArchestrA
 
                 lock (sync)
                 {
-                    return Append(EventsFileName, memoryEventLines, new List<string> { string.Join("\t", fields) }, out error);
+                    return Append(EventsFileName, new List<string> { string.Join("\t", fields) }, out error);
                 }
             }
 

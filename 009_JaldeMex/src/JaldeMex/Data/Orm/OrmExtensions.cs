@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.ComponentModel;
 using System.Data;
 using System.Linq;
 
@@ -75,18 +74,13 @@ namespace JaldeMex.Data.Orm
     private static object ConvertValue(object value, Type type, IFormatProvider culture)
     {
       type = Nullable.GetUnderlyingType(type) ?? type;
-      var text = value as string;
+      var text = Convert.ToString(value, culture);
       // Blank text reads as no value for any type but string, e.g. an empty ENG_ZERO field.
-      if (text != null && type != typeof(string) && string.IsNullOrWhiteSpace(text)) { return null; }
-      if (type.IsInstanceOfType(value) || text == null || type.IsPrimitive && type != typeof(bool) || type == typeof(decimal))
-      {
-        return type.IsInstanceOfType(value) ? value : Convert.ChangeType(value, type, culture);
-      }
+      if (type != typeof(string) && string.IsNullOrWhiteSpace(text)) { return null; }
+      if (type.IsInstanceOfType(value)) { return value; }
       if (type.IsEnum) { return Enum.Parse(type, text, true); }
-      if (type == typeof(bool)) { return int.TryParse(text, out var number) ? number != 0 : bool.Parse(text); }
-      if (type == typeof(DateTimeOffset)) { return DateTimeOffset.Parse(text, culture); }
-      if (type == typeof(TimeSpan)) { return TimeSpan.Parse(text, culture); }
-      // Other types, such as Guid or a value type of the caller, read themselves from text.
+      if (typeof(IConvertible).IsAssignableFrom(type)) { return Convert.ChangeType(value, type, culture); }
+      // Other types, such as AlarmQueryValue, read themselves from text.
       return type.GetMethod("Parse", new[] { typeof(string) }).Invoke(null, new object[] { text });
     }
   }
