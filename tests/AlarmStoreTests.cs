@@ -80,13 +80,35 @@ namespace JaldeMex.Tests
         }
 
         [Fact]
-        public void InMemoryStoreKeepsTagsAndDropsARemovedOne()
+        public void InMemoryStoreGivesBackWhatItWasGivenAndDropsARemovedTag()
         {
             var manager = new AlarmTagManager();
+            manager.AddOrUpdateCluster("C1", Sequence.AddHours(-1), ConfigChange);
             manager.AddOrUpdateCluster("C1", Sequence, ConfigChange);
             manager.AddOrUpdateAlarmTags(new IAlarmTag[] { AlarmTag("A"), AlarmTag("B") });
-            manager.AddAlarmTransition("C1.A", new[] { new AlarmTransition(CitectCondition.Limit, CitectSubCondition.High, Sequence, 0, "id-2") });
+            manager.AddAlarmTransition("C1.A", new[] { new AlarmTransition(CitectCondition.Limit, CitectSubCondition.High, Sequence, 0, "id-2") { Cleared = true } });
+            manager.AddOrUpdateAlarmRecord("C1.A", Sequence.AddMinutes(-5), Record(false));
             manager.AddOrUpdateAlarmRecord("C1.A", Sequence, Record(true));
+            var cluster = manager.RetrieveClusterDataStructure().Single();
+            Assert.Equal("C1", cluster.Cluster);
+            Assert.Equal(Sequence, cluster.LastClusterSequenceTime);
+            Assert.Equal(ConfigChange, cluster.LastTagConfigurationChangeTime);
+            var details = manager.RetrieveAlarmTagDetails("C1.A");
+            Assert.Equal("Alarm A", details.Name);
+            Assert.Null(manager.RetrieveAlarmTagDetails("C1.X"));
+            var stored = manager.RetrieveAlarmTransitions("C1.A").Single();
+            Assert.Equal(details.Id, stored.AlarmTagId);
+            Assert.Equal("High", stored.SubCondition);
+            Assert.Equal("id-2", stored.AlarmId);
+            Assert.True(stored.Cleared);
+            Assert.Empty(manager.RetrieveAlarmTransitions("C1.B"));
+            var last = manager.RetrieveAlarmTagLastSampleRecord("C1.A");
+            Assert.Equal(Sequence, last.LastTagSequenceTime);
+            Assert.Equal(Sequence.AddSeconds(1), last.ReceiptTime);
+            Assert.True(last.IsOn);
+            Assert.Null(manager.RetrieveAlarmTagLastSampleRecord("C1.B"));
+            manager.RemoveAlarmTransitions("C1.A");
+            Assert.Empty(manager.RetrieveAlarmTransitions("C1.A"));
             var tagA = manager.GetAlarmTags().Single(t => t.Tag == "A");
             var idB = ((CollectorAlarmTag)manager.GetAlarmTags().Single(t => t.Tag == "B")).Id;
 

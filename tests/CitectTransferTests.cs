@@ -75,7 +75,6 @@ namespace JaldeMex.Tests
             {
                 History(data, now.AddMinutes(-30), 0x09);
                 History(data, now.AddMinutes(-20), 0x19);
-                History(data, now.AddMinutes(-10), 0x11);
                 using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1"))
                 {
                     Assert.True(reader.Open());
@@ -83,12 +82,14 @@ namespace JaldeMex.Tests
 
                     var samples = reader.ReadEvents("C1");
 
-                    Assert.Equal(new[] { "Alarm.Set", "Alarm.Acknowledge", "Alarm.Clear" }, samples.Select(s => s.EventType).ToArray());
-                    Assert.Equal(new[] { now.AddMinutes(-30), now.AddMinutes(-20), now.AddMinutes(-10) }, samples.Select(s => s.EventTime).ToArray());
+                    Assert.Equal(new[] { "Alarm.Set", "Alarm.Acknowledge" }, samples.Select(s => s.EventType).ToArray());
+                    Assert.Equal(new[] { now.AddMinutes(-30), now.AddMinutes(-20) }, samples.Select(s => s.EventTime).ToArray());
                     Assert.All(samples, s => Assert.Equal("C1.Pump", s.Properties.Single(p => p.EventPropertyName == "Source_Object").EventPropertyValue));
                     Assert.Empty(reader.ReadEvents("C1"));
                 }
 
+                // The alarm acknowledged under the first reader is cleared under the second.
+                History(data, now.AddMinutes(-10), 0x11);
                 History(data, now.AddMinutes(-5), 0x09);
                 using (var reader = new CitectConnectorAlarmReader(Connection, new AlarmTagManager(new SqliteAlarmStore(Store)), "C1", false, "Node1"))
                 {
@@ -97,8 +98,10 @@ namespace JaldeMex.Tests
 
                     var samples = reader.ReadEvents("C1");
 
-                    Assert.Equal(new[] { "Alarm.Set" }, samples.Select(s => s.EventType).ToArray());
-                    Assert.Equal(now.AddMinutes(-5), samples.Single().EventTime);
+                    Assert.Equal(new[] { "Alarm.Clear", "Alarm.Set" }, samples.Select(s => s.EventType).ToArray());
+                    Assert.Equal(new[] { now.AddMinutes(-10), now.AddMinutes(-5) }, samples.Select(s => s.EventTime).ToArray());
+                    var clear = samples.First().Properties.ToDictionary(p => p.EventPropertyName, p => p.EventPropertyValue);
+                    Assert.Equal(new object[] { true, false, "ACK_RTN" }, new[] { clear["Alarm_Acknowledged"], clear["Alarm_InAlarm"], clear["Alarm_State"] });
                 }
             }
         }

@@ -684,7 +684,7 @@ namespace JaldeMex.HistorianConnector.Citect
                         // sub-condition parse. Unparseable transitions are skipped one by one.
                         if (Enum.TryParse(lastAlarmRecordTransition.Condition, true, out condition) && Enum.TryParse(lastAlarmRecordTransition.SubCondition, true, out subCondition))
                         {
-                            var transitionRecord = new AlarmTransition(condition, subCondition, lastAlarmRecordTransition.Time, lastAlarmRecordTransition.DateTimeOffsetMinutes, lastAlarmRecordTransition.AlarmId);
+                            var transitionRecord = new AlarmTransition(condition, subCondition, lastAlarmRecordTransition.Time, lastAlarmRecordTransition.DateTimeOffsetMinutes, lastAlarmRecordTransition.AlarmId) { Acknowledged = lastAlarmRecordTransition.Acknowledged, Cleared = lastAlarmRecordTransition.Cleared };
                             this.observer.UpdateLastRaiseTransition(basicAlarmTag, condition, transitionRecord);
                         }
                     }

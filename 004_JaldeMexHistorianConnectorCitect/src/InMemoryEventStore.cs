@@ -17,6 +17,10 @@ namespace JaldeMex.HistorianConnector.Citect
 		private readonly Dictionary<string, IPersistedCluster> clusters = new Dictionary<string, IPersistedCluster>();
 		private long nextAlarmTagId;
 		private readonly Dictionary<string, IPersistedAlarmTag> alarmTags = new Dictionary<string, IPersistedAlarmTag>();
+		private long nextAlarmTransitionId;
+		private readonly Dictionary<string, List<PersistedAlarmTransition>> alarmTransitions = new Dictionary<string, List<PersistedAlarmTransition>>();
+		private long nextAlarmLastRecordId;
+		private readonly Dictionary<string, PersistedAlarmLastRecord> alarmLastRecords = new Dictionary<string, PersistedAlarmLastRecord>();
 
 		#endregion
 		#region Constructors and Destructors
@@ -25,6 +29,8 @@ namespace JaldeMex.HistorianConnector.Citect
 			// new InMemoryEventStore
 			nextClusterId = 1;
 			nextAlarmTagId = 1;
+			nextAlarmTransitionId = 1;
+			nextAlarmLastRecordId = 1;
 		}
 		#endregion
 		#region Public Methods and Operators
@@ -70,7 +76,7 @@ namespace JaldeMex.HistorianConnector.Citect
 		public IReadOnlyCollection<PersistedCluster> RetrieveClusters()
 		{
 			// RetrieveClusters
-			IReadOnlyCollection<PersistedCluster> result = new List<PersistedCluster>();
+			IReadOnlyCollection<PersistedCluster> result = clusters.Values.Cast<PersistedCluster>().ToList();
 			return result;
 		}
 
@@ -83,26 +89,26 @@ namespace JaldeMex.HistorianConnector.Citect
 			// FindOrCreateAlarmTag
 			ThrowHelper.ThrowIfArgumentNull(alarmTag, nameof(alarmTag));
 
-			if (alarmTags.TryGetValue(alarmTag.SourceName, out var result))
-				return result;
-
-			var item = new PersistedAlarmTag(alarmTag);
 			// Same id rule as for clusters: the first tag gets 1, and each new tag gets the next
-			// number.
+			// number. The lookup is under the lock too, as the alarm manager adds tags in parallel.
 			lock (alarmTags)
 			{
+				if (alarmTags.TryGetValue(alarmTag.SourceName, out var result))
+					return result;
+
+				var item = new PersistedAlarmTag(alarmTag);
 				item.Id = nextAlarmTagId;
 				nextAlarmTagId++;
 				alarmTags[alarmTag.SourceName] = item;
+				result = item;
+				return result;
 			}
-			result = item;
-			return result;
 		}
 
 		public long RetrieveAlarmTagId(string sourceName)
 		{
 			// RetrieveAlarmTagId
-			return -1;
+			return alarmTags.TryGetValue(sourceName, out var result) ? result.Id : -1;
 		}
 
 		public void UpdateAlarmTag(IPersistedAlarmTag alarmTag)
@@ -125,30 +131,61 @@ namespace JaldeMex.HistorianConnector.Citect
 		public PersistedAlarmTag RetrieveAlarmTag(string sourceName)
 		{
 			// RetrieveAlarmTag
-			var result = new PersistedAlarmTag();
-			return result;
+			alarmTags.TryGetValue(sourceName, out var result);
+			return (PersistedAlarmTag)result;
 		}
 
 		public void CreateAlarmTransition(string sourceName, AlarmTransition transition)
 		{
 			// CreateAlarmTransition
+			long alarmTagId = RetrieveAlarmTagId(sourceName);
+			if (alarmTagId <= 0)
+				return;
+
+			var item = new PersistedAlarmTransition(sourceName, alarmTagId, transition);
+			lock (alarmTransitions)
+			{
+				item.Id = nextAlarmTransitionId;
+				nextAlarmTransitionId++;
+				if (!alarmTransitions.TryGetValue(sourceName, out var items))
+					alarmTransitions[sourceName] = items = new List<PersistedAlarmTransition>();
+				items.Add(item);
+			}
 		}
 
 		public void RemoveAlarmTransitions(string sourceName)
 		{
 			// RemoveAlarmTransitions
+			alarmTransitions.Remove(sourceName);
 		}
 
 		public IReadOnlyCollection<PersistedAlarmTransition> RetrieveAlarmTransitions(string sourceName)
 		{
 			// RetrieveAlarmTransitions
-			return new List<PersistedAlarmTransition> { new PersistedAlarmTransition() };
+			if (alarmTransitions.TryGetValue(sourceName, out var result))
+				return result.ToList();
+			return new List<PersistedAlarmTransition>();
 		}
 
 		public IPersistedAlarmLastRecord FindOrCreateAlarmLastRecord(string sourceName, DateTimeOffset lastTagSequenceTime, IPersistedAlarmRecord alarmRecord)
 		{
 			// FindOrCreateAlarmLastRecord
-			return new PersistedAlarmLastRecord();
+			if (alarmLastRecords.TryGetValue(sourceName, out var result))
+				return result;
+
+			// No record is made for a tag the store does not hold.
+			long alarmTagId = RetrieveAlarmTagId(sourceName);
+			if (alarmTagId <= 0)
+				return null;
+
+			var item = new PersistedAlarmLastRecord(sourceName, alarmTagId, lastTagSequenceTime, alarmRecord);
+			lock (alarmLastRecords)
+			{
+				item.Id = nextAlarmLastRecordId;
+				nextAlarmLastRecordId++;
+				alarmLastRecords[sourceName] = item;
+			}
+			return item;
 		}
 
 		public void UpdateAlarmLastRecord(IPersistedAlarmLastRecord alarmLastRecord)
@@ -159,7 +196,8 @@ namespace JaldeMex.HistorianConnector.Citect
 		public PersistedAlarmLastRecord RetrieveAlarmLastRecord(string sourceName)
 		{
 			// RetrieveAlarmLastRecord
-			return new PersistedAlarmLastRecord();
+			alarmLastRecords.TryGetValue(sourceName, out var result);
+			return result;
 		}
 
 		#endregion
