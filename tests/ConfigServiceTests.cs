@@ -4,6 +4,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.ServiceModel;
 using System.Linq;
+using System.Threading;
 using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Contracts;
 using JaldeMex.HistorianConnector.Host;
@@ -82,7 +83,42 @@ namespace JaldeMex.Tests
                 factory.Abort();
             }
         }
-    
+
+        [Fact]
+        public void AClientRegisteredTwiceIsNotifiedOnceAndAnUnregisteredClientNoMore()
+        {
+            // Whatever the stored settings, the activity's notifications of a run are counted.
+            using (var host = new IHCApplicationHost(FreePort()))
+            {
+                host.Open();
+                var twice = new Callback();
+                var once = new Callback();
+                var twiceFactory = new DuplexChannelFactory<IConfigServiceContract>(new InstanceContext(twice), new NetTcpBinding(SecurityMode.None), new EndpointAddress(host.Address));
+                var onceFactory = new DuplexChannelFactory<IConfigServiceContract>(new InstanceContext(once), new NetTcpBinding(SecurityMode.None), new EndpointAddress(host.Address));
+                var client = twiceFactory.CreateChannel();
+                var other = onceFactory.CreateChannel();
+                client.RegisterCallback();
+                client.RegisterCallback();
+                other.RegisterCallback();
+
+                client.StartActivity();
+                client.StopActivity();
+                var firstRun = client.GetNotifications().Count();
+                Assert.True(CitectTransferTests.WaitFor(() => twice.Received.Count >= firstRun && once.Received.Count >= firstRun));
+                other.UnregisterCallback();
+                client.StartActivity();
+                client.StopActivity();
+                var bothRuns = client.GetNotifications().Count();
+                Assert.True(CitectTransferTests.WaitFor(() => twice.Received.Count >= bothRuns));
+                Thread.Sleep(200);
+
+                Assert.Equal(bothRuns, twice.Received.Count);
+                Assert.Equal(firstRun, once.Received.Count);
+                twiceFactory.Abort();
+                onceFactory.Abort();
+            }
+        }
+
         [Fact]
         public void StartedActivityMovesCitectTrendsAndAlarmsIntoTheHistorianUntilStopped()
         {

@@ -156,8 +156,8 @@ namespace JaldeMex.HistorianConnector
             // Must be called within a service operation on a duplex channel;
             // OperationContext.Current is only set during a call.
             IConfigServiceCallback callback = OperationContext.Current.GetCallbackChannel<IConfigServiceCallback>();
-            // The Contains check keeps a client that registers twice from being notified twice.
-            if ((callback != null) && !callbacks.Contains(callback)) {
+            // The check keeps a client that registers twice from being notified twice.
+            if ((callback != null) && !callbacks.Any(c => IsCallerCallback(c, callback))) {
                 callbacks.Add(callback);
             }
         }
@@ -165,8 +165,8 @@ namespace JaldeMex.HistorianConnector
         /// <summary>Unregisters the callback from the ConfigService.</summary>
         public void UnregisterCallback() {
             IConfigServiceCallback callback = OperationContext.Current.GetCallbackChannel<IConfigServiceCallback>();
-            if ((callback != null) && callbacks.Contains(callback)) {
-                callbacks.Remove(callback);
+            if (callback != null) {
+                callbacks.RemoveAll(c => IsCallerCallback(c, callback));
             }
         }
 
@@ -179,6 +179,15 @@ namespace JaldeMex.HistorianConnector
         #endregion IConfigService Members
 
         #region Private Methods
+
+        /// <summary>
+        /// Tells whether <paramref name="registered"/> is the callback of the client making the
+        /// current call. A client is also known by its session, as under Mono each
+        /// GetCallbackChannel call returns a new proxy that equals no earlier one.
+        /// </summary>
+        private static bool IsCallerCallback(IConfigServiceCallback registered, IConfigServiceCallback callback) {
+            return ReferenceEquals(registered, callback) || ((IContextChannel)registered).SessionId == OperationContext.Current.SessionId;
+        }
 
         [SuppressMessage("Microsoft.Design", "CA1031:DoNotCatchGeneralExceptionTypes",
             Justification = "Reviewed. Suppresion is OK here.")]
