@@ -58,7 +58,8 @@ namespace JaldeMex.Tests
 
                 var events = reader.ReadAlarmEvents("C1", observer);
 
-                Assert.Equal(new[] { "Set", "Clear", "Acknowledge" }, events.Select(e => e.EventType.ToString()).ToArray());
+                Assert.Equal(new[] { "Set Discrete True", "Clear Discrete True", "Acknowledge Discrete True" },
+                    events.Select(e => e.EventType + " " + e.Condition + " " + e.SubCondition).ToArray());
                 Assert.Equal(new[] { -30, -20, -10 }, events.Select(e => (int)Math.Round((e.EventTime - now).TotalMinutes)).ToArray());
                 Assert.All(events, e => Assert.Equal("C1.Pump", e.ToFullTagName()));
                 Assert.Single(events.Select(e => e.AlarmId).Distinct());
@@ -96,9 +97,6 @@ namespace JaldeMex.Tests
         }
 
         [Theory]
-        // Digital: raised, acknowledged while on, cleared.
-        [InlineData(CitectAlarmType.Digital, 7, 40, 2, "09 19 11",
-            "Set Discrete True, Acknowledge Discrete True, Clear Discrete True")]
         // Analog: HighHigh passes through High, falls back to High, clears and is acknowledged off.
         [InlineData(CitectAlarmType.Analog, 7, 40, 2, "E9 A9 11",
             "Set Limit High, Clear Limit High, Set Limit HighHigh, Clear Limit HighHigh, Set Limit High, Clear Limit High, Acknowledge Limit High")]

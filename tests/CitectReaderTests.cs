@@ -33,17 +33,18 @@ namespace JaldeMex.Tests
                     var pump2 = list.Add("Pump2", false, TimeSpan.FromSeconds(1));
 
                     Assert.Equal(2, list.ReadAll());
-                    Assert.Equal(new[] { "1", "2024-03-01 10:00:00", "192" }, new[] { pump1.Value, pump1.Timestamp, pump1.QualityGeneral });
+                    Assert.Equal(new[] { "1", "2024-03-01 10:00:00", "192" },
+                        new[] { pump1[ListItemProperty.Value], pump1[ListItemProperty.Timestamp], pump1[ListItemProperty.QualityGeneral] });
                     Assert.Equal(new[] { "0", "2024-03-01 10:00:05", "0", "8" },
-                        new[] { pump2.Value, pump2.Timestamp, pump2.QualityGeneral, pump2[ListItemProperty.QualitySubStatus] });
+                        new[] { pump2[ListItemProperty.Value], pump2[ListItemProperty.Timestamp], pump2[ListItemProperty.QualityGeneral], pump2[ListItemProperty.QualitySubStatus] });
 
                     Assert.True(list.Remove(pump2));
                     reader.WriteTag("Pump1", "0");
                     reader.WriteTag("Pump2", "1");
 
                     Assert.Equal(1, list.ReadAll());
-                    Assert.Equal("0", pump1.Value);
-                    Assert.Equal("0", pump2.Value);
+                    Assert.Equal("0", pump1[ListItemProperty.Value]);
+                    Assert.Equal("0", pump2[ListItemProperty.Value]);
                     Assert.Equal(new[] { pump1 }, list.Items.ToArray());
                 }
             }

@@ -138,7 +138,7 @@ namespace JaldeMex.Tests
                 var client = factory.CreateChannel();
                 var connector = ConnectorSetting.CreateDefault();
                 connector.DataFolderPath = dataFolder;
-                connector.InputSource = InputSource.Historian;
+                connector.InputSource = JaldeMex.HistorianConnector.Contracts.InputSource.Historian;
                 var hcal = HcalSetting.CreateDefault();
                 hcal.Host = historian.ServerName;
                 var ctapi = CtapiSetting.CreateDefault();

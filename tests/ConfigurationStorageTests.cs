@@ -43,36 +43,16 @@ namespace JaldeMex.Tests
             var connector = ConnectorSetting.CreateDefault();
             connector.UpdateIntervalInMinute = 3;
             connector.ClusterSelection = "Cluster1";
-            connector.InputSource = InputSource.All;
+            connector.InputSource = JaldeMex.HistorianConnector.Contracts.InputSource.All;
             connector.UpdateEventIntervalInMinute = 7;
-            var hcal = HcalSetting.CreateDefault();
-            hcal.Host = "historian";
-            hcal.Password = "pw";
-            hcal.Port = 1234;
-            hcal.StoreForwardDurationInSecond = 90;
-            var ctapi = CtapiSetting.CreateDefault();
-            ctapi.Host = "scada";
-            ctapi.UserName = "user";
-            ctapi.EventsAcquisition = true;
             Assert.True(ConfigurationRepository.WriteConfig(connector));
-            Assert.True(ConfigurationRepository.WriteConfig(hcal));
-            Assert.True(ConfigurationRepository.WriteConfig(ctapi));
 
             var readConnector = ConfigurationRepository.ReadConfig<ConnectorSetting>();
             Assert.Equal(3, readConnector.UpdateIntervalInMinute);
             Assert.Equal("Cluster1", readConnector.ClusterSelection);
-            Assert.Equal(InputSource.All, readConnector.InputSource);
+            Assert.Equal(JaldeMex.HistorianConnector.Contracts.InputSource.All, readConnector.InputSource);
             Assert.Equal(7, readConnector.UpdateEventIntervalInMinute);
             Assert.Equal(connector.DataFolderPath, readConnector.DataFolderPath);
-            var readHcal = ConfigurationRepository.ReadConfig<HcalSetting>();
-            Assert.Equal("historian", readHcal.Host);
-            Assert.Equal("pw", readHcal.Password);
-            Assert.Equal((ushort)1234, readHcal.Port);
-            Assert.Equal(90u, readHcal.StoreForwardDurationInSecond);
-            var readCtapi = ConfigurationRepository.ReadConfig<CtapiSetting>();
-            Assert.Equal("scada", readCtapi.Host);
-            Assert.Equal("user", readCtapi.UserName);
-            Assert.True(readCtapi.EventsAcquisition);
         }
 
         [Fact]

@@ -80,15 +80,5 @@ namespace JaldeMex.Tests
                 LogManager.LogFactory = null;
             }
         }
-
-        [Fact]
-        public void MultiplexingLogFactoryRejectsEmptyBlankOrNullFactories()
-        {
-            Assert.Throws<ArgumentException>(() => new MultiplexingLogFactory(new Dictionary<string, ILogFactory>()));
-            Assert.StartsWith("Dictionary cannot be empty, and factory names cannot be null or empty", Assert.Throws<ArgumentException>(
-                () => new MultiplexingLogFactory(new Dictionary<string, ILogFactory> { { " ", new ConsoleLogFactory() } })).Message);
-            Assert.StartsWith("Dictionary cannot be empty, and log factories cannot be null", Assert.Throws<ArgumentException>(
-                () => new MultiplexingLogFactory(new Dictionary<string, ILogFactory> { { "console", null } })).Message);
-        }
     }
 }

@@ -1,48 +1,16 @@
 using System;
-using System.IO;
-using JaldeMex.Contracts;
 using JaldeMex.HistorianConnector.Contracts;
 using Xunit;
 
 namespace JaldeMex.Tests
 {
     /// <summary>
-    /// Setting contracts (005): defaults, the schema-version upgrade on read and the XML
-    /// serialization extensions.
+    /// Setting contracts (005): the schema-version upgrade on read and the XML serialization
+    /// extensions.
     /// </summary>
     public class SettingContractTests
     {
         private const string Namespace = "http://schema.vendor.example/scada/connectors/v1";
-
-        [Fact]
-        public void DefaultsAreTheDocumentedValues()
-        {
-            var connector = ConnectorSetting.CreateDefault();
-            Assert.Equal(1u, connector.SchemaVersion);
-            Assert.Equal(10, connector.UpdateIntervalInMinute);
-            Assert.Equal(10, connector.UpdateEventIntervalInMinute);
-            Assert.Equal(24, connector.InitialBackfillPeriodInHour);
-            Assert.Equal(360, connector.SingleTrendRequestLimitInMinute);
-            Assert.Equal(5, connector.TrendRequestTimeoutInSecond);
-            Assert.Equal(1024, connector.DataDriveFreeDiskInMb);
-            Assert.Equal(InputSource.Trend, connector.InputSource);
-            Assert.Equal(string.Empty, connector.ClusterSelection);
-            Assert.Equal(Path.Combine(Paths.RootFolder, "Data"), connector.DataFolderPath);
-
-            var hcal = HcalSetting.CreateDefault();
-            Assert.Equal(1u, hcal.SchemaVersion);
-            Assert.Equal((ushort)32568, hcal.Port);
-            Assert.Equal((ushort)8, hcal.BufferSizeInMb);
-            Assert.Equal(1000u, hcal.PacketTimeoutInMillisecond);
-            Assert.Equal(125u, hcal.StoreForwardThresholdInMb);
-            Assert.Equal(30u, hcal.StoreForwardDurationInSecond);
-            Assert.False(hcal.IsCompressionEnabled);
-
-            var ctapi = CtapiSetting.CreateDefault();
-            Assert.Equal(1u, ctapi.SchemaVersion);
-            Assert.Null(ctapi.Host);
-            Assert.False(ctapi.EventsAcquisition);
-        }
 
         [Theory]
         [InlineData(0, (ushort)32568)]

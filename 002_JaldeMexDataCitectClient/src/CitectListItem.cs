@@ -33,12 +33,6 @@ namespace JaldeMex.Data.CitectClient
             get { return values.TryGetValue(property, out var value) ? value : null; }
         }
 
-        public string Value => this[ListItemProperty.Value];
-
-        public string Timestamp => this[ListItemProperty.Timestamp];
-
-        public string QualityGeneral => this[ListItemProperty.QualityGeneral];
-
         /// <summary>Stores the text read for a property.</summary>
         public void Update(ListItemProperty property, string value)
         {

@@ -86,7 +86,7 @@ namespace JaldeMex.HistorianConnector
 
                 // Only the Historian input source limits the trend tags to those marked for the
                 // historian.
-                var allTags = connector.InputSource != InputSource.Historian;
+                var allTags = connector.InputSource != JaldeMex.HistorianConnector.Contracts.InputSource.Historian;
 
                 var engines = new List<ITransferEngine>();
                 var trendWriter = Add(new WonderwareTrendWriter(historianConnection));

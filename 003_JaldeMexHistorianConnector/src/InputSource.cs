@@ -1,0 +1,14 @@
+namespace JaldeMex.HistorianConnector
+{
+    /// <summary>
+    /// Selects which inputs apply: trend, historian, or all.
+    /// </summary>
+    public enum InputSource
+    {
+        All,
+
+        Trend,
+
+        Historian
+    }
+}
