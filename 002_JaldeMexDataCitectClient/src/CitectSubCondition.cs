@@ -25,7 +25,7 @@ namespace JaldeMex.Data.CitectClient
 
         MultiDigitalState0,
         /// <summary>
-        /// State0 follows Minor and takes 8, so State7 is 15.
+        /// MultiDigitalState0 follows Minor and takes 8, so State7 is 15.
         /// </summary>
         State1,
         State2,

@@ -36,17 +36,35 @@ namespace JaldeMex.Data.CitectClient
 
         public IDictionary<string, DateTimeOffset> LastClusterSequenceTimes
         {
-            get { lock (sync) { return new Dictionary<string, DateTimeOffset>(clusterSequenceTimes); } }
+            get
+            {
+                lock (sync)
+                {
+                    return new Dictionary<string, DateTimeOffset>(clusterSequenceTimes);
+                }
+            }
         }
 
         public IDictionary<string, DateTimeOffset> LastClusterConfigurationChangeTimes
         {
-            get { lock (sync) { return new Dictionary<string, DateTimeOffset>(clusterConfigurationChangeTimes); } }
+            get
+            {
+                lock (sync)
+                {
+                    return new Dictionary<string, DateTimeOffset>(clusterConfigurationChangeTimes);
+                }
+            }
         }
 
         public IEnumerable<IAlarmTagConfiguration> ConfiguredAlarmTags
         {
-            get { lock (sync) { return tagConfigurations.Values.ToList(); } }
+            get
+            {
+                lock (sync)
+                {
+                    return tagConfigurations.Values.ToList();
+                }
+            }
         }
 
         /// <summary>Replaces the configurations of the cluster's alarm tags with those read now.</summary>
@@ -69,32 +87,50 @@ namespace JaldeMex.Data.CitectClient
         /// <summary>Returns the last configuration change time seen for the cluster, or <see cref="DateTimeOffset.MinValue" />.</summary>
         public DateTimeOffset GetLastTagConfigurationChangeTime(string cluster)
         {
-            lock (sync) { return clusterConfigurationChangeTimes.TryGetValue(cluster, out var time) ? time : DateTimeOffset.MinValue; }
+            lock (sync)
+            {
+                return clusterConfigurationChangeTimes.TryGetValue(cluster, out var time) ? time : DateTimeOffset.MinValue;
+            }
         }
 
         public void UpdateLastConfigurationChangeTime(string cluster, DateTimeOffset lastChangeTime)
         {
-            lock (sync) { clusterConfigurationChangeTimes[cluster] = lastChangeTime; }
+            lock (sync)
+            {
+                clusterConfigurationChangeTimes[cluster] = lastChangeTime;
+            }
         }
 
         public IAlarmTagConfiguration GetAlarmTagConfiguration(ITagBase tag)
         {
-            lock (sync) { return tagConfigurations.TryGetValue(tag.ToFullTagName(), out var configuration) ? configuration : null; }
+            lock (sync)
+            {
+                return tagConfigurations.TryGetValue(tag.ToFullTagName(), out var configuration) ? configuration : null;
+            }
         }
 
         public void SetAlarmTagConfiguration(IAlarmTagConfiguration tagConfiguration)
         {
-            lock (sync) { tagConfigurations[tagConfiguration.ToFullTagName()] = tagConfiguration; }
+            lock (sync)
+            {
+                tagConfigurations[tagConfiguration.ToFullTagName()] = tagConfiguration;
+            }
         }
 
         public bool TryGetLastSample(ITagBase tag, out IPersistedAlarmRecord lastSample)
         {
-            lock (sync) { return lastSamples.TryGetValue(tag.ToFullTagName(), out lastSample); }
+            lock (sync)
+            {
+                return lastSamples.TryGetValue(tag.ToFullTagName(), out lastSample);
+            }
         }
 
         public void UpdateLastSample(ITagBase tag, IPersistedAlarmRecord lastSample)
         {
-            lock (sync) { lastSamples[tag.ToFullTagName()] = lastSample; }
+            lock (sync)
+            {
+                lastSamples[tag.ToFullTagName()] = lastSample;
+            }
             OnAlarmStateChanged(tag, AlarmStateChangedEventArgs.Field.LastSample);
         }
 
@@ -146,25 +182,37 @@ namespace JaldeMex.Data.CitectClient
 
         public void SetLastClusterSequenceTime(string cluster, DateTimeOffset time)
         {
-            lock (sync) { clusterSequenceTimes[cluster] = time; }
+            lock (sync)
+            {
+                clusterSequenceTimes[cluster] = time;
+            }
         }
 
         /// <summary>Returns where the last read of the cluster stopped; before any, <see cref="MaxBackfillRange" /> ago.</summary>
         public DateTimeOffset GetLastClusterSequenceTime(string cluster)
         {
-            lock (sync) { return clusterSequenceTimes.TryGetValue(cluster, out var time) ? time : DateTimeOffset.UtcNow - MaxBackfillRange; }
+            lock (sync)
+            {
+                return clusterSequenceTimes.TryGetValue(cluster, out var time) ? time : DateTimeOffset.UtcNow - MaxBackfillRange;
+            }
         }
 
         public void SetLastTagSequenceTime(ITagBase tag, DateTimeOffset time)
         {
-            lock (sync) { tagSequenceTimes[tag.ToFullTagName()] = time; }
+            lock (sync)
+            {
+                tagSequenceTimes[tag.ToFullTagName()] = time;
+            }
             OnAlarmStateChanged(tag, AlarmStateChangedEventArgs.Field.LastSequenceTime);
         }
 
         /// <summary>Returns where the last read of the tag stopped; before any, <see cref="MaxBackfillRange" /> ago.</summary>
         public DateTimeOffset GetLastTagSequenceTime(ITagBase tag)
         {
-            lock (sync) { return tagSequenceTimes.TryGetValue(tag.ToFullTagName(), out var time) ? time : DateTimeOffset.UtcNow - MaxBackfillRange; }
+            lock (sync)
+            {
+                return tagSequenceTimes.TryGetValue(tag.ToFullTagName(), out var time) ? time : DateTimeOffset.UtcNow - MaxBackfillRange;
+            }
         }
 
         public string GenerateAlarmId()

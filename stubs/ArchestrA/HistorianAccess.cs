@@ -31,17 +31,10 @@ namespace ArchestrA
         #region Connection
 
         /// <summary>
-        /// Connects to the named server at once. Fails for missing arguments or a blank server
-        /// name.
+        /// Connects to the named server at once. Fails for a blank server name.
         /// </summary>
         public bool OpenConnection(HistorianConnectionArgs args, out HistorianAccessError error)
         {
-            if (args == null)
-            {
-                error = HistorianAccessError.InvalidArgument("The connection arguments are null.");
-                return false;
-            }
-
             if (string.IsNullOrWhiteSpace(args.ServerName))
             {
                 error = HistorianAccessError.InvalidArgument("The server name is blank.");
@@ -73,14 +66,11 @@ namespace ArchestrA
         }
 
         /// <summary>
-        /// Fills in the status (a new one if null): connected to server and storage while open,
-        /// never pending, no store and forward, no error. Works before any open.
+        /// Fills in the status: connected to server and storage while open, never pending, no
+        /// store and forward, no error. Works before any open.
         /// </summary>
         public bool GetConnectionStatus(ref HistorianConnectionStatus status)
         {
-            if (status == null)
-                status = new HistorianConnectionStatus();
-
             var connected = Connected != null;
             status.ConnectedToServer = connected;
             status.ConnectedToServerStorage = connected;
@@ -100,9 +90,11 @@ namespace ArchestrA
         public bool ExecuteSqlCommand(string sql, HistorianSqlExecuteOption option, ref int numRecords, ref DataTable dataTable, out HistorianAccessError error)
         {
             if (!TryGetServer(out _, out error))
+            {
                 return false;
+            }
 
-            var match = systemParameterQuery.Match(sql ?? string.Empty);
+            var match = systemParameterQuery.Match(sql);
             if (!match.Success)
             {
                 error = HistorianAccessError.NotSupported("The stand-in does not answer this SQL: " + sql);
@@ -127,7 +119,9 @@ namespace ArchestrA
             table.Locale = CultureInfo.InvariantCulture;
             table.Columns.Add("Value", typeof(string));
             if (value != null)
+            {
                 table.Rows.Add(value);
+            }
 
             dataTable = table;
             numRecords = table.Rows.Count;
@@ -177,11 +171,13 @@ namespace ArchestrA
         {
             tagKey = 0;
             if (!TryGetServer(out var connected, out error))
-                return false;
-
-            if (tag == null || string.IsNullOrWhiteSpace(tag.TagName))
             {
-                error = HistorianAccessError.InvalidArgument("The tag or its name is missing.");
+                return false;
+            }
+
+            if (string.IsNullOrWhiteSpace(tag.TagName))
+            {
+                error = HistorianAccessError.InvalidArgument("The tag name is missing.");
                 return false;
             }
 
@@ -196,9 +192,6 @@ namespace ArchestrA
         /// </summary>
         public bool GetTagStatusByName(ref HistorianTagStatus tagStatus)
         {
-            if (tagStatus == null)
-                return false;
-
             var connected = Connected;
             var found = connected != null && connected.CheckTagStatus(tagStatus.TagName);
 
@@ -227,16 +220,14 @@ namespace ArchestrA
         public bool SendValues(HistorianDataValueList values, out HistorianAccessError error)
         {
             if (!TryGetServer(out var connected, out error))
-                return false;
-
-            if (values == null)
             {
-                error = HistorianAccessError.InvalidArgument("The value list is null.");
                 return false;
             }
 
             if (!connected.WriteValues(values.Values, out error))
+            {
                 return false;
+            }
 
             values.Values.Clear();
             return true;
@@ -248,11 +239,7 @@ namespace ArchestrA
         public bool AddStreamedValue(HistorianDataValue value, out HistorianAccessError error)
         {
             if (!TryGetServer(out var connected, out error))
-                return false;
-
-            if (value == null)
             {
-                error = HistorianAccessError.InvalidArgument("The value is null.");
                 return false;
             }
 
@@ -265,11 +252,7 @@ namespace ArchestrA
         public bool AddStreamedValue(HistorianEvent historianEvent, out HistorianAccessError error)
         {
             if (!TryGetServer(out var connected, out error))
-                return false;
-
-            if (historianEvent == null)
             {
-                error = HistorianAccessError.InvalidArgument("The event is null.");
                 return false;
             }
 
@@ -310,10 +293,14 @@ namespace ArchestrA
         private static string GetSystemParameter(string name)
         {
             if (string.Equals(name, "HistorianVersion", StringComparison.OrdinalIgnoreCase))
+            {
                 return Setting(HistorianStore.VersionVariable, "11.5.4001.0");
+            }
 
             if (string.Equals(name, "HoursPerBlock", StringComparison.OrdinalIgnoreCase))
+            {
                 return Setting(HistorianStore.HoursPerBlockVariable, "24");
+            }
 
             return null;
         }

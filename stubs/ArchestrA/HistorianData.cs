@@ -58,12 +58,6 @@ namespace ArchestrA
         /// </summary>
         public bool Add(HistorianDataValue value, out HistorianAccessError error)
         {
-            if (value == null)
-            {
-                error = HistorianAccessError.InvalidArgument("The value is null.");
-                return false;
-            }
-
             if (!server.TryGetTagName(value.TagKey, out _, out error))
                 return false;
 
@@ -149,19 +143,13 @@ namespace ArchestrA
 
         /// <summary>
         /// Adds a property; the value is turned into text now (invariant culture). Fails for a
-        /// blank or repeated name or a null type.
+        /// blank or repeated name.
         /// </summary>
         public bool AddProperty(string name, object value, Enum type, out HistorianAccessError error)
         {
             if (string.IsNullOrWhiteSpace(name))
             {
                 error = HistorianAccessError.InvalidArgument("The property name is blank.");
-                return false;
-            }
-
-            if (type == null)
-            {
-                error = HistorianAccessError.InvalidArgument("The type of property '" + name + "' is null.");
                 return false;
             }
 

@@ -81,7 +81,7 @@
  *   The cluster argument: empty or NULL matches every row, else rows without a CLUSTER field and
  *   rows whose CLUSTER equals it.
  * FILTERS: NULL, "" and "*" match all. Otherwise ';' separates clauses that must all hold. A
- *   clause is FIELD op value (op = == <> != >= <= > <; value bare or "quoted" with ^" and ^^),
+ *   clause is FIELD op value (op = >= <=; value bare or "quoted" with ^" and ^^),
  *   combined with NOT, AND, OR and parentheses. Numbers compare numerically, text without case;
  *   '=' with '*' in the value is a wildcard match. A clause without an operator (Station2.*) is a
  *   wildcard on the TAG field (NAME when there is none). A comparison on a field the row lacks is
@@ -321,15 +321,12 @@ static int keyword(struct parser *p, const char *k)
 static int compare(const char *field, const char *op, const char *value)
 {
     double a, b;
-    int eq = !strcmp(op, "=") || !strcmp(op, "=="), c;
+    int eq = !strcmp(op, "="), c;
     if (eq && strchr(value, '*')) return wild(value, field);
     c = is_number(field, &a) && is_number(value, &b) ? (a > b) - (a < b) : strcasecmp(field, value);
     if (eq) return c == 0;
-    if (!strcmp(op, "<>") || !strcmp(op, "!=")) return c != 0;
     if (!strcmp(op, ">=")) return c >= 0;
     if (!strcmp(op, "<=")) return c <= 0;
-    if (!strcmp(op, ">")) return c > 0;
-    if (!strcmp(op, "<")) return c < 0;
     return 2;
 }
 

@@ -30,9 +30,7 @@ namespace ServiceStack.OrmLite
                 .Select(p => new FieldDefinition(p))
                 .ToList();
 
-            // Without [PrimaryKey] a property named Id is the key.
-            this.PrimaryKey = this.Fields.FirstOrDefault(f => f.Property.GetCustomAttribute<PrimaryKeyAttribute>() != null)
-                ?? this.Fields.FirstOrDefault(f => f.Property.Name == "Id");
+            this.PrimaryKey = this.Fields.FirstOrDefault(f => f.Property.GetCustomAttribute<PrimaryKeyAttribute>() != null);
 
             // A class without a parameterless constructor (003's BasicConfig) is made uninitialized.
             this.constructor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);

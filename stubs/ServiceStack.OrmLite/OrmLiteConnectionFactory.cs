@@ -2,7 +2,6 @@
 // Mono.Data.Sqlite; written from the callers (003 and 004). Not the real ServiceStack.
 namespace ServiceStack.OrmLite
 {
-    using System;
     using System.Data;
     using System.Data.Common;
     using System.IO;
@@ -35,59 +34,39 @@ namespace ServiceStack.OrmLite
         private readonly string connectionString;
 
         /// <summary>
-        /// The database file, or <c>null</c> when a full connection string was given.
+        /// The database file.
         /// </summary>
         private readonly string filePath;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="OrmLiteConnectionFactory" /> class.
         /// </summary>
-        /// <param name="connectionString">A bare file path, or a connection string (it holds an '=') passed on unchanged.</param>
+        /// <param name="connectionString">The database file path.</param>
         /// <param name="dialectProvider">Must be <see cref="SqliteDialect.Provider" />.</param>
         public OrmLiteConnectionFactory(string connectionString, SqliteDialectProvider dialectProvider)
         {
-            if (string.IsNullOrWhiteSpace(connectionString))
-            {
-                throw new ArgumentNullException("connectionString");
-            }
-
-            if (dialectProvider == null)
-            {
-                throw new ArgumentNullException("dialectProvider");
-            }
-
-            if (connectionString.Contains("="))
-            {
-                this.connectionString = connectionString;
-            }
-            else
-            {
-                // The code writes Windows paths; native SQLite does not see MONO_IOMAP, so the
-                // separators are turned here.
-                this.filePath = Path.DirectorySeparatorChar == '/' ? connectionString.Replace('\\', '/') : connectionString;
-                // Mono.Data.Sqlite sets journal_mode=DELETE on every Open unless told "Default";
-                // "Default" keeps the mode the callers set (WAL), which SQLite stores in the file.
-                // The callers begin their own transactions, so a connection never enlists in an
-                // ambient one (Mono's WCF leaves one on the thread that opens a service host).
-                var builder = new DbConnectionStringBuilder { { "Data Source", this.filePath }, { "Journal Mode", "Default" }, { "Enlist", "N" } };
-                this.connectionString = builder.ConnectionString;
-            }
+            // The code writes Windows paths; native SQLite does not see MONO_IOMAP, so the
+            // separators are turned here.
+            this.filePath = Path.DirectorySeparatorChar == '/' ? connectionString.Replace('\\', '/') : connectionString;
+            // Mono.Data.Sqlite sets journal_mode=DELETE on every Open unless told "Default";
+            // "Default" keeps the mode the callers set (WAL), which SQLite stores in the file.
+            // The callers begin their own transactions, so a connection never enlists in an
+            // ambient one (Mono's WCF leaves one on the thread that opens a service host).
+            var builder = new DbConnectionStringBuilder { { "Data Source", this.filePath }, { "Journal Mode", "Default" }, { "Enlist", "N" } };
+            this.connectionString = builder.ConnectionString;
         }
 
         /// <summary>
-        /// Opens a new connection; the caller disposes it. The folder of a bare file path is
-        /// created when missing.
+        /// Opens a new connection; the caller disposes it. The folder of the file is created when
+        /// missing.
         /// </summary>
         /// <returns>An open connection.</returns>
         public IDbConnection OpenDbConnection()
         {
-            if (this.filePath != null)
+            var directory = Path.GetDirectoryName(Path.GetFullPath(this.filePath));
+            if (!string.IsNullOrEmpty(directory))
             {
-                var directory = Path.GetDirectoryName(Path.GetFullPath(this.filePath));
-                if (!string.IsNullOrEmpty(directory))
-                {
-                    Directory.CreateDirectory(directory);
-                }
+                Directory.CreateDirectory(directory);
             }
 
             var connection = new SqliteConnection(this.connectionString);
