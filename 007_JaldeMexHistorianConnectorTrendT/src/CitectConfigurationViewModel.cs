@@ -52,6 +52,9 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             string userName,
             string password)
         {
+            this.dataErrorInfoSupport = new DataErrorInfoSupport(
+                this);
+
             this.server = server;
             this.userName = userName;
             this.password = password;

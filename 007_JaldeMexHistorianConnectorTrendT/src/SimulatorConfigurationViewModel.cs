@@ -63,6 +63,9 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             double maximumValue,
             uint steps)
         {
+            this.dataErrorInfoSupport = new DataErrorInfoSupport(
+                this);
+
             this.tagCount = tagCount;
             this.tagPrefix = tagPrefix;
             this.sampleInterval = sampleInterval;

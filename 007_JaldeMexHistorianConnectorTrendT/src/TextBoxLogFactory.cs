@@ -50,8 +50,8 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
                 if (traceEnabled != value)
                 {
                     traceEnabled = value;
-                    // Loggers keep their own copy of the flag, and this event is the only way it
-                    // reaches them.
+                    // Loggers keep their own copy of the flag, taken when they are created; this
+                    // event brings them later changes.
                     NotifyLogLevelChange(LogLevel.Trace, value);
                 }
             }

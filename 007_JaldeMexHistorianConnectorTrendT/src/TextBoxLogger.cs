@@ -19,8 +19,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
         private readonly bool prefixSet;
 
         /// <summary>
-        /// Starts false whatever the factory's current setting is, so a logger created after trace
-        /// was turned on stays silent until the setting changes again.
+        /// Starts from the factory's current setting and follows its later changes.
         /// </summary>
         private bool traceEnabled;
 
@@ -44,6 +43,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             // A null, empty or whitespace-only prefix is left out entirely, so the line reads
             // "ERROR: msg" and not "ERROR:  msg".
             prefixSet = !string.IsNullOrWhiteSpace(prefix);
+            traceEnabled = factory.TraceEnabled;
 
             // This subscription is never removed, so the factory's event keeps every logger it has
             // created alive.

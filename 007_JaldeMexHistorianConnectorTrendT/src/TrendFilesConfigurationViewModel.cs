@@ -42,6 +42,9 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
         public TrendFilesConfigurationViewModel(
             string folder)
         {
+            this.dataErrorInfoSupport = new DataErrorInfoSupport(
+                this);
+
             this.folder = folder;
         }
 

@@ -4,6 +4,7 @@ using System.Globalization;
 using System;
 using System.Linq;
 using System.Linq.Expressions;
+using System.Reflection;
 using JaldeMex.Data.Orm;
 using JaldeMex.Collections.Generic;
 
@@ -68,7 +69,7 @@ namespace JaldeMex.Data
                     Append(" AND ");
                     break;
                 case ExpressionType.Or:
-                    Append(" OR");
+                    Append(" OR ");
                     break;
 
                 case ExpressionType.Equal:
@@ -167,7 +168,7 @@ namespace JaldeMex.Data
                 {
                     value = ormPropertyDescriptor.GetterMethod.Invoke(item, null);
                 }
-                catch (NullReferenceException)
+                catch (TargetInvocationException ex) when (ex.InnerException is NullReferenceException)
                 {
                     // A null reference exception is sometimes thrown when using get
                     // data from the database. If this is the case then just leave
@@ -180,10 +181,9 @@ namespace JaldeMex.Data
                     Append(delimeter);
                 }
 
-                // Every value is sent as an invariant-culture string, and a null value becomes an
-                // empty string, not DBNull.
+                // Every value is sent as an invariant-culture string, and a null value as DBNull.
                 Append(ormPropertyDescriptor.DataStoreName, NextParameterName,
-                    Convert.ToString(value, CultureInfo.InvariantCulture));
+                    value == null ? DBNull.Value : (object)Convert.ToString(value, CultureInfo.InvariantCulture));
             }
             Append(clauseTail);
         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Globalization;
 using System.Linq.Expressions;
+using System.Reflection;
 using JaldeMex.Collections.Generic;
 using JaldeMex.Data.Orm;
 using JaldeMex.Properties;
@@ -64,9 +65,8 @@ namespace JaldeMex.Data
             string orderBy, CultureInfo culture) where T : new()
         {
             ThrowHelper.ThrowIfArgumentNull(connection, "connection");
-            // The check is inverted here: T must be scalar, yet the SQL is still built from T's
-            // descriptor.
-            ThrowHelper.ThrowArgumentException(!(OrmExtensions.IsScalar<T>()), "fieldName", string.Format(CultureInfo.InvariantCulture, Resource.Exception_TypeMustBeScalar, typeof(T)));
+            // The column type must be scalar; the table and filter come from T's descriptor.
+            ThrowHelper.ThrowArgumentException(!(OrmExtensions.IsScalar<TCol>()), "fieldName", string.Format(CultureInfo.InvariantCulture, Resource.Exception_TypeMustBeScalar, typeof(TCol)));
 
             using (var command = connection.CreateCommand())
             {
@@ -228,17 +228,17 @@ namespace JaldeMex.Data
             Object value = null;
             try
             {
-                // A NullReferenceException from the getter leaves value null, which
-                // Convert.ToString turns into an empty string rather than DBNull.
+                // A NullReferenceException from the getter leaves value null, which is sent as
+                // DBNull.
                 value = propertyDescriptor.GetterMethod.Invoke(item, null);
             }
-            catch (NullReferenceException)
+            catch (TargetInvocationException ex) when (ex.InnerException is NullReferenceException)
             {
                 // Ignore
             }
             // The invariant culture keeps numbers and dates in a fixed format, e.g. 1.5 stays
             // "1.5" under a German locale.
-            parameter.Value = Convert.ToString(value, CultureInfo.InvariantCulture);
+            parameter.Value = value == null ? DBNull.Value : (object)Convert.ToString(value, CultureInfo.InvariantCulture);
         }
 
         [System.Diagnostics.CodeAnalysis.SuppressMessage("Microsoft.Security", "CA2100:Review SQL queries for security vulnerabilities", Justification = "Reviewed and OK")]
@@ -259,8 +259,7 @@ namespace JaldeMex.Data
                 sbSql.Append(GetQuotedName(fieldName));
                 i++;
             }
-            // Unlike the other builders, the table name here is added without brackets.
-            sbSql.AppendFormat(" FROM {0}", tableName);
+            sbSql.AppendFormat(" FROM {0}", GetQuotedName(tableName));
 
             if (where != null)
             {

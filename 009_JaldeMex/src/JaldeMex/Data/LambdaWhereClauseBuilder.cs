@@ -181,7 +181,7 @@ namespace JaldeMex.Data
         {
             var memberExpr = expr as MemberExpression;
             // Only a direct member of the parameter, like x.Age, counts; x.Address.City does not.
-            if (memberExpr != null && memberExpr.Expression.NodeType == ExpressionType.Parameter)
+            if (memberExpr != null && memberExpr.Expression != null && memberExpr.Expression.NodeType == ExpressionType.Parameter)
             {
                 return true;
             }
