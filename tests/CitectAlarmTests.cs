@@ -106,12 +106,14 @@ namespace JaldeMex.Tests
         // Multi-digital before 7.40.2 is on by its state, not by its on bit.
         [InlineData(CitectAlarmType.MultiDigital, 7, 30, 0, "21 01", "Set MultiDigital State1, Clear MultiDigital State1")]
         [InlineData(CitectAlarmType.MultiDigital, 7, 40, 2, "21 01", "")]
-        public void AlarmRecordsOfEachTypeGiveTheirTransitions(CitectAlarmType type, int major, int minor, int patch, string values, string expected)
+        // So is the initial state read before the first event, so its clear is kept.
+        [InlineData(CitectAlarmType.MultiDigital, 7, 30, 0, "01", "Clear MultiDigital State1", 0x21u)]
+        public void AlarmRecordsOfEachTypeGiveTheirTransitions(CitectAlarmType type, int major, int minor, int patch, string values, string expected, uint initial = 0x01)
         {
             var now = DateTimeOffset.UtcNow;
             var masks = values.Split(' ').Select(v => uint.Parse(v, NumberStyles.HexNumber)).ToArray();
             var data = Alarms(new CtApiData().Server(major, minor, patch), "Tag1", type)
-                .AlarmQuery("Tag1", now.AddMinutes(-50).AddSeconds(-1.5), 0x01, "initial state", "C1");
+                .AlarmQuery("Tag1", now.AddMinutes(-50).AddSeconds(-1.5), initial, "initial state", "C1");
             for (var i = 0; i < masks.Length; i++)
             {
                 data.SequenceOfEvents("C1", "Tag1", now.AddMinutes(-50 + 10 * i), masks[i]);

@@ -46,11 +46,14 @@ namespace JaldeMex.Tests
         {
             using (var data = new CtApiData().Server()
                        .Cicode("ProjectInfo(\"0\",\"0\")", "Plant")
-                       .Cicode("ServerIsOnline(\"AlarmSrv\",\"C1\")", "1"))
+                       .Cicode("ServerIsOnline(\"AlarmSrv\",\"C1\")", "1")
+                       .Cicode("ServerInfoEx(\"Server\",0,\"Alarm\",\"\",\"AlarmSrv\")", "AlarmSrv"))
             using (var connection = new CitectConnectionFactory(ConnectionString, VoidLogger.Instance).OpenConnection())
             {
                 Assert.Equal("Plant", connection.ExecuteCicode(new CicodeCommandDefinition("ProjectInfo", new IConvertible[] { "0", "0" })));
                 Assert.True(connection.ExecuteCicode<bool>(ServerFunctions.ServerIsOnline("AlarmSrv", "C1")));
+                // A server name without a cluster keeps its own place, after an empty cluster name.
+                Assert.Equal("AlarmSrv", connection.ExecuteCicode(ServerFunctions.ServerInfoEx("Server", 0, "Alarm", null, "AlarmSrv")));
                 Assert.Equal(7, connection.ExecuteCicode<int>(new CicodeCommandDefinition("Version", new IConvertible[] { 0 })));
             }
         }

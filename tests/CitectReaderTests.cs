@@ -127,6 +127,7 @@ namespace JaldeMex.Tests
                        .Trend("Flow", start.AddMinutes(-20), "9", 0x10, "C1")
                        .Trend("Flow", start.AddMinutes(10), "1.5", 0x10, "C1")
                        .Trend("Flow", start.AddMinutes(20).AddMilliseconds(250), "2.5", 0x10, "C1")
+                       .Trend("Flow", start.AddMinutes(40), "", 0x20, "C1")
                        .Trend("Flow", start.AddMinutes(50), "n/a", 0x20, "C1")
                        .Trend("Level", start.AddMinutes(30), "7", 0x10, "C1")
                        .Trend("Flow", end.AddMinutes(10), "9", 0x10, "C1"))
@@ -138,9 +139,10 @@ namespace JaldeMex.Tests
 
                 var samples = reader.ReadTrendData("Flow", "C1", start, end, 4);
 
-                Assert.Equal(new[] { start.AddMinutes(10), start.AddMinutes(20).AddMilliseconds(250), start.AddMinutes(50) }, samples.Select(s => s.Time).ToArray());
-                Assert.Equal(new[] { 1.5, 2.5, double.NaN }, samples.Select(s => s.ValueAsDouble).ToArray());
-                Assert.Equal(new uint[] { 0x10, 0x10, 0x20 }, samples.Select(s => s.Quality).ToArray());
+                Assert.Equal(new[] { start.AddMinutes(10), start.AddMinutes(20).AddMilliseconds(250), start.AddMinutes(40), start.AddMinutes(50) }, samples.Select(s => s.Time).ToArray());
+                // A blank value is a missing sample, not a zero.
+                Assert.Equal(new[] { 1.5, 2.5, double.NaN, double.NaN }, samples.Select(s => s.ValueAsDouble).ToArray());
+                Assert.Equal(new uint[] { 0x10, 0x10, 0x20, 0x20 }, samples.Select(s => s.Quality).ToArray());
             }
         }
 

@@ -66,16 +66,17 @@ namespace JaldeMex.Data.CitectClient
         }
 
         /// <summary>
-        /// Stores lastSample as the baseline without warning when none exists, and, if it is on,
-        /// records a raise transition without emitting a Set event, so a later clear or ack has an
-        /// alarm id to refer to.
+        /// Stores lastSample as the baseline without warning when none exists, and, if it is on
+        /// (for multi-digital tags by the same version rule as later samples) and the tag has an
+        /// alarm configuration, records a raise transition without emitting a Set event, so a later
+        /// clear or ack has an alarm id to refer to.
         /// </summary>
         public void GenerateDummySample(SequenceOfEventsRecord lastSample, Version version)
         {
             ProcessRecord(lastSample, version, previousSampleExpected: false);
 
             var tagConfiguration = observer.GetAlarmTagConfiguration(lastSample);
-            if (lastSample.Value.IsOn)
+            if (tagConfiguration != null && (tagConfiguration.AlarmType == CitectAlarmType.MultiDigital ? DetermineMultiStateOn(lastSample.Value, version) : lastSample.Value.IsOn))
             {
                 CitectCondition condition = CitectCondition.Unknown;
                 CitectSubCondition subCondition = CitectSubCondition.None;

@@ -54,9 +54,10 @@ namespace JaldeMex.Data.CitectClient
         private           bool                     disposed;
         private           ConnectionState          state;
         /// <summary>
-        /// Set only while a timer-driven check is running, to drop overlapping ticks.
+        /// Held while a timer-driven check runs, to drop overlapping ticks, and while the native
+        /// handle is closed or replaced, so a tick never probes a handle being closed.
         /// </summary>
-        private           bool                     inTimer;
+        private readonly  object                   sync = new object();
 
         public event EventHandler<ConnectionStateChangedEventArgs> StateChanged;
 
@@ -223,8 +224,16 @@ namespace JaldeMex.Data.CitectClient
                 flags |= 0x40000000L;
             }
             // A fresh client handle is created on every Open, and Close and Dispose reset the
-            // field to Zero. While it is Zero every guarded member throws ConnectionNotOpen.
-            ctapiInstance = NativeMethods.ClientCreate();
+            // field to Zero. While it is Zero every guarded member throws ConnectionNotOpen. A
+            // handle left by an earlier Open, e.g. one that failed, is closed first.
+            lock (sync)
+            {
+                if (ctapiInstance != IntPtr.Zero)
+                {
+                    NativeMethods.Close(ctapiInstance, true);
+                }
+                ctapiInstance = NativeMethods.ClientCreate();
+            }
             Boolean result;
             // The request timer covers only the native Open call. Disposing it at the end of the
             // using block stops the timeout before the error check and the liveness probe run.
@@ -249,11 +258,15 @@ namespace JaldeMex.Data.CitectClient
         {
             // The state changes first, so StateChanged handlers still see the native handle.
             // Pending I/O is cancelled before the native close, and zeroing the handle makes later
-            // calls fail the ConnectionNotOpen guards.
-            State = ConnectionState.Closed;
-            NativeMethods.CancelIO(ctapiInstance, IntPtr.Zero);
-            NativeMethods.Close(ctapiInstance, true);
-            ctapiInstance = IntPtr.Zero;
+            // calls fail the ConnectionNotOpen guards. A timer probe running meanwhile is waited
+            // for, and later ticks wait for the close.
+            lock (sync)
+            {
+                State = ConnectionState.Closed;
+                NativeMethods.CancelIO(ctapiInstance, IntPtr.Zero);
+                NativeMethods.Close(ctapiInstance, true);
+                ctapiInstance = IntPtr.Zero;
+            }
         }
 
         /// <summary>
@@ -850,8 +863,8 @@ namespace JaldeMex.Data.CitectClient
         }
 
         /// <summary>
-        /// Idempotent through the disposed flag. From the finalizer (disposing false) only the flag
-        /// is set. The native handle and the timer are handled only on the explicit Dispose path.
+        /// Idempotent through the disposed flag. The native handle is closed on both paths, the
+        /// timer only on the explicit Dispose path.
         /// </summary>
         private void Dispose(Boolean disposing)
         {
@@ -859,15 +872,18 @@ namespace JaldeMex.Data.CitectClient
             {
                 return;
             }
-            if (disposing)
+            // The handle is closed only when one is held, and it is zeroed so a repeated Close
+            // or Dispose does not pass a stale handle to the native layer.
+            lock (sync)
             {
-                // The handle is closed only when one is held, and it is zeroed so a repeated Close
-                // or Dispose does not pass a stale handle to the native layer.
                 if (ctapiInstance != IntPtr.Zero)
                 {
                     NativeMethods.Close(ctapiInstance, true);
                     ctapiInstance = IntPtr.Zero;
                 }
+            }
+            if (disposing)
+            {
                 timer.Stop();
                 timer.Dispose();
             }
@@ -948,20 +964,20 @@ namespace JaldeMex.Data.CitectClient
 
         private void OnTimerElapsed()
         {
-            // Skips a tick while the previous check is still running. Elapsed is raised on pool
-            // threads and can overlap when one probe takes longer than the 15-second interval.
-            if (inTimer)
+            // Skips a tick while the previous check, or a close of the handle, is still running.
+            // Elapsed is raised on pool threads and can overlap when one probe takes longer than
+            // the 15-second interval.
+            if (!Monitor.TryEnter(sync))
             {
                 return;
             }
-            inTimer = true;
             try
             {
                 CheckConnectionState();
             }
             finally
             {
-                inTimer = false;
+                Monitor.Exit(sync);
             }
         }
 

@@ -45,8 +45,9 @@ namespace JaldeMex.Data.CitectClient
 			: base(message)
 		{
 			// ErrorCode is an auto-property, so the constructors that take no error argument leave
-			// it at the default value of CitectApiError. Only these three constructors set it, and
-			// its public setter lets it be changed after the exception is created.
+			// it at the default value of CitectApiError. Only these three constructors and the
+			// serialization constructor set it, and its public setter lets it be changed after the
+			// exception is created.
 			this.ErrorCode = error;
 		}
 
@@ -82,7 +83,10 @@ namespace JaldeMex.Data.CitectClient
 		/// </summary>
 		/// <param name="info">The <see cref="SerializationInfo"/> that holds the serialized error.</param>
 		/// <param name="context">The <see cref="StreamingContext"/> that provides the source of a serialization stream.</param>
-		protected CitectException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+		protected CitectException(SerializationInfo info, StreamingContext context) : base(info, context)
+		{
+			this.ErrorCode = (CitectApiError)info.GetValue("ErrorCode", typeof(CitectApiError));
+		}
 
 		/// <summary>
 		/// Gets or sets the error code of the exception.
@@ -97,6 +101,7 @@ namespace JaldeMex.Data.CitectClient
 		public override void GetObjectData(SerializationInfo info, StreamingContext context)
 		{
 			base.GetObjectData(info, context);
+			info.AddValue("ErrorCode", this.ErrorCode);
 		}
 	}
 }

@@ -260,8 +260,9 @@ namespace JaldeMex.Data.CitectClient
             // ToString before the next read overwrites it.
             StringBuilder fieldValue = new StringBuilder(256);
             // Iterating a copy keeps the loop valid if items is changed while the reads are in
-            // progress.
-            foreach (CitectListItem item in items.ToArray())
+            // progress. Items whose re-add after a reconnect failed carry a zero handle and are
+            // skipped.
+            foreach (CitectListItem item in items.Where(i => i.Handle != IntPtr.Zero).ToArray())
             {
                 count++;
                 UpdateItemValues(item, item.Handle, fieldValue, properties);
@@ -317,12 +318,12 @@ namespace JaldeMex.Data.CitectClient
 
             if (disposing)
             {
-                // Exceptions from Close are swallowed. If Close throws, the state handler stays
-                // subscribed.
+                // Exceptions from Close are swallowed. The state handler is removed first, so a
+                // disposed list is not re-created on a later reopen even if Close throws.
                 try
                 {
-                    Close();
                     connection.StateChanged -= ConnectionOnStateChanged;
+                    Close();
                 }
                 catch
                 {
@@ -334,14 +335,18 @@ namespace JaldeMex.Data.CitectClient
 
         private void ConnectionOnStateChanged(object sender, ConnectionStateChangedEventArgs connectionStateChangedEventArgs)
         {
-            // On Open, a new list is created and every item is re-added through the name-only
-            // AddToList. An item whose re-add fails gets a zero handle.
+            // On Open, a new list is created and every item is re-added with the raw, poll interval
+            // and deadband it was added with (the name-only AddToList when it had none). An item
+            // whose re-add throws, and those after it, keep the zero handle they got when the
+            // connection left Open.
             if (connectionStateChangedEventArgs.NewState == System.Data.ConnectionState.Open)
             {
                 listHandle = connection.CreateNewList(mode);
                 foreach (var item in items)
                 {
-                    item.Handle = connection.AddToList(listHandle, item.Name);
+                    item.Handle = item.PollInterval > TimeSpan.Zero
+                        ? connection.AddToList(listHandle, item.Name, item.Raw, item.PollInterval, item.Deadband)
+                        : connection.AddToList(listHandle, item.Name);
                 }
             }
             else

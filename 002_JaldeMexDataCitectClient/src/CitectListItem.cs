@@ -16,16 +16,25 @@ namespace JaldeMex.Data.CitectClient
             Name = name;
         }
 
-        /// <summary>The raw, poll and deadband settings live in the native list item.</summary>
+        /// <summary>The raw, poll and deadband settings are kept so a reconnect can re-add the item with them.</summary>
         public CitectListItem(IntPtr handle, string name, bool raw, TimeSpan pollInterval, double deadband)
             : this(handle, name)
         {
+            Raw = raw;
+            PollInterval = pollInterval;
+            Deadband = deadband;
         }
 
         /// <summary>Gets the native item handle; zero once the item is removed or the connection is lost.</summary>
         public IntPtr Handle { get; internal set; }
 
         public string Name { get; private set; }
+
+        public bool Raw { get; private set; }
+
+        public TimeSpan PollInterval { get; private set; }
+
+        public double Deadband { get; private set; }
 
         /// <summary>Gets the text last read for a property, or null when it was never read.</summary>
         public string this[ListItemProperty property]

@@ -324,11 +324,12 @@ namespace JaldeMex.Data.CitectClient
         /// <param name="connectionStateChangedEventArgs">Event args.</param>
         private void BaseConnectionOnStateChanged(object sender, ConnectionStateChangedEventArgs connectionStateChangedEventArgs)
         {
-            if (this.stateChanged != null)
+            var handler = this.stateChanged;
+            if (handler != null)
             {
                 // The event is re-raised with this reader as sender, so subscribers see the reader
                 // rather than the underlying connection.
-                this.stateChanged(this, connectionStateChangedEventArgs);
+                handler(this, connectionStateChangedEventArgs);
             }
         }
     }

@@ -774,9 +774,9 @@ namespace JaldeMex.Data.CitectClient
 
             foreach (var record in records)
             {
-                // A blank value is stored as 0.0 rather than NaN, so a missing sample cannot be
-                // told apart from a true zero.
-                var value = 0.0;
+                // A blank value is stored as NaN, like text that does not parse, so a missing
+                // sample is not taken for a true zero.
+                var value = double.NaN;
                 // The value is parsed with the reader's Culture, while the query itself was built
                 // with the invariant culture. Text that does not parse becomes NaN, so a bad
                 // sample does not stop the whole read.

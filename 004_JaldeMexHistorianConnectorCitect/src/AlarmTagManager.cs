@@ -20,8 +20,8 @@ namespace JaldeMex.HistorianConnector.Citect
         static readonly ILogger logger = LogManager.GetLogger("vjcHist.AlarmManager");
 
         /// <summary>
-        /// Keyed by SourceName; written under a lock from parallel workers in AddOrUpdateAlarmTags,
-        /// but reads and removals elsewhere take no lock.
+        /// Keyed by SourceName; looked up and written under a lock by the parallel workers of
+        /// AddOrUpdateAlarmTags, but reads and removals elsewhere take no lock.
         /// </summary>
         readonly IDictionary<string, CollectorAlarmTag> alarmTags = new Dictionary<string, CollectorAlarmTag>();
         /// <summary>
@@ -231,21 +231,20 @@ namespace JaldeMex.HistorianConnector.Citect
 
             IPersistedAlarmLastRecord alarmLastRecord;
 
-            if (!alarmLastRecords.TryGetValue(sourceName, out alarmLastRecord))
+            // The lookup and the add share one lock, as the records are saved by parallel workers.
+            lock (alarmLastRecords)
             {
-                // A null result is not cached, so a later call for the same source name asks the
-                // store again.
-                alarmLastRecord = this.tagStore.FindOrCreateAlarmLastRecord(sourceName, lastTagSequenceTime, alarmRecord);
-
-                // Sometimes the tag could have been removed before we got to collect it's alarm event
-                if (alarmLastRecord != null)
+                if (!alarmLastRecords.TryGetValue(sourceName, out alarmLastRecord))
                 {
-                    // we're saving the last value so that we can determine if we need to 
-                    // update the database later
-                    lock (alarmLastRecords)
+                    // A null result is not cached, so a later call for the same source name asks the
+                    // store again.
+                    alarmLastRecord = this.tagStore.FindOrCreateAlarmLastRecord(sourceName, lastTagSequenceTime, alarmRecord);
+
+                    // Sometimes the tag could have been removed before we got to collect it's alarm event
+                    if (alarmLastRecord != null)
                     {
-                        // Add throws on a duplicate key, so two concurrent calls that both miss
-                        // the cache for one source name would fail here.
+                        // we're saving the last value so that we can determine if we need to 
+                        // update the database later
                         alarmLastRecords.Add(sourceName, alarmLastRecord);
                     }
                 }
@@ -364,28 +363,30 @@ namespace JaldeMex.HistorianConnector.Citect
         {
             CollectorAlarmTag collectorAlarmTag;
 
-            // Create an entry in the dictionary if it doesn't exist
-            if (!alarmTags.TryGetValue(alarmTag.SourceName, out collectorAlarmTag))
+            // Runs inside Parallel.ForEach; the lookup and the add share one lock, so the same
+            // source name appearing twice in one call is added once and found the second time.
+            lock (alarmTags)
             {
-                // Create a tag
-                var persistedTag = this.tagStore.FindOrCreateAlarmTag(alarmTag);
-
-                // Existing tags are not refreshed from the new definition; only their deletion
-                // mark is cleared.
-                collectorAlarmTag = new CollectorAlarmTag(alarmTag, persistedTag);
-
-                // Runs inside Parallel.ForEach; TryGetValue above is outside the lock, so the same
-                // source name appearing twice in one call could reach Add twice and throw.
-                lock (alarmTags)
+                // Create an entry in the dictionary if it doesn't exist
+                if (!alarmTags.TryGetValue(alarmTag.SourceName, out collectorAlarmTag))
                 {
+                    // Create a tag
+                    var persistedTag = this.tagStore.FindOrCreateAlarmTag(alarmTag);
+
+                    // Existing tags are not refreshed from the new definition; only their deletion
+                    // marks are cleared.
+                    collectorAlarmTag = new CollectorAlarmTag(alarmTag, persistedTag);
+
                     alarmTags.Add(alarmTag.SourceName, collectorAlarmTag);
                 }
-            }
-            else
-            {
-                // Clearing the mark set at the start of AddOrUpdateAlarmTags keeps the tag from
-                // being marked Removed afterwards.
-                collectorAlarmTag.ReadyForDeletion = false;
+                else
+                {
+                    // Clearing the mark set at the start of AddOrUpdateAlarmTags keeps the tag from
+                    // being marked Removed afterwards, and a Removed mark from an earlier call that
+                    // tidy-up has not yet acted on is taken back.
+                    collectorAlarmTag.ReadyForDeletion = false;
+                    if (collectorAlarmTag.TargetStatus == TagStatus.Removed) collectorAlarmTag.TargetStatus = TagStatus.Unknown;
+                }
             }
         }
 
@@ -393,17 +394,17 @@ namespace JaldeMex.HistorianConnector.Citect
         {
             // Copy the tags into an array first since we are going to be removing items from the dictionary during the loop
             var tagsToDelete = alarmTags.Values.Where(t => t.TargetStatus == TagStatus.Removed).ToArray();
-            // The in-memory entry is dropped before the store delete, so if RemoveAlarmTag throws,
-            // the remaining tags in the array stay cached and the removed one is no longer
-            // retried.
+            // The store delete comes before the in-memory entry is dropped, so if RemoveAlarmTag
+            // throws, that tag and the remaining ones in the array stay cached and are retried by
+            // the next tidy-up.
             foreach (var tag in tagsToDelete)
             {
-                // 1. Remove from the collection
-                this.alarmTags.Remove(tag.SourceName);
-
-                // 2. Delete all records for the ids
+                // 1. Delete all records for the ids
 
                 this.tagStore.RemoveAlarmTag(tag.Id);
+
+                // 2. Remove from the collection
+                this.alarmTags.Remove(tag.SourceName);
             }
         }
 

@@ -41,20 +41,20 @@ namespace JaldeMex.HistorianConnector.Citect
 		public IPersistedCluster FindOrCreateCluster(string cluster, DateTimeOffset lastSequenceTime, DateTimeOffset lastConfigChangeTime)
 		{
 			// FindOrCreateCluster
-			if (clusters.TryGetValue(cluster, out var result))
-				return result;
-
-			var item = new PersistedCluster(cluster, lastSequenceTime, lastConfigChangeTime);
-			// Taking the id and inserting the entry happen together under the lock on the
-			// dictionary, so two entries created under the lock never share an id.
+			// The lookup, taking the id and inserting the entry happen together under the lock on
+			// the dictionary, so a cluster name asked for by two threads at once is created once.
 			lock (clusters)
 			{
+				if (clusters.TryGetValue(cluster, out var result))
+					return result;
+
+				var item = new PersistedCluster(cluster, lastSequenceTime, lastConfigChangeTime);
 				item.Id = nextClusterId;
 				nextClusterId++;
 				clusters[cluster] = item;
+				result = item;
+				return result;
 			}
-			result = item;
-			return result;
 		}
 
 		public void UpdateCluster(IPersistedCluster cluster)
@@ -68,9 +68,12 @@ namespace JaldeMex.HistorianConnector.Citect
 		public void RemoveCluster(long id)
 		{
 			// RemoveCluster
-			var item = clusters.Values.FirstOrDefault(t => t.Id == id);
-			if (item != null)
-				clusters.Remove(item.Cluster);
+			lock (clusters)
+			{
+				var item = clusters.Values.FirstOrDefault(t => t.Id == id);
+				if (item != null)
+					clusters.Remove(item.Cluster);
+			}
 		}
 
 		public IReadOnlyCollection<PersistedCluster> RetrieveClusters()
@@ -156,7 +159,10 @@ namespace JaldeMex.HistorianConnector.Citect
 		public void RemoveAlarmTransitions(string sourceName)
 		{
 			// RemoveAlarmTransitions
-			alarmTransitions.Remove(sourceName);
+			lock (alarmTransitions)
+			{
+				alarmTransitions.Remove(sourceName);
+			}
 		}
 
 		public IReadOnlyCollection<PersistedAlarmTransition> RetrieveAlarmTransitions(string sourceName)
