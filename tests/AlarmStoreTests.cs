@@ -181,7 +181,7 @@ namespace JaldeMex.Tests
             var clearProperties = samples[1].Properties.ToDictionary(p => p.EventPropertyName, p => p.EventPropertyValue);
             Assert.Equal("Alarm A", setProperties["Comment"]);
             Assert.Equal("Check pump", clearProperties["Comment"]);
-            Assert.Equal(1500, clearProperties["Alarm_DurationMs"]);
+            Assert.Equal(1500L, clearProperties["Alarm_DurationMs"]);
             Assert.Equal("Node1", setProperties["Provider_NodeName"]);
             Assert.Equal("App1", setProperties["Provider_ApplicationName"]);
             Assert.Equal("Citect", setProperties["Provider_System"]);
@@ -191,6 +191,13 @@ namespace JaldeMex.Tests
             Assert.Equal("C1.A.Limit.HiHi", setProperties["Source_ConditionVariable"]);
             Assert.Equal("F1", setProperties["CustomFilter1"]);
             Assert.Equal("F8", setProperties["CustomFilter8"]);
+
+            // An alarm acknowledged and cleared 30 days after it came up keeps its whole duration.
+            var late = new[] { Event(AlarmEvent.AlarmEventType.Acknowledge, 0), Event(AlarmEvent.AlarmEventType.Clear, 0) };
+            Array.ForEach(late, e => e.EventTime = Sequence.AddDays(30));
+            var lateProperties = tag.ToAnalyticsAlarmEventRecord(late, fields).SelectMany(s => s.Properties).ToArray();
+            Assert.Equal(2592000000L, lateProperties.Single(p => p.EventPropertyName == "Alarm_UnAckDurationMs").EventPropertyValue);
+            Assert.Equal(2592000000L, lateProperties.Single(p => p.EventPropertyName == "Alarm_DurationMs").EventPropertyValue);
 
             // At version 7.30 itself the custom filters are left out.
             fields.ProviderSystemVersion = new Version(7, 30);

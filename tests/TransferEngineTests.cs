@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using JaldeMex.Contracts;
 using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Citect;
@@ -92,6 +93,51 @@ namespace JaldeMex.Tests
             Assert.All(times.Zip(times.Skip(1), (a, b) => b - a), d => Assert.Equal(0, d.Ticks % interval.Ticks));
             Thread.Sleep(200);
             Assert.Equal(lines.Length, historian.ValueLines().Length);
+
+            // Started again after its stop, it goes on writing.
+            Assert.True(threaded.Start());
+            Assert.True(CitectTransferTests.WaitFor(() => historian.ValueLines().Length > lines.Length, 40));
+            threaded.Stop();
+            Assert.Equal(ActivityState.Stopped, threaded.ActivityState);
+        }
+
+        [Fact]
+        public void RuntimeEngineCountsEveryArchiveTagInTheBlockItFallsIn()
+        {
+            // Opened first, so the engine keeps the tags' keys and status.
+            var writer = new WonderwareTrendWriter(historian.ConnectionString());
+            Assert.True(writer.Open());
+            var day = writer.CalculateWindowBlockStartTime(new DateTimeOffset(2024, 6, 10, 12, 0, 0, TimeSpan.Zero));
+            var times = new[] { day.AddHours(10), day.AddHours(11), day.AddDays(2).AddHours(5), day.AddDays(2).AddHours(7), day.AddDays(3).AddHours(1) };
+            var tagManager = new TrendTagManager();
+            tagManager.AddOrUpdateTrendTags(times.Select((t, i) => new TrendFileTag { SourceName = "C1.T" + i, Tag = "T" + i, Cluster = "C1" }).ToArray());
+            foreach (var tag in tagManager.TrendTags)
+            {
+                tagManager.UpdateTrendTagStatus(tag, TagStatus.Ready, 1u);
+                tagManager.UpdateTrendTagStartTime(tag, times[int.Parse(tag.Tag.Substring(1))], true, false);
+            }
+
+            var engine = new RuntimeTrendTransferEngine(Fast, tagManager, writer, new SimulationTrendReader("Tags=1"));
+            engine.DoWork();
+
+            Assert.Equal(new[] { day, day.AddDays(2), day.AddDays(3) }, engine.BackfillStatus.Select(b => b.Time));
+            Assert.Equal(new[] { 2, 2, 1 }, engine.BackfillStatus.Select(b => b.TagCount));
+        }
+
+        [Fact]
+        public async Task BulkEngineLeavesABlockWhoseWriteThrowsForTheNextPass()
+        {
+            var end = DateTimeOffset.Now.AddHours(-1);
+            var tagManager = new TrendTagManager();
+            var engine = new BulkTrendTransferEngine(Fast, tagManager, new FailingBulkWriter(historian.ConnectionString()),
+                new SimulationTrendReader("Tags=1;Sample Interval=00:10:00"), end.AddHours(-1), end);
+
+            // Without a time limit a pass that never returns would stop the whole test run.
+            var run = Task.Run(() => RunBulk(engine));
+            Assert.Same(run, await Task.WhenAny(run, Task.Delay(TimeSpan.FromSeconds(40))));
+            await run;
+            Assert.Empty(historian.ValueLines());
+            Assert.Equal(end.AddHours(-1), tagManager.TrendTags.Single().LastSampleTime);
         }
 
         [Fact]
@@ -195,6 +241,22 @@ namespace JaldeMex.Tests
             }
 
             engine.OnStop();
+        }
+
+        /// <summary>
+        /// A historian writer whose bulk writes throw, as when its connection fails for good.
+        /// </summary>
+        private sealed class FailingBulkWriter : WonderwareTrendWriter, ITrendWriter
+        {
+            public FailingBulkWriter(string connectionString)
+                : base(connectionString)
+            {
+            }
+
+            public new bool WriteBulkSamples(IConnectorTrendTag tag, IEnumerable<HistorianConnector.TrendSample> samples)
+            {
+                throw new InvalidOperationException("The historian connection failed.");
+            }
         }
 
         private IEnumerable<string> Lines(string tagName, IEnumerable<TrendPoint> points)

@@ -291,9 +291,10 @@ namespace JaldeMex.HistorianConnector.Wonderware
             // Works on absolute ticks, so blocks line up with local midnight only when 24 is a
             // multiple of hoursPerBlock, which SetWriteBlockTimeSpan ensures.
             var increments = (timeConverted.Ticks / this.hoursPerBlock) / (TimeSpan.TicksPerHour);
-            // The offset is taken at the converted time, so the result keeps the offset in force
-            // at that moment, daylight saving included.
-            return new DateTimeOffset((increments) * this.hoursPerBlock * (TimeSpan.TicksPerHour), timeZoneInfo.GetUtcOffset(timeConverted));
+            // The offset is taken at the block start, so the result keeps the offset in force
+            // then, daylight saving included.
+            var blockStart = new DateTime((increments) * this.hoursPerBlock * (TimeSpan.TicksPerHour));
+            return new DateTimeOffset(blockStart, timeZoneInfo.GetUtcOffset(blockStart));
         }
 
         private static HistorianDataType ConvertDataType(TagDataType dataType)

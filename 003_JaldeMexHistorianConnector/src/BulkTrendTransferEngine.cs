@@ -513,6 +513,10 @@ namespace JaldeMex.HistorianConnector
                     catch (Exception e)
                     {
                         this.Logger.LogException(e, Resource.Exception_TrendEngine_ErrorWritingData, tag.TargetName);
+                        // A failed write is reported as a backoff too, so the block is not
+                        // reread at once.
+                        needToReadMoreData = false;
+                        writeError = true;
                     }
                 }
                 else

@@ -157,8 +157,10 @@ namespace JaldeMex.HistorianConnector
             // OperationContext.Current is only set during a call.
             IConfigServiceCallback callback = OperationContext.Current.GetCallbackChannel<IConfigServiceCallback>();
             // The check keeps a client that registers twice from being notified twice.
-            if ((callback != null) && !callbacks.Any(c => IsCallerCallback(c, callback))) {
-                callbacks.Add(callback);
+            lock (callbacks) {
+                if ((callback != null) && !callbacks.Any(c => IsCallerCallback(c, callback))) {
+                    callbacks.Add(callback);
+                }
             }
         }
 
@@ -166,7 +168,9 @@ namespace JaldeMex.HistorianConnector
         public void UnregisterCallback() {
             IConfigServiceCallback callback = OperationContext.Current.GetCallbackChannel<IConfigServiceCallback>();
             if (callback != null) {
-                callbacks.RemoveAll(c => IsCallerCallback(c, callback));
+                lock (callbacks) {
+                    callbacks.RemoveAll(c => IsCallerCallback(c, callback));
+                }
             }
         }
 
@@ -193,12 +197,19 @@ namespace JaldeMex.HistorianConnector
             Justification = "Reviewed. Suppresion is OK here.")]
         private void ActivityOnActivityNotification(object sender, ActivityNotificationEventArgs args) {
             // Iterates a copy so failed callbacks can be removed from the live list while looping.
-            foreach (var callback in callbacks.ToList()) {
+            List<IConfigServiceCallback> registered;
+            lock (callbacks) {
+                registered = callbacks.ToList();
+            }
+
+            foreach (var callback in registered) {
                 try {
                     callback.Notify(args);
                 }
                 catch {
-                    callbacks.Remove(callback);
+                    lock (callbacks) {
+                        callbacks.Remove(callback);
+                    }
                 }
             }
         }

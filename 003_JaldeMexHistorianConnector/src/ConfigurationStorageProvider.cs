@@ -131,9 +131,17 @@ namespace JaldeMex.HistorianConnector
 
                     // Create the helper and let it take over.
                     var dbOpenHelper = new ConfigurationStorageDatabaseOpenHelper(dbConnection);
-                    // If setup throws, the flag stays false and the next connection attempt runs
-                    // it again.
-                    dbOpenHelper.CreateOrMigrateTables();
+                    // If setup throws, its connection is closed and the flag stays false, so the
+                    // next connection attempt runs it again.
+                    try
+                    {
+                        dbOpenHelper.CreateOrMigrateTables();
+                    }
+                    catch
+                    {
+                        dbConnection.Dispose();
+                        throw;
+                    }
 
                     logger.LogTrace(Resource.Log_SqliteStore_DatabaseInitializeEnd);
 

@@ -37,15 +37,13 @@ namespace JaldeMex.HistorianConnector
         public IPersistedTrendTag FindOrCreateTrendTag(string sourceName, string tag, string cluster, DateTimeOffset oldestSampleTime, DateTimeOffset lastSampleTime)
         {
             IPersistedTrendTag persistedTagResult;
-            // The lookup runs outside the lock, so two threads asking for the same new source can
-            // each build a tag; the later one replaces the earlier and both use up an id.
-            if (!this.tags.TryGetValue(sourceName, out persistedTagResult))
+            // The lookup, the id and the new entry are all under one lock, so two threads asking
+            // for the same new source get the same tag.
+            lock (this.tags)
             {
-                persistedTagResult = new PersistedTrendTag(sourceName, tag, cluster, oldestSampleTime, lastSampleTime);
-                lock (this.tags)
+                if (!this.tags.TryGetValue(sourceName, out persistedTagResult))
                 {
-                    // The id is assigned and the counter advanced under one lock, so concurrent
-                    // creations still get distinct ids.
+                    persistedTagResult = new PersistedTrendTag(sourceName, tag, cluster, oldestSampleTime, lastSampleTime);
                     ((PersistedTrendTag)persistedTagResult).Id = this.nextTrendTagId;
                     ++this.nextTrendTagId;
                     this.tags[sourceName] = persistedTagResult;
@@ -71,10 +69,13 @@ namespace JaldeMex.HistorianConnector
         public void RemoveTrendTag(long id)
         {
             // This is a linear scan over all tags; a missing id is ignored silently.
-            var tagToRemove = this.tags.Values.FirstOrDefault(t => t.Id == id);
-            if (tagToRemove != null)
+            lock (this.tags)
             {
-                this.tags.Remove(tagToRemove.SourceName);
+                var tagToRemove = this.tags.Values.FirstOrDefault(t => t.Id == id);
+                if (tagToRemove != null)
+                {
+                    this.tags.Remove(tagToRemove.SourceName);
+                }
             }
         }
     }

@@ -125,27 +125,23 @@ namespace JaldeMex.HistorianConnector
 
                 // Groups tags into write-block-sized windows. For example, with one-hour blocks
                 // and tags at 10:05, 10:40 and 12:20, the first item (start 10:00) gets two tags
-                // and the window then advances past 12:20.
+                // and a second item (start 12:00) gets 12:20.
                 foreach (var tag in archiveTags) {
                     if (tag.LastSampleTime < blockEndTime) {
                         current.TagCount++;
                     }
                     else {
-                        // Closing a block adds its item even when its count is zero, so a gap
-                        // between populated blocks can yield empty entries.
+                        // Empty blocks between populated ones get no item.
                         status.Add(current);
-                        // The new item takes endTime before the while loop advances it, so its
-                        // start is the old block's end rather than the block the triggering tag
-                        // falls in.
-                        current = new BackfillStatusItem(endTime, 0);
 
-                        // Steps forward one block at a time until endTime passes this tag's time.
-                        // The tag that triggered the step is not added to any count, so each block
-                        // change drops one tag from the totals.
-                        while (endTime < tag.LastSampleTime) {
+                        // Steps forward one block at a time until the block holds this tag's time.
+                        while (blockEndTime <= tag.LastSampleTime) {
                             endTime = blockEndTime;
                             blockEndTime = endTime.Add(Writer.WriteBlockTimeSpan);
                         }
+
+                        // The new item starts at the tag's block and counts the tag that opened it.
+                        current = new BackfillStatusItem(endTime, 1);
                     }
                 }
 

@@ -20,7 +20,7 @@ namespace JaldeMex.HistorianConnector
 
         private readonly JaldeMex.Diagnostics.ILogger logger;
         private readonly ITransferEngine engine;
-        private readonly Thread workerThread;
+        private Thread workerThread;
         /// <summary>
         /// Written by Stop and read by the worker loop without synchronisation or volatile, so the
         /// worker may not see the change right away.
@@ -39,8 +39,7 @@ namespace JaldeMex.HistorianConnector
             ThrowHelper.ThrowIfArgumentNullOrWhiteSpace(description, "description");
 
             logger = LogManager.GetLogger(description);
-            // The thread object is created once. A started .NET Thread cannot be started again, so
-            // Start only works once per instance.
+            // A started .NET Thread cannot be started again, so Start makes a new one each time.
             workerThread = new Thread(DoWork);
             ActivityState = ActivityState.Stopped;
             this.engine = engine;
@@ -67,6 +66,7 @@ namespace JaldeMex.HistorianConnector
                 // Cleared before the thread starts so the loop does not exit immediately after a
                 // previous Stop.
                 shutdown = false;
+                workerThread = new Thread(DoWork);
                 workerThread.Start();
             }
 

@@ -84,13 +84,13 @@ namespace JaldeMex.HistorianConnector
 
                 if (eventRec.EventType == AlarmEvent.AlarmEventType.Acknowledge)
                 {
-                    // Casting to int overflows past about 24.8 days; for example 1.5 s gives 1500.
-                    properties.Add(GetEventProperties("Alarm_UnAckDurationMs", (int)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Int));
+                    // A long, as an int overflows past about 24.8 days; for example 1.5 s gives 1500.
+                    properties.Add(GetEventProperties("Alarm_UnAckDurationMs", (long)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Long));
                 }
 
                 if (eventRec.EventType == AlarmEvent.AlarmEventType.Clear)
                 {
-                    properties.Add(GetEventProperties("Alarm_DurationMs", (int)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Int));
+                    properties.Add(GetEventProperties("Alarm_DurationMs", (long)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Long));
                 }
 
                 // At exactly 7.30 no custom filters are added.

@@ -436,7 +436,7 @@ namespace JaldeMex.HistorianConnector.Simulation
             {
                 // Goes through text so a string such as "00:00:15" and an already typed value are
                 // parsed the same way.
-                String s = ((IConvertible)value).ToString(CultureInfo.InvariantCulture);
+                String s = Convert.ToString(value, CultureInfo.InvariantCulture);
                 return TimeSpan.Parse(s, CultureInfo.InvariantCulture);
             }
             catch (Exception e)
@@ -568,9 +568,8 @@ namespace JaldeMex.HistorianConnector.Simulation
 
         private void SetValue(string keyword, double value)
         {
-            // A null provider means the current culture, so on a culture with a comma decimal
-            // separator 0.5 becomes "0,5".
-            base[keyword] = value.ToString((IFormatProvider)null);
+            // Invariant, as the indexer reads it back, so 0.5 stays "0.5" on any culture.
+            base[keyword] = value.ToString(CultureInfo.InvariantCulture);
         }
 
         private void SetValue(string keyword, uint value)
