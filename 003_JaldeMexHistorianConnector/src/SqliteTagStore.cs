@@ -141,7 +141,16 @@ namespace JaldeMex.HistorianConnector
                 {
                     logger.LogTrace(Resource.Log_SqliteStore_DatabaseInitializeStart);
                     var helper = new SqliteTagStoreDatabaseOpenHelper(connection);
-                    helper.CreateOrMigrateTables();
+                    // If setup throws, its connection is closed before the error goes on.
+                    try
+                    {
+                        helper.CreateOrMigrateTables();
+                    }
+                    catch
+                    {
+                        connection.Dispose();
+                        throw;
+                    }
                     logger.LogTrace(Resource.Log_SqliteStore_DatabaseInitializeEnd);
                     // The connection used for migration is closed and a fresh one opened, so
                     // callers always receive a new connection.

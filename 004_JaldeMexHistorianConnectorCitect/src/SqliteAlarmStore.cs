@@ -416,7 +416,16 @@ namespace JaldeMex.HistorianConnector.Citect
             {
                logger.LogTrace(Resource.Log_SqliteStore_DatabaseInitializeStart);
                SqliteEventStoreDatabaseOpenHelper helper = new SqliteEventStoreDatabaseOpenHelper(connection);
-               helper.CreateOrMigrateTables();
+               // If setup throws, its connection is closed before the error goes on.
+               try
+               {
+                  helper.CreateOrMigrateTables();
+               }
+               catch
+               {
+                  connection.Dispose();
+                  throw;
+               }
                logger.LogTrace(Resource.Log_SqliteStore_DatabaseInitializeEnd);
                // This first connection is closed and a new one opened, so the returned connection
                // loads the schema that was just created.
