@@ -11,7 +11,7 @@ namespace JaldeMex.Tests
     /// the SQLite store.
     /// </summary>
     /// <remarks>
-    /// The storage path comes from 003's Settings.ConfigStoragePath and is read once, when
+    /// The storage path comes from JaldeMex.HistorianConnector's Settings.ConfigStoragePath and is read once, when
     /// ConfigurationRepository is first touched. The constructor therefore calls
     /// <see cref="ConfigStorage.UseTemporaryStore" />, which sets it once per process to one
     /// temporary file; any other test class that uses ConfigurationRepository (or ConfigService)

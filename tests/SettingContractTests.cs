@@ -5,7 +5,7 @@ using Xunit;
 namespace JaldeMex.Tests
 {
     /// <summary>
-    /// Setting contracts (005): the schema-version upgrade on read and the XML serialization
+    /// Setting contracts: the schema-version upgrade on read and the XML serialization
     /// extensions.
     /// </summary>
     public class SettingContractTests

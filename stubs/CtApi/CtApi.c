@@ -6,7 +6,7 @@
  * points that the C# code calls are here.
  *
  * ERRORS: a failing call returns FALSE/NULL and sets errno to 0x10000000 + a CitectApiError code
- * (002/src/CitectApiError.cs): ObjectNotFound (347) for no rows / end of a find, BadHandle (269)
+ * (JaldeMex.Data.CitectClient/src/CitectApiError.cs): ObjectNotFound (347) for no rows / end of a find, BadHandle (269)
  * for a NULL, unknown, freed or not-open handle, PropertyDoesNotExist (348) for an unknown field
  * or list item property, TagNotFound (424), InvalidFunction (292) for a Cicode command the data
  * file does not answer, InvalidArgument (274) for a NULL string or a malformed query, BufferOverrun

@@ -1,5 +1,5 @@
 // Small replacement for the ServiceStack OrmLite/DataAnnotations members this project calls, over
-// Mono.Data.Sqlite; written from the callers (003 and 004). Not the real ServiceStack.
+// Mono.Data.Sqlite; written from the callers (JaldeMex.HistorianConnector and its Citect part). Not the real ServiceStack.
 namespace ServiceStack.OrmLite
 {
     using System;
@@ -32,7 +32,7 @@ namespace ServiceStack.OrmLite
 
             this.PrimaryKey = this.Fields.FirstOrDefault(f => f.Property.GetCustomAttribute<PrimaryKeyAttribute>() != null);
 
-            // A class without a parameterless constructor (003's BasicConfig) is made uninitialized.
+            // A class without a parameterless constructor (JaldeMex.HistorianConnector's BasicConfig) is made uninitialized.
             this.constructor = type.GetConstructor(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance, null, Type.EmptyTypes, null);
             this.Type = type;
         }

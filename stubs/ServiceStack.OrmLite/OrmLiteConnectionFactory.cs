@@ -1,5 +1,5 @@
 // Small replacement for the ServiceStack OrmLite/DataAnnotations members this project calls, over
-// Mono.Data.Sqlite; written from the callers (003 and 004). Not the real ServiceStack.
+// Mono.Data.Sqlite; written from the callers (JaldeMex.HistorianConnector and its Citect part). Not the real ServiceStack.
 namespace ServiceStack.OrmLite
 {
     using System.Data;

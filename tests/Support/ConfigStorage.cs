@@ -5,7 +5,7 @@ using JaldeMex.HistorianConnector.Properties;
 namespace JaldeMex.Tests.Support
 {
     /// <summary>
-    /// Points 003's configuration store (ConfigurationRepository, and ConfigService through it) at
+    /// Points JaldeMex.HistorianConnector's configuration store (ConfigurationRepository, and ConfigService through it) at
     /// one temporary SQLite file for the whole test process.
     /// </summary>
     /// <remarks>
