@@ -18,9 +18,8 @@ namespace JaldeMex.Data
     {
         public static IReadOnlyCollection<T> Read<T>(this IDbConnection connection, CultureInfo culture) where T : new()
         {
-            // The cast picks the expression overload; a null filter means no WHERE clause is
-            // added.
-            return Read<T>(connection, (Expression<Func<T, bool>>) null, null, culture);
+            // A null filter means no WHERE clause is added.
+            return Read<T>(connection, null, null, culture);
         }
 
         public static IReadOnlyCollection<T> Read<T>(this IDbConnection connection, Expression<Func<T, bool>> where, CultureInfo culture) where T : new()

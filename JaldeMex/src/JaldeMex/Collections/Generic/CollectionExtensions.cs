@@ -171,22 +171,22 @@ namespace JaldeMex.Collections.Generic
                 if (!enumerator.MoveNext())
                     return default(TSource);
 
-                var firstMinSource = enumerator.Current;
-                var firstMinValue = selector.Invoke(firstMinSource);
+                var firstMaxSource = enumerator.Current;
+                var firstMaxValue = selector.Invoke(firstMaxSource);
 
                 while (enumerator.MoveNext())
                 {
                     var currValue = selector.Invoke(enumerator.Current);
                     // Strictly greater than, so ties keep the earliest element; for keys 2, 5, 5
                     // the second element wins.
-                    if (comparer.Compare(currValue, firstMinValue) > 0)
+                    if (comparer.Compare(currValue, firstMaxValue) > 0)
                     {
-                        firstMinValue = currValue;
-                        firstMinSource = enumerator.Current;
+                        firstMaxValue = currValue;
+                        firstMaxSource = enumerator.Current;
                     }
                 }
 
-                return firstMinSource;
+                return firstMaxSource;
             }
         }
 
