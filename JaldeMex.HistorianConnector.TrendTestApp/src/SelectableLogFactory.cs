@@ -82,7 +82,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
             // The new logger starts on whatever factory is current, not necessarily the default.
             ILogger initialLogger = this.currentFactory.GetLogger(name);
 
-            SelectableLogger ss =
+            SelectableLogger logger =
                 new SelectableLogger(
                     this,
                     this.factories,
@@ -90,9 +90,9 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
                     name);
 
             // Every logger handed out is kept in this list.
-            this.loggers.Add(ss);
+            this.loggers.Add(logger);
 
-            return ss;
+            return logger;
         }
 
         /// <summary>

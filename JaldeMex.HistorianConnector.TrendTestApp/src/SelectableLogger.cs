@@ -174,15 +174,15 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
                     return;
                 }
 
-                ILogFactory lf;
+                ILogFactory factory;
 
                 // Fallback for a factory with no cached logger: create one and cache it for later
                 // switches.
                 if (this.factories.TryGetValue(
                     selectableLoggerEventArgs.LoggerName,
-                    out lf))
+                    out factory))
                 {
-                    logger = lf.GetLogger(loggerName);
+                    logger = factory.GetLogger(loggerName);
                     this.loggers.Add(
                         selectableLoggerEventArgs.LoggerName,
                         logger);

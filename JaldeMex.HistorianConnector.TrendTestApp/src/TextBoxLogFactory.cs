@@ -90,8 +90,7 @@ namespace JaldeMex.HistorianConnector.TrendTestApp
         {
             // Each call creates a new logger that subscribes to this factory's event, and the
             // factory keeps it reachable for as long as the factory lives.
-            TextBoxLogger logger = new TextBoxLogger(target, name, this);
-            return logger;
+            return new TextBoxLogger(target, name, this);
         }
 
         private void NotifyLogLevelChange(LogLevel level, bool value)
