@@ -60,13 +60,13 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
         private uint throttlingBandwidthKbps;
 
-        private string dataSource = "";
+        private string dataSource = ConnectionStringDefaults.DataSource;
 
-        private string userId = "";
+        private string userId = ConnectionStringDefaults.UserId;
 
-        private string password = "";
+        private string password = ConnectionStringDefaults.Password;
 
-        private int connectTimeout = 15;
+        private int connectTimeout = ConnectionStringDefaults.ConnectTimeout;
 
         private ushort port = 32568;
 
@@ -100,20 +100,20 @@ namespace JaldeMex.HistorianConnector.Wonderware
             // Slots are filled by enum index, not in enum order, so each entry lands at the
             // position its Keywords value names. Keys and Values rely on index i of this array
             // matching (Keywords)i.
-            knownKeywords[(int)Keywords.ConnectTimeout] = "Connect Timeout";
-            knownKeywords[(int)Keywords.DataSource] = "Data Source";
-            knownKeywords[(int)Keywords.Password] = "Password";
-            knownKeywords[(int)Keywords.StoreForwardPath] = "Storage Path";
-            knownKeywords[(int)Keywords.StoreForwardFreeDisk] = "Storage Free Space";
-            knownKeywords[(int)Keywords.UserId] = "User ID";
-            knownKeywords[(int)Keywords.Port] = "Port";
-            knownKeywords[(int)Keywords.EnableCompression] = "Enable Compression";
-            knownKeywords[(int)Keywords.ThrottlingBandwidth] = "Throttling Bandwidth";
-            knownKeywords[(int)Keywords.BufferSize] = "Buffer Size";
+            knownKeywords[(int)Keywords.ConnectTimeout] = ConnectionStringKeywords.ConnectTimeout;
+            knownKeywords[(int)Keywords.DataSource] = ConnectionStringKeywords.DataSource;
+            knownKeywords[(int)Keywords.Password] = ConnectionStringKeywords.Password;
+            knownKeywords[(int)Keywords.StoreForwardPath] = ConnectionStringKeywords.StoreForwardPath;
+            knownKeywords[(int)Keywords.StoreForwardFreeDisk] = ConnectionStringKeywords.StoreForwardFreeDisk;
+            knownKeywords[(int)Keywords.UserId] = ConnectionStringKeywords.UserId;
+            knownKeywords[(int)Keywords.Port] = ConnectionStringKeywords.Port;
+            knownKeywords[(int)Keywords.EnableCompression] = ConnectionStringKeywords.EnableCompression;
+            knownKeywords[(int)Keywords.ThrottlingBandwidth] = ConnectionStringKeywords.ThrottlingBandwidth;
+            knownKeywords[(int)Keywords.BufferSize] = ConnectionStringKeywords.BufferSize;
             // The connection-string key for PacketTimeoutMilliseconds is "Package Timeout". The
             // setter and the dictionary use the same text, so stored strings must use it too.
-            knownKeywords[(int)Keywords.PacketTimeout] = "Package Timeout";
-            knownKeywords[(int)Keywords.StoreForwardMinDuration] = "Store Forward Minimum Duration";
+            knownKeywords[(int)Keywords.PacketTimeout] = ConnectionStringKeywords.PacketTimeout;
+            knownKeywords[(int)Keywords.StoreForwardMinDuration] = ConnectionStringKeywords.StoreForwardMinDuration;
 
             validKeywords = knownKeywords;
             // The lookup is case-insensitive, so "port", "PORT" and "Port" all resolve to
@@ -122,18 +122,18 @@ namespace JaldeMex.HistorianConnector.Wonderware
             // builder.
             keywords = new Dictionary<string, Keywords>(KeywordsCount, StringComparer.OrdinalIgnoreCase)
             {
-                { "Connect Timeout", Keywords.ConnectTimeout },
-                { "Data Source", Keywords.DataSource },
-                { "Password", Keywords.Password },
-                { "Storage Path", Keywords.StoreForwardPath },
-                { "Storage Free Space", Keywords.StoreForwardFreeDisk },
-                { "User ID", Keywords.UserId },
-                { "Port", Keywords.Port },
-                { "Enable Compression", Keywords.EnableCompression },
-                { "Throttling Bandwidth", Keywords.ThrottlingBandwidth },
-                { "Buffer Size", Keywords.BufferSize },
-                { "Package Timeout", Keywords.PacketTimeout },
-                { "Store Forward Minimum Duration", Keywords.StoreForwardMinDuration }
+                { ConnectionStringKeywords.ConnectTimeout, Keywords.ConnectTimeout },
+                { ConnectionStringKeywords.DataSource, Keywords.DataSource },
+                { ConnectionStringKeywords.Password, Keywords.Password },
+                { ConnectionStringKeywords.StoreForwardPath, Keywords.StoreForwardPath },
+                { ConnectionStringKeywords.StoreForwardFreeDisk, Keywords.StoreForwardFreeDisk },
+                { ConnectionStringKeywords.UserId, Keywords.UserId },
+                { ConnectionStringKeywords.Port, Keywords.Port },
+                { ConnectionStringKeywords.EnableCompression, Keywords.EnableCompression },
+                { ConnectionStringKeywords.ThrottlingBandwidth, Keywords.ThrottlingBandwidth },
+                { ConnectionStringKeywords.BufferSize, Keywords.BufferSize },
+                { ConnectionStringKeywords.PacketTimeout, Keywords.PacketTimeout },
+                { ConnectionStringKeywords.StoreForwardMinDuration, Keywords.StoreForwardMinDuration }
             };
         }
 
@@ -184,11 +184,11 @@ namespace JaldeMex.HistorianConnector.Wonderware
                 // Zero is accepted; only negative values are rejected. Negative values are checked
                 // before anything is written, so a failed set leaves both the base string and the
                 // field unchanged.
-                ThrowHelper.ThrowIfArgumentOutOfRange(value < 0, "Connect Timeout");
+                ThrowHelper.ThrowIfArgumentOutOfRange(value < 0, ConnectionStringKeywords.ConnectTimeout);
 
                 // The base string is written before the field. If SetValue throws, the field keeps
                 // its old value.
-                SetValue("Connect Timeout", value);
+                SetValue(ConnectionStringKeywords.ConnectTimeout, value);
                 connectTimeout = value;
             }
         }
@@ -205,7 +205,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("Data Source", value);
+                SetValue(ConnectionStringKeywords.DataSource, value);
                 dataSource = value;
             }
         }
@@ -222,7 +222,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("Password", value);
+                SetValue(ConnectionStringKeywords.Password, value);
                 password = value;
             }
         }
@@ -240,7 +240,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("Storage Path", value);
+                SetValue(ConnectionStringKeywords.StoreForwardPath, value);
                 storeForwardPath = value;
             }
         }
@@ -261,7 +261,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
             {
                 // This is held as megabytes. For example, the default 125 keeps at least 125 MB of
                 // disk free.
-                SetValue("Storage Free Space", value);
+                SetValue(ConnectionStringKeywords.StoreForwardFreeDisk, value);
                 storeForwardFreeDisk = value;
             }
         }
@@ -278,7 +278,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("User ID", value);
+                SetValue(ConnectionStringKeywords.UserId, value);
                 userId = value;
             }
         }
@@ -297,7 +297,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
             {
                 // The ushort overloads are not defined, so the value widens to the int overload
                 // and is stored as plain digits.
-                SetValue("Port", value);
+                SetValue(ConnectionStringKeywords.Port, value);
                 port = value;
             }
         }
@@ -314,7 +314,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("Enable Compression", value);
+                SetValue(ConnectionStringKeywords.EnableCompression, value);
                 isCompressionEnabled = value;
             }
         }
@@ -334,7 +334,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("Throttling Bandwidth", value);
+                SetValue(ConnectionStringKeywords.ThrottlingBandwidth, value);
                 throttlingBandwidthKbps = value;
             }
         }
@@ -356,7 +356,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
             {
                 // The type limits this to 0 through 65535 megabytes. Larger text fails when the
                 // key is assigned through the indexer.
-                SetValue("Buffer Size", value);
+                SetValue(ConnectionStringKeywords.BufferSize, value);
                 bufferSizeMegabytes = value;
             }
         }
@@ -376,7 +376,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
             set
             {
-                SetValue("Package Timeout", value);
+                SetValue(ConnectionStringKeywords.PacketTimeout, value);
                 packetTimeoutMilliseconds = value;
             }
         }
@@ -396,7 +396,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
             set
             {
                 // This is held in seconds, with a default of 30.
-                SetValue("Store Forward Minimum Duration", value);
+                SetValue(ConnectionStringKeywords.StoreForwardMinDuration, value);
                 storeForwardMinDurationSeconds = value;
             }
         }
@@ -751,19 +751,19 @@ namespace JaldeMex.HistorianConnector.Wonderware
             {
                 case Keywords.ConnectTimeout:
                     {
-                        connectTimeout = 15;
+                        connectTimeout = ConnectionStringDefaults.ConnectTimeout;
                         break;
                     }
 
                 case Keywords.DataSource:
                     {
-                        dataSource = "";
+                        dataSource = ConnectionStringDefaults.DataSource;
                         break;
                     }
 
                 case Keywords.Password:
                     {
-                        password = "";
+                        password = ConnectionStringDefaults.Password;
                         break;
                     }
 
@@ -781,7 +781,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
 
                 case Keywords.UserId:
                     {
-                        userId = "";
+                        userId = ConnectionStringDefaults.UserId;
                         break;
                     }
 
