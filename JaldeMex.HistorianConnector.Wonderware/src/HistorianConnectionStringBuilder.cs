@@ -81,10 +81,10 @@ namespace JaldeMex.HistorianConnector.Wonderware
         private uint storeForwardMinDurationSeconds = 30;
         
         /// <summary>
-        /// This must equal Keywords.KeywordsCount. Adding a key means changing the enum, this
-        /// count, the array, the dictionary, the indexer, GetAt and Reset together.
+        /// This equals Keywords.KeywordsCount. Adding a key means changing the enum, the array,
+        /// the dictionary, the indexer, GetAt and Reset together.
         /// </summary>
-        private const int KeywordsCount = 12;
+        private const int KeywordsCount = (int)Keywords.KeywordsCount;
 
         private static readonly string[] validKeywords;
 
