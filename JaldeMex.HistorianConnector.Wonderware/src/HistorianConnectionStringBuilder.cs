@@ -142,7 +142,7 @@ namespace JaldeMex.HistorianConnector.Wonderware
         ///     class with an empty connection string.
         /// </summary>
         public HistorianConnectionStringBuilder()
-            : this((string)null)
+            : this(null)
         {
         }
 
