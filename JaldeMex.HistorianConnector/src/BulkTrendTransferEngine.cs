@@ -206,11 +206,11 @@ namespace JaldeMex.HistorianConnector
             {
                 try
                 {
-                    uint numberOfTimesToRetry;
+                    uint tagKey;
                     // A tag whose call throws keeps its old status and is picked up again on the
                     // next pass.
-                    var historianTagStatus = this.Writer.AddOrUpdateTag(tag, tag.TargetStatus == TagStatus.TagAlreadyExists, out numberOfTimesToRetry);
-                    this.TagManager.UpdateTrendTagStatus(tag, historianTagStatus, numberOfTimesToRetry);
+                    var historianTagStatus = this.Writer.AddOrUpdateTag(tag, tag.TargetStatus == TagStatus.TagAlreadyExists, out tagKey);
+                    this.TagManager.UpdateTrendTagStatus(tag, historianTagStatus, tagKey);
                 }
                 catch (Exception e)
                 {
@@ -242,11 +242,11 @@ namespace JaldeMex.HistorianConnector
                 this.Logger.LogTrace(Resource.Log_TrendEngine_CheckingTagStatus, tag.TargetName);
                 try
                 {
-                    uint numberOfTimesToRetry;
+                    uint tagKey;
                     // Pending tags are polled one at a time; an exception leaves the tag Pending
                     // for the next pass.
-                    TagStatus historianTagStatus = this.Writer.GetTagStatus(tag, out numberOfTimesToRetry);
-                    this.TagManager.UpdateTrendTagStatus(tag, historianTagStatus, numberOfTimesToRetry);
+                    TagStatus historianTagStatus = this.Writer.GetTagStatus(tag, out tagKey);
+                    this.TagManager.UpdateTrendTagStatus(tag, historianTagStatus, tagKey);
                 }
                 catch (Exception e)
                 {

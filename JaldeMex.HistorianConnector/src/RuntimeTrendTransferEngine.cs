@@ -255,14 +255,14 @@ namespace JaldeMex.HistorianConnector
         private bool CreateHistorianTags(IConnectorTrendTag[] tagsToProcess) {
             Logger.LogInfo(Resource.Log_TrendEngine_FoundTagsToConfigure, tagsToProcess.Length);
 
-            uint timeZoneId;
+            uint tagKey;
             TagStatus tagStatus;
             foreach (var tag in tagsToProcess) {
                 try {
                     // The second argument asks the writer to update an existing tag rather than
                     // create one, and is true only for tags in the Updated status.
-                    tagStatus = Writer.AddOrUpdateTag(tag, tag.TargetStatus == TagStatus.Updated, out timeZoneId);
-                    TagManager.UpdateTrendTagStatus(tag, tagStatus, timeZoneId);
+                    tagStatus = Writer.AddOrUpdateTag(tag, tag.TargetStatus == TagStatus.Updated, out tagKey);
+                    TagManager.UpdateTrendTagStatus(tag, tagStatus, tagKey);
                 }
                 catch (Exception ex) {
                     Logger.LogException(ex, Resource.Exception_TrendEngine_ErrorWhileCreatingTag,
@@ -286,7 +286,7 @@ namespace JaldeMex.HistorianConnector
         private bool CheckStatusOfHistorianTags(IConnectorTrendTag[] pendingTags) {
             Logger.LogInfo(Resource.Log_TrendEngine_FoundPendingTags, pendingTags.Length);
 
-            uint timeZoneId;
+            uint tagKey;
             TagStatus tagStatus;
             foreach (var tag in pendingTags) {
                 Logger.LogTrace(Resource.Log_TrendEngine_CheckingTagStatus, tag.TargetName);
@@ -294,8 +294,8 @@ namespace JaldeMex.HistorianConnector
                 try {
                     // Only Failed tags are polled here; the writer reports their current status,
                     // which may move them to Ready on a later pass.
-                    tagStatus = Writer.GetTagStatus(tag, out timeZoneId);
-                    TagManager.UpdateTrendTagStatus(tag, tagStatus, timeZoneId);
+                    tagStatus = Writer.GetTagStatus(tag, out tagKey);
+                    TagManager.UpdateTrendTagStatus(tag, tagStatus, tagKey);
                 }
                 catch (Exception ex) {
                     Logger.LogException(ex, Resource.Exception_TrendEngine_ErrorWhileCheckingTagStatus,
