@@ -119,9 +119,9 @@ namespace JaldeMex.HistorianConnector
                 // The oldest archive tag sets the first block; CalculateWindowBlockStartTime
                 // aligns it to the writer's block grid so every item starts on a block boundary.
                 DateTimeOffset startTime = archiveTags.First().LastSampleTime;
-                DateTimeOffset endTime = Writer.CalculateWindowBlockStartTime(startTime);
-                DateTimeOffset blockEndTime = endTime.Add(Writer.WriteBlockTimeSpan);
-                var current = new BackfillStatusItem(endTime, 0);
+                DateTimeOffset blockStartTime = Writer.CalculateWindowBlockStartTime(startTime);
+                DateTimeOffset blockEndTime = blockStartTime.Add(Writer.WriteBlockTimeSpan);
+                var current = new BackfillStatusItem(blockStartTime, 0);
 
                 // Groups tags into write-block-sized windows. For example, with one-hour blocks
                 // and tags at 10:05, 10:40 and 12:20, the first item (start 10:00) gets two tags
@@ -136,12 +136,12 @@ namespace JaldeMex.HistorianConnector
 
                         // Steps forward one block at a time until the block holds this tag's time.
                         while (blockEndTime <= tag.LastSampleTime) {
-                            endTime = blockEndTime;
-                            blockEndTime = endTime.Add(Writer.WriteBlockTimeSpan);
+                            blockStartTime = blockEndTime;
+                            blockEndTime = blockStartTime.Add(Writer.WriteBlockTimeSpan);
                         }
 
                         // The new item starts at the tag's block and counts the tag that opened it.
-                        current = new BackfillStatusItem(endTime, 1);
+                        current = new BackfillStatusItem(blockStartTime, 1);
                     }
                 }
 
