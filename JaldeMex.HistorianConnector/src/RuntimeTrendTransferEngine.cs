@@ -119,9 +119,9 @@ namespace JaldeMex.HistorianConnector
                 // The oldest archive tag sets the first block; CalculateWindowBlockStartTime
                 // aligns it to the writer's block grid so every item starts on a block boundary.
                 DateTimeOffset startTime = archiveTags.First().LastSampleTime;
-                DateTimeOffset endTime = Writer.CalculateWindowBlockStartTime(startTime);
-                DateTimeOffset blockEndTime = endTime.Add(Writer.WriteBlockTimeSpan);
-                var current = new BackfillStatusItem(endTime, 0);
+                DateTimeOffset blockStartTime = Writer.CalculateWindowBlockStartTime(startTime);
+                DateTimeOffset blockEndTime = blockStartTime.Add(Writer.WriteBlockTimeSpan);
+                var current = new BackfillStatusItem(blockStartTime, 0);
 
                 // Groups tags into write-block-sized windows. For example, with one-hour blocks
                 // and tags at 10:05, 10:40 and 12:20, the first item (start 10:00) gets two tags
@@ -136,12 +136,12 @@ namespace JaldeMex.HistorianConnector
 
                         // Steps forward one block at a time until the block holds this tag's time.
                         while (blockEndTime <= tag.LastSampleTime) {
-                            endTime = blockEndTime;
-                            blockEndTime = endTime.Add(Writer.WriteBlockTimeSpan);
+                            blockStartTime = blockEndTime;
+                            blockEndTime = blockStartTime.Add(Writer.WriteBlockTimeSpan);
                         }
 
                         // The new item starts at the tag's block and counts the tag that opened it.
-                        current = new BackfillStatusItem(endTime, 1);
+                        current = new BackfillStatusItem(blockStartTime, 1);
                     }
                 }
 
@@ -255,14 +255,14 @@ namespace JaldeMex.HistorianConnector
         private bool CreateHistorianTags(IConnectorTrendTag[] tagsToProcess) {
             Logger.LogInfo(Resource.Log_TrendEngine_FoundTagsToConfigure, tagsToProcess.Length);
 
-            uint timeZoneId;
+            uint tagKey;
             TagStatus tagStatus;
             foreach (var tag in tagsToProcess) {
                 try {
                     // The second argument asks the writer to update an existing tag rather than
                     // create one, and is true only for tags in the Updated status.
-                    tagStatus = Writer.AddOrUpdateTag(tag, tag.TargetStatus == TagStatus.Updated, out timeZoneId);
-                    TagManager.UpdateTrendTagStatus(tag, tagStatus, timeZoneId);
+                    tagStatus = Writer.AddOrUpdateTag(tag, tag.TargetStatus == TagStatus.Updated, out tagKey);
+                    TagManager.UpdateTrendTagStatus(tag, tagStatus, tagKey);
                 }
                 catch (Exception ex) {
                     Logger.LogException(ex, Resource.Exception_TrendEngine_ErrorWhileCreatingTag,
@@ -286,7 +286,7 @@ namespace JaldeMex.HistorianConnector
         private bool CheckStatusOfHistorianTags(IConnectorTrendTag[] pendingTags) {
             Logger.LogInfo(Resource.Log_TrendEngine_FoundPendingTags, pendingTags.Length);
 
-            uint timeZoneId;
+            uint tagKey;
             TagStatus tagStatus;
             foreach (var tag in pendingTags) {
                 Logger.LogTrace(Resource.Log_TrendEngine_CheckingTagStatus, tag.TargetName);
@@ -294,8 +294,8 @@ namespace JaldeMex.HistorianConnector
                 try {
                     // Only Failed tags are polled here; the writer reports their current status,
                     // which may move them to Ready on a later pass.
-                    tagStatus = Writer.GetTagStatus(tag, out timeZoneId);
-                    TagManager.UpdateTrendTagStatus(tag, tagStatus, timeZoneId);
+                    tagStatus = Writer.GetTagStatus(tag, out tagKey);
+                    TagManager.UpdateTrendTagStatus(tag, tagStatus, tagKey);
                 }
                 catch (Exception ex) {
                     Logger.LogException(ex, Resource.Exception_TrendEngine_ErrorWhileCheckingTagStatus,
