@@ -52,58 +52,58 @@ namespace JaldeMex.HistorianConnector
                 record.EventType = eventRec.EventType.ToAnalyticsEventType();
                 var properties = new List<EventProperties>();
 
-                properties.Add(GetEventProperties("IsAlarm", true, EventPropertyType.Boolean));
+                properties.Add(GetEventProperties(EventPropertiesName.IsAlarm, true, EventPropertyType.Boolean));
                 // Priority 0 is stored as 999.
-                properties.Add(GetEventProperties("Priority", RetievePriority(eventRec.Priority), EventPropertyType.Int));
-                properties.Add(GetEventProperties("EventTimeUTCOffsetMins", eventRec.EventTimeDstOffsetMinutes, EventPropertyType.Int));
-                properties.Add(GetEventProperties("Alarm_Acknowledged", eventRec.IsAcknowledged, EventPropertyType.Boolean));
-                properties.Add(GetEventProperties("Alarm_Condition", RetrieveAlarmCondition(eventRec.Condition, eventRec.SubCondition), EventPropertyType.String));
-                properties.Add(GetEventProperties("Alarm_ID", eventRec.AlarmId, EventPropertyType.String));
-                properties.Add(GetEventProperties("Alarm_InAlarm", eventRec.IsActive, EventPropertyType.Boolean));
+                properties.Add(GetEventProperties(EventPropertiesName.Priority, RetievePriority(eventRec.Priority), EventPropertyType.Int));
+                properties.Add(GetEventProperties(EventPropertiesName.UtcOffsetInMin, eventRec.EventTimeDstOffsetMinutes, EventPropertyType.Int));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmAcknowledged, eventRec.IsAcknowledged, EventPropertyType.Boolean));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmCondition, RetrieveAlarmCondition(eventRec.Condition, eventRec.SubCondition), EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmId, eventRec.AlarmId, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmInAlarm, eventRec.IsActive, EventPropertyType.Boolean));
                 // Shelved and silenced are always false.
-                properties.Add(GetEventProperties("Alarm_IsShelved", false, EventPropertyType.Boolean));
-                properties.Add(GetEventProperties("Alarm_IsSilenced", false, EventPropertyType.Boolean));
-                properties.Add(GetEventProperties("Alarm_OriginationTime", eventRec.ActiveTime.DateTime, EventPropertyType.DateTime));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmIsShelved, false, EventPropertyType.Boolean));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmIsSilenced, false, EventPropertyType.Boolean));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmOriginationTime, eventRec.ActiveTime.DateTime, EventPropertyType.DateTime));
 
-                properties.Add(GetEventProperties("Alarm_State", RetrieveAlarmState(eventRec.IsActive, eventRec.IsAcknowledged), EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.AlarmState, RetrieveAlarmState(eventRec.IsActive, eventRec.IsAcknowledged), EventPropertyType.String));
                 // Compares the already converted type string, so this must follow the EventType
                 // assignment.
-                properties.Add(GetEventProperties("Comment", RetrieveAlarmComment(eventRec.Name, alarmTag.Comment, record.EventType), EventPropertyType.String));
-                properties.Add(GetEventProperties("Provider_ApplicationName", citectFields.ApplicationName, EventPropertyType.String));
-                properties.Add(GetEventProperties("Provider_InstanceName", eventRec.Cluster, EventPropertyType.String));
-                properties.Add(GetEventProperties("Provider_NodeName", citectFields.NodeName, EventPropertyType.String));
-                properties.Add(GetEventProperties("Provider_System", citectFields.ProviderSystemName, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.Comment, RetrieveAlarmComment(eventRec.Name, alarmTag.Comment, record.EventType), EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.ProviderApplicationName, citectFields.ApplicationName, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.ProviderInstanceName, eventRec.Cluster, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.ProviderNodeName, citectFields.NodeName, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.ProviderSystem, citectFields.ProviderSystemName, EventPropertyType.String));
                 // Throws when ProviderSystemVersion is null.
-                properties.Add(GetEventProperties("Provider_SystemVersion", citectFields.ProviderSystemVersion.ToString(), EventPropertyType.String));
-                properties.Add(GetEventProperties("Source_Area", eventRec.Area, EventPropertyType.String));
-                properties.Add(GetEventProperties("Source_HierarchicalArea", alarmTag.Equipment, EventPropertyType.String));
-                properties.Add(GetEventProperties("Source_HierarchicalObject", alarmTag.Equipment, EventPropertyType.String));
-                properties.Add(GetEventProperties("Source_Object", alarmTag.SourceName, EventPropertyType.String));
-                properties.Add(GetEventProperties("Source_ProcessVariable", alarmTag.SourceName, EventPropertyType.String));
-                properties.Add(GetEventProperties("Source_ConditionVariable", RetrieveSourceCondition(alarmTag.SourceName, eventRec.Condition, eventRec.SubCondition), EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.ProviderSystemVersion, citectFields.ProviderSystemVersion.ToString(), EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.SourceArea, eventRec.Area, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.SourceHierarchicalArea, alarmTag.Equipment, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.SourceHierarchicalObject, alarmTag.Equipment, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.SourceObject, alarmTag.SourceName, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.SourceProcessVariable, alarmTag.SourceName, EventPropertyType.String));
+                properties.Add(GetEventProperties(EventPropertiesName.SourceConditionVariable, RetrieveSourceCondition(alarmTag.SourceName, eventRec.Condition, eventRec.SubCondition), EventPropertyType.String));
 
                 if (eventRec.EventType == AlarmEvent.AlarmEventType.Acknowledge)
                 {
                     // A long, as an int overflows past about 24.8 days; for example 1.5 s gives 1500.
-                    properties.Add(GetEventProperties("Alarm_UnAckDurationMs", (long)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Long));
+                    properties.Add(GetEventProperties(EventPropertiesName.AlarmUnacknowledgedDuration, (long)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Long));
                 }
 
                 if (eventRec.EventType == AlarmEvent.AlarmEventType.Clear)
                 {
-                    properties.Add(GetEventProperties("Alarm_DurationMs", (long)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Long));
+                    properties.Add(GetEventProperties(EventPropertiesName.AlarmDuration, (long)Math.Floor(eventRec.EventTime.Subtract(eventRec.ActiveTime).TotalMilliseconds), EventPropertyType.Long));
                 }
 
                 // At exactly 7.30 no custom filters are added.
                 if (citectVersionWithHistorianFlag < citectFields.ProviderSystemVersion)
                 {
-                    properties.Add(GetEventProperties("CustomFilter1", alarmTag.Custom1, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter2", alarmTag.Custom2, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter3", alarmTag.Custom3, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter4", alarmTag.Custom4, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter5", alarmTag.Custom5, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter6", alarmTag.Custom6, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter7", alarmTag.Custom7, EventPropertyType.String));
-                    properties.Add(GetEventProperties("CustomFilter8", alarmTag.Custom8, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter1, alarmTag.Custom1, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter2, alarmTag.Custom2, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter3, alarmTag.Custom3, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter4, alarmTag.Custom4, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter5, alarmTag.Custom5, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter6, alarmTag.Custom6, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter7, alarmTag.Custom7, EventPropertyType.String));
+                    properties.Add(GetEventProperties(EventPropertiesName.CustomFilter8, alarmTag.Custom8, EventPropertyType.String));
                 }
 
                 record.Properties = properties;

@@ -10,7 +10,7 @@ namespace JaldeMex.HistorianConnector.Contracts
     /// The contract name and namespace form the persisted XML identity, so renaming either makes
     /// stored settings unreadable.
     /// </summary>
-    [DataContract(Name = "ConnectorSetting", Namespace = "http://schema.vendor.example/scada/connectors/v1")]
+    [DataContract(Name = "ConnectorSetting", Namespace = SerializationContracts.Namespace)]
     public sealed class ConnectorSetting : ISetting
     {
         /// <summary>
@@ -103,8 +103,8 @@ namespace JaldeMex.HistorianConnector.Contracts
                        SingleTrendRequestLimitInMinute = 360,
                        TrendRequestTimeoutInSecond = 5,
                        ClusterSelection = string.Empty,
-                       LogFolderPath = Path.Combine(Paths.RootFolder, "Log"),
-                       DataFolderPath = Path.Combine(Paths.RootFolder, "Data"),
+                       LogFolderPath = Path.Combine(Paths.RootFolder, FolderNames.Log),
+                       DataFolderPath = Path.Combine(Paths.RootFolder, FolderNames.Data),
                        DataDriveFreeDiskInMb = 1024,
                        InputSource = InputSource.Trend,
                        UpdateEventIntervalInMinute = 10

@@ -8,7 +8,7 @@ namespace JaldeMex.HistorianConnector.Contracts
     /// Abstract base for end point settings; KnownType lets a member declared as this base hold
     /// either concrete setting on the wire.
     /// </summary>
-    [DataContract(Name = "EndPointSetting", Namespace = "http://schema.vendor.example/scada/connectors/v1")]
+    [DataContract(Name = "EndPointSetting", Namespace = SerializationContracts.Namespace)]
     [KnownType(typeof(HcalSetting))]
     [KnownType(typeof(CtapiSetting))]
     public abstract class EndPointSettingBase : ISetting
@@ -51,7 +51,7 @@ namespace JaldeMex.HistorianConnector.Contracts
     /// <summary>
     /// Adds no members of its own beyond a schema version check.
     /// </summary>
-    [DataContract(Name = "CtapiSetting", Namespace = "http://schema.vendor.example/scada/connectors/v1")]
+    [DataContract(Name = "CtapiSetting", Namespace = SerializationContracts.Namespace)]
     public sealed class CtapiSetting : EndPointSettingBase
     {
         private const uint CurrentSchemaVersion = 1;
@@ -84,7 +84,7 @@ namespace JaldeMex.HistorianConnector.Contracts
     /// The Order values of this type start at 301 and skip 302, so they follow the base members in
     /// the XML.
     /// </summary>
-    [DataContract(Name = "HcalSetting", Namespace = "http://schema.vendor.example/scada/connectors/v1")]
+    [DataContract(Name = "HcalSetting", Namespace = SerializationContracts.Namespace)]
     public sealed class HcalSetting : EndPointSettingBase
     {
         private const uint CurrentSchemaVersion = 1;
