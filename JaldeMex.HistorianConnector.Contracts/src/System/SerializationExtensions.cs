@@ -113,10 +113,10 @@ namespace System
         {
             ThrowHelper.ThrowIfArgumentNull(instance, "instance");
 
-            var setting = instance.SerializeViaDataContract();
-            setting.Position = 0;
+            var stream = instance.SerializeViaDataContract();
+            stream.Position = 0;
 
-            using (var reader = new StreamReader(setting, Encoding.Unicode))
+            using (var reader = new StreamReader(stream, Encoding.Unicode))
             {
                 return reader.ReadToEnd();
             }
