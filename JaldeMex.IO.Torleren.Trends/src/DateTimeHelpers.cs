@@ -17,8 +17,7 @@ namespace JaldeMex.IO.Torleren.Trends
         /// </summary>
         public static DateTimeOffset FromSecondsSince1970(int seconds)
         {
-            var epoch = DateTimeConverter.EpochTime;
-            return epoch.AddSeconds(seconds);
+            return DateTimeConverter.EpochTime.AddSeconds(seconds);
         }
 
         /// <summary>Takes the ticks since 01/01/1601 and converts them to a date time offset.</summary>

@@ -80,9 +80,7 @@ namespace JaldeMex.IO.Torleren.Trends {
                     // assigned to null to ensure that it is not disposed when reader is disposed
                     stream = null;
 
-                    TrendMasterFileHeader fileHeader = ReadHeader(reader);
-
-                    return fileHeader;
+                    return ReadHeader(reader);
                 }
             }
             finally {
@@ -111,9 +109,7 @@ namespace JaldeMex.IO.Torleren.Trends {
                     stream = null;
 
                     TrendMasterFileHeader fileHeader = ReadHeader(reader);
-                    IReadOnlyCollection<TrendMasterFileEntry> entries = ReadMasterFileEntries(fileHeader, reader);
-
-                    return entries;
+                    return ReadMasterFileEntries(fileHeader, reader);
                 }
             }
             finally {
