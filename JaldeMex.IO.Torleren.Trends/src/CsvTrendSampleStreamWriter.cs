@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using E = JaldeMex.IO.Torleren.Trends.Properties.Resource;
 
 namespace JaldeMex.IO.Torleren.Trends
 {
@@ -27,11 +26,11 @@ namespace JaldeMex.IO.Torleren.Trends
             // that WriteSample writes for the same flag.
             if (this.excludeInvalidSamples)
             {
-                this.writer.WriteLine(E.Csv_Format_ExcludesInvalid);
+                this.writer.WriteLine(Properties.Resource.Csv_Format_ExcludesInvalid);
             }
             else
             {
-                this.writer.WriteLine(E.Csv_Format_All);
+                this.writer.WriteLine(Properties.Resource.Csv_Format_All);
             }
         }
 
@@ -56,8 +55,8 @@ namespace JaldeMex.IO.Torleren.Trends
                     "{0:yyyy/MM/dd},{0:HH:mm:ss.fff},{1},{2},{3}",
                     sample.EventTime,
                     sample.Value,
-                    sample.Gated ? E.Csv_Message_Gated : String.Empty,
-                    sample.NotAvailable ? E.Csv_Message_NotAvailable : String.Empty);
+                    sample.Gated ? Properties.Resource.Csv_Message_Gated : String.Empty,
+                    sample.NotAvailable ? Properties.Resource.Csv_Message_NotAvailable : String.Empty);
             }
         }
         #region IDisposable Members

@@ -9,7 +9,7 @@ namespace JaldeMex.IO.Torleren.Trends
         /// Base for eight-byte version timestamps, which count 100-nanosecond ticks from this UTC
         /// instant; one .NET tick is the same unit, so AddTicks needs no scaling.
         /// </summary>
-        public static readonly DateTimeOffset OtherEpochTime = new DateTimeOffset(1601, 1, 1, 0, 0, 0, TimeSpan.Zero);
+        public static readonly DateTimeOffset FileTimeEpochTime = new DateTimeOffset(1601, 1, 1, 0, 0, 0, TimeSpan.Zero);
 
         /// <summary>
         /// Two-byte versions store whole seconds as a signed 32-bit count, so values before the
@@ -23,7 +23,7 @@ namespace JaldeMex.IO.Torleren.Trends
         /// <summary>Takes the ticks since 01/01/1601 and converts them to a date time offset.</summary>
         public static DateTimeOffset FromTicksSince1601(long ticks)
         {
-            return OtherEpochTime.AddTicks(ticks);
+            return FileTimeEpochTime.AddTicks(ticks);
         }
     }
 }

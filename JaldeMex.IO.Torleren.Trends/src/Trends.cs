@@ -649,7 +649,7 @@ namespace JaldeMex.IO.Torleren.Trends
             return fileHeader;
         }
         
-        private static void ReadPeriodicTrendSample(BinaryReader reader, TrendFileHeader header, int sampleCount, ref TrendSample sample)
+        private static void ReadPeriodicTrendSample(BinaryReader reader, TrendFileHeader header, int sampleIndex, ref TrendSample sample)
         {
             if (header.Version.IsEightByte())
             {
@@ -661,7 +661,7 @@ namespace JaldeMex.IO.Torleren.Trends
             }
             // Periodic samples have no stored time; it is start time plus index times period. For
             // example, index 3 with a 500 ms period is 1.5 s after start.
-            sample.EventTime = header.StartTime.AddMilliseconds(sampleCount * header.SamplePeriod.TotalMilliseconds);
+            sample.EventTime = header.StartTime.AddMilliseconds(sampleIndex * header.SamplePeriod.TotalMilliseconds);
         }
 
         private static void ReadEventTrendSample(BinaryReader reader, TrendFileHeader header, ref TrendSample sample)
@@ -872,7 +872,7 @@ namespace JaldeMex.IO.Torleren.Trends
             // For example, format 0x0205 gives decimals 2, so the description is "##" cut to "#"
             // plus ".##", giving "#.##".
             var decimals = (format & DecimalsMask) / WidthMask;
-            int width = 2;
+            int flagPosition = 2;
             // Throws if decimals exceed the width, because the repeat count would be negative.
             string description = new string('#', (format & WidthMask) - decimals);
             if (decimals > 0)
@@ -885,17 +885,17 @@ namespace JaldeMex.IO.Torleren.Trends
             // StringMid throw.
             if ((format & ZeroPaddingMask) == ZeroPaddingMask)
             {
-                description = StringMid(description, width, '0');
-                width++;
+                description = StringMid(description, flagPosition, '0');
+                flagPosition++;
             }
             if ((format & LeftJustifiedMask) == LeftJustifiedMask)
             {
-                description = StringMid(description, width, '-');
-                width++;
+                description = StringMid(description, flagPosition, '-');
+                flagPosition++;
             }
             if ((format & ExponentialMask) == ExponentialMask)
             {
-                description = StringMid(description, width, 's');
+                description = StringMid(description, flagPosition, 's');
             }
             if ((format & EngineeringUnitsDisplayMask) == EngineeringUnitsDisplayMask)
             {
