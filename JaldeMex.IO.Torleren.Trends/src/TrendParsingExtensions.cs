@@ -36,7 +36,7 @@ namespace JaldeMex.IO.Torleren.Trends
             var version = reader.ReadInt16();
             // Only values below 7 map to known versions; the cast does not check enum membership,
             // so negative values pass through unchanged.
-            if (version >= 7)
+            if (version >= (short)TrendVersion.Invalid)
             {
                 throw new InvalidDataException(Properties.Resource.Error_TrendHeader_Version_Invalid);
             }
@@ -52,10 +52,10 @@ namespace JaldeMex.IO.Torleren.Trends
             // so parsing stops here.
             switch (historyType)
             {
-                case 0:
+                case (short)TrendHistoryType.Periodic:
                     return TrendHistoryType.Periodic;
 
-                case 4:
+                case (short)TrendHistoryType.Event:
                     return TrendHistoryType.Event;
 
                 default:
