@@ -11,7 +11,7 @@ using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Citect;
 using JaldeMex.HistorianConnector.Simulation;
 using JaldeMex.HistorianConnector.Wonderware;
-using JaldeMex.IO.Torleren.Trends;
+using JaldeMex.IO.Citect.Trends;
 using JaldeMex.Tests.Support;
 using Xunit;
 

@@ -4,7 +4,7 @@ using System.IO;
 using System.Linq;
 using JaldeMex.HistorianConnector;
 using JaldeMex.HistorianConnector.Citect;
-using JaldeMex.IO.Torleren.Trends;
+using JaldeMex.IO.Citect.Trends;
 using JaldeMex.Tests.Support;
 using Xunit;
 

@@ -2,7 +2,7 @@ using System;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using JaldeMex.IO.Torleren.Trends;
+using JaldeMex.IO.Citect.Trends;
 using JaldeMex.Tests.Support;
 using Xunit;
 

@@ -5,7 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using JaldeMex.Diagnostics;
-using JaldeMex.IO.Torleren.Trends;
+using JaldeMex.IO.Citect.Trends;
 
 namespace JaldeMex.HistorianConnector.Citect
 {
@@ -273,7 +273,7 @@ namespace JaldeMex.HistorianConnector.Citect
             GC.SuppressFinalize(this);
         }
 
-        private static OpcQuality ConvertTrendValueQualityToOpc(JaldeMex.IO.Torleren.Trends.TrendSample sample)
+        private static OpcQuality ConvertTrendValueQualityToOpc(JaldeMex.IO.Citect.Trends.TrendSample sample)
         {
             // Gated or unavailable samples are Bad; every other sample is Good.
             if (sample.Gated || sample.NotAvailable)

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using JaldeMex.IO.Torleren.Trends;
+using JaldeMex.IO.Citect.Trends;
 
 namespace JaldeMex.Tests.Support
 {
@@ -39,7 +39,7 @@ namespace JaldeMex.Tests.Support
     }
 
     /// <summary>
-    /// Writes binary trend history files in the layout that JaldeMex.IO.Torleren.Trends parses: data files
+    /// Writes binary trend history files in the layout that JaldeMex.IO.Citect.Trends parses: data files
     /// (periodic or event, two-byte or eight-byte versions) and master (.HST) files listing them.
     /// All values little-endian; strings fixed-width, NUL-padded; padding is zero.
     /// </summary>

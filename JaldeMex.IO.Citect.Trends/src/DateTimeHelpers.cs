@@ -1,7 +1,7 @@
 using System;
 using JaldeMex.Data;
 
-namespace JaldeMex.IO.Torleren.Trends
+namespace JaldeMex.IO.Citect.Trends
 {
     internal static class DateTimeHelpers
     {

@@ -6,7 +6,7 @@ using System.IO;
 using System.Linq;
 using JaldeMex.Collections.Generic;
 
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Provide methods to read a trend history master file.
     /// </summary>
@@ -28,7 +28,7 @@ namespace JaldeMex.IO.Torleren.Trends {
         /// <remarks>
         /// <paramref name="path"/> can be the absolute path to the master file, such as;
         /// <code>
-        /// C:\ProgramData\JaldeMex\Torleren SCADA 2015\User\Demo_2013_04_15\Hist\TRND_HIST.MDB\trend.mdb
+        /// C:\ProgramData\JaldeMex\Citect SCADA 2015\User\Demo_2013_04_15\Hist\TRND_HIST.MDB\trend.mdb
         /// </code>
         /// </remarks>
         /// <seealso cref="ReadHeader"/>

@@ -1,4 +1,4 @@
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Represents an entry in a trend history master file.
     /// </summary>

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Represents information about a trend history file.
     /// </summary>

@@ -1,6 +1,6 @@
 using System;
 
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Provides a writer for trend history samples.
     /// </summary>

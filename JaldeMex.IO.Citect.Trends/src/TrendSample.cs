@@ -1,6 +1,6 @@
 using System;
 
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Represents a trend sample.
     /// </summary>

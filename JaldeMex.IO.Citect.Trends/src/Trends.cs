@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 
-namespace JaldeMex.IO.Torleren.Trends
+namespace JaldeMex.IO.Citect.Trends
 {
     public abstract class CommonHeader
     {

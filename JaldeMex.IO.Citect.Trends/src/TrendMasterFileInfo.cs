@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using JaldeMex.Collections.Generic;
 
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Represent information about a trend history master file.
     /// </summary>

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 
-namespace JaldeMex.IO.Torleren.Trends
+namespace JaldeMex.IO.Citect.Trends
 {
     /// <remarks>
     /// Writes TrendSampleSet data as a CSV file.

@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Text;
 
-namespace JaldeMex.IO.Torleren.Trends
+namespace JaldeMex.IO.Citect.Trends
 {
     internal static class TrendParsingExtensions
     {

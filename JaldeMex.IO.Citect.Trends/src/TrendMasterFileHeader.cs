@@ -1,4 +1,4 @@
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Represents a trend master file header that is part of the master file entry.
     /// </summary>

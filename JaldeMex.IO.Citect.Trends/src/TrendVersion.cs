@@ -1,4 +1,4 @@
-namespace JaldeMex.IO.Torleren.Trends {
+namespace JaldeMex.IO.Citect.Trends {
     /// <summary>
     /// Specifies the version of a trend history file.
     /// </summary>

@@ -1,4 +1,4 @@
-namespace JaldeMex.IO.Torleren.Trends.Properties {
+namespace JaldeMex.IO.Citect.Trends.Properties {
     /// <summary>
     ///   A strongly-typed resource class, for looking up localized strings, etc.
     /// </summary>
