@@ -167,7 +167,7 @@ namespace JaldeMex.HistorianConnector.Citect
                 // On these error codes the last cluster attempted is remembered, so later ReadTags
                 // calls skip it. The exception is still rethrown, so tags already gathered in this
                 // call are lost.
-                if ((int)e.ErrorCode == 418 || (int)e.ErrorCode == 416)
+                if (e.ErrorCode == CitectApiError.ClusterNoServer || e.ErrorCode == CitectApiError.DataBrowseNoNextCluster)
                 {
                     this.clustersWithNoTrendServer.Add(foundClusters);
                 }
