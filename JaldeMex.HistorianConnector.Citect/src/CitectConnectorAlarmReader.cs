@@ -536,7 +536,7 @@ namespace JaldeMex.HistorianConnector.Citect
             if (string.IsNullOrWhiteSpace(alarmType))
             {
                 logger.LogError(Resource.Log_AlarmTypeNotFound, alarmType);
-                return (CitectAlarmType)(-1);
+                return CitectAlarmType.Unknown;
             }
 
             string alarmTypeUpper = alarmType.ToUpperInvariant();
@@ -561,7 +561,7 @@ namespace JaldeMex.HistorianConnector.Citect
                     return CitectAlarmType.TimeStampedAnalog;
                 default:
                     logger.LogError(Resource.Log_AlarmTypeNotFound, alarmType);
-                    return (CitectAlarmType)(-1);
+                    return CitectAlarmType.Unknown;
             }
         }
 
