@@ -337,11 +337,11 @@ namespace JaldeMex.HistorianConnector.Citect
                 isAlarmLastRecordChanged = true;
             }
 
-            // State is boxed and stored as its ToString text, so the comparison is on that text
+            // State is stored as its ToString text, so the comparison is on that text
             // rather than on the typed value.
-            if (currentRecord.State != ((object)newRecord.Value.State).ToString())
+            if (currentRecord.State != newRecord.Value.State.ToString())
             {
-                currentRecord.State = ((object)newRecord.Value.State).ToString();
+                currentRecord.State = newRecord.Value.State.ToString();
                 isAlarmLastRecordChanged = true;
             }
 
