@@ -516,11 +516,9 @@ namespace JaldeMex.HistorianConnector.Citect
             {
                 string[] split = clusterFilter.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                List<string> returnValues = split.Select(cluster => cluster.Trim())
+                return split.Select(cluster => cluster.Trim())
                     .Where(cluster => !string.IsNullOrWhiteSpace(cluster) && cluster != "*")
                     .Distinct().ToList();
-
-                return returnValues;
             }
 
             // A single value is kept as is, untrimmed. A lone "*" is therefore kept as a literal

@@ -265,7 +265,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 			try
 			{
-				var host = this;
 				// A single call returns at most MaxTrendSamples samples.
 				var trendRecords = this.citectConnection.ReadTrendData(tag.Tag, tag.Cluster, startTime, endTime, MaxTrendSamples);
 				// Timestamps are shifted to the connection's time zone offset at each sample's own
@@ -276,7 +275,7 @@ namespace JaldeMex.HistorianConnector.Citect
 						Value = s.ValueAsDouble,
 						StringValue = s.Value,
 						Quality = ConvertTrendValueQualityToOpc(s.Quality),
-						Timestamp = s.Time.ToOffset(host.citectConnection.TimeZone.GetUtcOffset(s.Time)),
+						Timestamp = s.Time.ToOffset(this.citectConnection.TimeZone.GetUtcOffset(s.Time)),
 					})
 					.ToArray();
 
@@ -341,13 +340,11 @@ namespace JaldeMex.HistorianConnector.Citect
 			{
 				var split = clusterFilter.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-				var clusters = split
+				return split
 					.Select(cluster => cluster.Trim())
 					.Where(cluster => !string.IsNullOrWhiteSpace(cluster) && cluster != "*")
 					.Distinct()
 					.ToList();
-
-				return clusters;
 			}
 
 			return new[] { clusterFilter };

@@ -52,8 +52,7 @@ namespace JaldeMex.HistorianConnector.Citect
 				item.Id = nextClusterId;
 				nextClusterId++;
 				clusters[cluster] = item;
-				result = item;
-				return result;
+				return item;
 			}
 		}
 
@@ -79,8 +78,7 @@ namespace JaldeMex.HistorianConnector.Citect
 		public IReadOnlyCollection<PersistedCluster> RetrieveClusters()
 		{
 			// RetrieveClusters
-			IReadOnlyCollection<PersistedCluster> result = clusters.Values.Cast<PersistedCluster>().ToList();
-			return result;
+			return clusters.Values.Cast<PersistedCluster>().ToList();
 		}
 
 		/// <summary>
@@ -103,8 +101,7 @@ namespace JaldeMex.HistorianConnector.Citect
 				item.Id = nextAlarmTagId;
 				nextAlarmTagId++;
 				alarmTags[alarmTag.SourceName] = item;
-				result = item;
-				return result;
+				return item;
 			}
 		}
 

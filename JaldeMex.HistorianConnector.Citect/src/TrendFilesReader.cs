@@ -288,12 +288,10 @@ namespace JaldeMex.HistorianConnector.Citect
         {
             // With cluster "C1" and file "PUMP.HST" the key is "C1.PUMP"; without a cluster it is
             // "PUMP".
-            var trendKey = string.IsNullOrWhiteSpace(connectionStringBuilder.Cluster)
+            return string.IsNullOrWhiteSpace(connectionStringBuilder.Cluster)
                 ? Path.GetFileNameWithoutExtension(file)
                 : string.Format(CultureInfo.InvariantCulture, "{0}.{1}", connectionStringBuilder.Cluster,
                     Path.GetFileNameWithoutExtension(file));
-
-            return trendKey;
         }
 
         /// <summary>
