@@ -348,8 +348,8 @@ namespace JaldeMex.HistorianConnector.Citect
                     // Events whose tag configuration the observer does not know are dropped, so
                     // only validEvents are converted and counted.
                     List<AlarmEvent> validEvents = allCitectAlarms.Select(alarm => new { Alarm = alarm, TagConfiguration = this.observer.GetAlarmTagConfiguration(alarm) })
-                        .Where(anon => anon.TagConfiguration != null)
-                        .Select(anon => anon.Alarm)
+                        .Where(alarmWithConfiguration => alarmWithConfiguration.TagConfiguration != null)
+                        .Select(alarmWithConfiguration => alarmWithConfiguration.Alarm)
                         .ToList();
 
                     // Retrieve only those CitectAlarmTag's that have events

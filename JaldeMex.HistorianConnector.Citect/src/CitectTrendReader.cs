@@ -137,7 +137,7 @@ namespace JaldeMex.HistorianConnector.Citect
 
 			// Use historize filter by default but give option for import all tags regardless so use star
 			var historizeFilter = this.allTags ? CitectFilterAll : CitectFilterHistorizeOnly;
-			var foundClusters = string.Empty;
+			var clusterToRetrieveTags = string.Empty;
 			// Pre 7.3 versions don't support 'Historian' filter so read all the tags by default
 			if (this.citectConnection.Version < citectVersionWithHistorianFlag)
 				historizeFilter = CitectFilterAll;
@@ -151,7 +151,7 @@ namespace JaldeMex.HistorianConnector.Citect
                 {
                     if (!this.clustersWithNoTrendServer.Contains(cluster))
                     {
-                        foundClusters = cluster;
+                        clusterToRetrieveTags = cluster;
                         tags.AddRange(this.citectConnection.BaseConnection.Read<CitectTrendTag>("Trend", historizeFilter, cluster));
                     }
                 }
@@ -169,7 +169,7 @@ namespace JaldeMex.HistorianConnector.Citect
                 // call are lost.
                 if (e.ErrorCode == CitectApiError.ClusterNoServer || e.ErrorCode == CitectApiError.DataBrowseNoNextCluster)
                 {
-                    this.clustersWithNoTrendServer.Add(foundClusters);
+                    this.clustersWithNoTrendServer.Add(clusterToRetrieveTags);
                 }
                 
                 logger.LogException(e, CitectResource.Exception_CitectExceptionAsArg, e.Message, e.ErrorCode);
@@ -353,7 +353,7 @@ namespace JaldeMex.HistorianConnector.Citect
         private IReadOnlyCollection<string> ClustersToRetrieveTags(List<string> parsedClusters,
 	        IReadOnlyCollection<string> availableClusters)
         {
-	        List<string> retVal = new List<string>();
+	        List<string> clustersToUse = new List<string>();
 	        // Every active cluster is returned here without the per-cluster IsClusterActive check.
 	        if (parsedClusters.Count == 1 && parsedClusters.Contains(string.Empty)) return availableClusters;
 	        foreach (var cluster in parsedClusters)
@@ -364,12 +364,12 @@ namespace JaldeMex.HistorianConnector.Citect
 		        {
 			        if (string.IsNullOrEmpty(cluster) || this.citectConnection.IsClusterActive(cluster))
 			        {
-				        retVal.Add(cluster);
+				        clustersToUse.Add(cluster);
 			        } else logger.LogWarning(CitectResource.Log_ClusterIsUnavailable, cluster);
 		        } else logger.LogError(CitectResource.Log_ClusterNotFound ,cluster);
 	        }
 
-	        return retVal;
+	        return clustersToUse;
         }
 
 		private void Dispose(bool disposing)
