@@ -26,7 +26,6 @@ namespace JaldeMex.HistorianConnector.Citect
 		#region Constructors and Destructors
 		public InMemoryEventStore()
 		{
-			// new InMemoryEventStore
 			nextClusterId = 1;
 			nextAlarmTagId = 1;
 			nextAlarmTransitionId = 1;
@@ -40,7 +39,6 @@ namespace JaldeMex.HistorianConnector.Citect
 		/// </summary>
 		public IPersistedCluster FindOrCreateCluster(string cluster, DateTimeOffset lastSequenceTime, DateTimeOffset lastConfigChangeTime)
 		{
-			// FindOrCreateCluster
 			// The lookup, taking the id and inserting the entry happen together under the lock on
 			// the dictionary, so a cluster name asked for by two threads at once is created once.
 			lock (clusters)
@@ -58,7 +56,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public void UpdateCluster(IPersistedCluster cluster)
 		{
-			// UpdateCluster
 		}
 
 		/// <summary>
@@ -66,7 +63,6 @@ namespace JaldeMex.HistorianConnector.Citect
 		/// </summary>
 		public void RemoveCluster(long id)
 		{
-			// RemoveCluster
 			lock (clusters)
 			{
 				var item = clusters.Values.FirstOrDefault(t => t.Id == id);
@@ -77,7 +73,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public IReadOnlyCollection<PersistedCluster> RetrieveClusters()
 		{
-			// RetrieveClusters
 			return clusters.Values.Cast<PersistedCluster>().ToList();
 		}
 
@@ -87,7 +82,6 @@ namespace JaldeMex.HistorianConnector.Citect
 		/// </summary>
 		public IPersistedAlarmTag FindOrCreateAlarmTag(IAlarmTag alarmTag)
 		{
-			// FindOrCreateAlarmTag
 			ThrowHelper.ThrowIfArgumentNull(alarmTag, nameof(alarmTag));
 
 			// Same id rule as for clusters: the first tag gets 1, and each new tag gets the next
@@ -107,13 +101,11 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public long RetrieveAlarmTagId(string sourceName)
 		{
-			// RetrieveAlarmTagId
 			return alarmTags.TryGetValue(sourceName, out var result) ? result.Id : -1;
 		}
 
 		public void UpdateAlarmTag(IPersistedAlarmTag alarmTag)
 		{
-			// UpdateAlarmTag
 		}
 
 		/// <summary>
@@ -122,7 +114,6 @@ namespace JaldeMex.HistorianConnector.Citect
 		/// </summary>
 		public void RemoveAlarmTag(long id)
 		{
-			// RemoveAlarmTag
 			var item = alarmTags.Values.FirstOrDefault(t => t.Id == id);
 			if (item != null)
 				alarmTags.Remove(item.SourceName);
@@ -130,14 +121,12 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public PersistedAlarmTag RetrieveAlarmTag(string sourceName)
 		{
-			// RetrieveAlarmTag
 			alarmTags.TryGetValue(sourceName, out var result);
 			return (PersistedAlarmTag)result;
 		}
 
 		public void CreateAlarmTransition(string sourceName, AlarmTransition transition)
 		{
-			// CreateAlarmTransition
 			long alarmTagId = RetrieveAlarmTagId(sourceName);
 			if (alarmTagId <= 0)
 				return;
@@ -155,7 +144,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public void RemoveAlarmTransitions(string sourceName)
 		{
-			// RemoveAlarmTransitions
 			lock (alarmTransitions)
 			{
 				alarmTransitions.Remove(sourceName);
@@ -164,7 +152,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public IReadOnlyCollection<PersistedAlarmTransition> RetrieveAlarmTransitions(string sourceName)
 		{
-			// RetrieveAlarmTransitions
 			if (alarmTransitions.TryGetValue(sourceName, out var result))
 				return result.ToList();
 			return new List<PersistedAlarmTransition>();
@@ -172,7 +159,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public IPersistedAlarmLastRecord FindOrCreateAlarmLastRecord(string sourceName, DateTimeOffset lastTagSequenceTime, IPersistedAlarmRecord alarmRecord)
 		{
-			// FindOrCreateAlarmLastRecord
 			if (alarmLastRecords.TryGetValue(sourceName, out var result))
 				return result;
 
@@ -193,12 +179,10 @@ namespace JaldeMex.HistorianConnector.Citect
 
 		public void UpdateAlarmLastRecord(IPersistedAlarmLastRecord alarmLastRecord)
 		{
-			// UpdateAlarmLastRecord
 		}
 
 		public PersistedAlarmLastRecord RetrieveAlarmLastRecord(string sourceName)
 		{
-			// RetrieveAlarmLastRecord
 			alarmLastRecords.TryGetValue(sourceName, out var result);
 			return result;
 		}
