@@ -301,7 +301,7 @@ namespace JaldeMex.HistorianConnector.Citect
 
             // This must run after AddOrUpdateAlarmTags, because RestoreConfiguredAlarmEventDetails
             // walks AlarmManager.GetAlarmTags() and only restores tags that are already cached.
-            if (this.RestoreConiguredClusterDetails())
+            if (this.RestoreConfiguredClusterDetails())
             {
                 // It's time to reinit the observer to the last configuration change and cluster change sequence times
                 // only if we successfully retrieved details from the store.
@@ -597,7 +597,7 @@ namespace JaldeMex.HistorianConnector.Citect
         /// <returns>
         /// Whether any cluster state was saved.
         /// </returns>
-        private bool RestoreConiguredClusterDetails()
+        private bool RestoreConfiguredClusterDetails()
         {
             bool clusterStateSaved = false;
 
