@@ -301,7 +301,7 @@ namespace JaldeMex.HistorianConnector.Citect
 
             // This must run after AddOrUpdateAlarmTags, because RestoreConfiguredAlarmEventDetails
             // walks AlarmManager.GetAlarmTags() and only restores tags that are already cached.
-            if (this.RestoreConiguredClusterDetails())
+            if (this.RestoreConfiguredClusterDetails())
             {
                 // It's time to reinit the observer to the last configuration change and cluster change sequence times
                 // only if we successfully retrieved details from the store.
@@ -348,8 +348,8 @@ namespace JaldeMex.HistorianConnector.Citect
                     // Events whose tag configuration the observer does not know are dropped, so
                     // only validEvents are converted and counted.
                     List<AlarmEvent> validEvents = allCitectAlarms.Select(alarm => new { Alarm = alarm, TagConfiguration = this.observer.GetAlarmTagConfiguration(alarm) })
-                        .Where(anon => anon.TagConfiguration != null)
-                        .Select(anon => anon.Alarm)
+                        .Where(alarmWithConfiguration => alarmWithConfiguration.TagConfiguration != null)
+                        .Select(alarmWithConfiguration => alarmWithConfiguration.Alarm)
                         .ToList();
 
                     // Retrieve only those CitectAlarmTag's that have events
@@ -516,11 +516,9 @@ namespace JaldeMex.HistorianConnector.Citect
             {
                 string[] split = clusterFilter.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-                List<string> returnValues = split.Select(cluster => cluster.Trim())
+                return split.Select(cluster => cluster.Trim())
                     .Where(cluster => !string.IsNullOrWhiteSpace(cluster) && cluster != "*")
                     .Distinct().ToList();
-
-                return returnValues;
             }
 
             // A single value is kept as is, untrimmed. A lone "*" is therefore kept as a literal
@@ -536,7 +534,7 @@ namespace JaldeMex.HistorianConnector.Citect
             if (string.IsNullOrWhiteSpace(alarmType))
             {
                 logger.LogError(Resource.Log_AlarmTypeNotFound, alarmType);
-                return (CitectAlarmType)(-1);
+                return CitectAlarmType.Unknown;
             }
 
             string alarmTypeUpper = alarmType.ToUpperInvariant();
@@ -561,7 +559,7 @@ namespace JaldeMex.HistorianConnector.Citect
                     return CitectAlarmType.TimeStampedAnalog;
                 default:
                     logger.LogError(Resource.Log_AlarmTypeNotFound, alarmType);
-                    return (CitectAlarmType)(-1);
+                    return CitectAlarmType.Unknown;
             }
         }
 
@@ -599,7 +597,7 @@ namespace JaldeMex.HistorianConnector.Citect
         /// <returns>
         /// Whether any cluster state was saved.
         /// </returns>
-        private bool RestoreConiguredClusterDetails()
+        private bool RestoreConfiguredClusterDetails()
         {
             bool clusterStateSaved = false;
 

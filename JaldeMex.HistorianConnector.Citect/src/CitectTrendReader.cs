@@ -137,7 +137,7 @@ namespace JaldeMex.HistorianConnector.Citect
 
 			// Use historize filter by default but give option for import all tags regardless so use star
 			var historizeFilter = this.allTags ? CitectFilterAll : CitectFilterHistorizeOnly;
-			var foundClusters = string.Empty;
+			var clusterToRetrieveTags = string.Empty;
 			// Pre 7.3 versions don't support 'Historian' filter so read all the tags by default
 			if (this.citectConnection.Version < citectVersionWithHistorianFlag)
 				historizeFilter = CitectFilterAll;
@@ -151,7 +151,7 @@ namespace JaldeMex.HistorianConnector.Citect
                 {
                     if (!this.clustersWithNoTrendServer.Contains(cluster))
                     {
-                        foundClusters = cluster;
+                        clusterToRetrieveTags = cluster;
                         tags.AddRange(this.citectConnection.BaseConnection.Read<CitectTrendTag>("Trend", historizeFilter, cluster));
                     }
                 }
@@ -167,9 +167,9 @@ namespace JaldeMex.HistorianConnector.Citect
                 // On these error codes the last cluster attempted is remembered, so later ReadTags
                 // calls skip it. The exception is still rethrown, so tags already gathered in this
                 // call are lost.
-                if ((int)e.ErrorCode == 418 || (int)e.ErrorCode == 416)
+                if (e.ErrorCode == CitectApiError.ClusterNoServer || e.ErrorCode == CitectApiError.DataBrowseNoNextCluster)
                 {
-                    this.clustersWithNoTrendServer.Add(foundClusters);
+                    this.clustersWithNoTrendServer.Add(clusterToRetrieveTags);
                 }
                 
                 logger.LogException(e, CitectResource.Exception_CitectExceptionAsArg, e.Message, e.ErrorCode);
@@ -265,7 +265,6 @@ namespace JaldeMex.HistorianConnector.Citect
 
 			try
 			{
-				var host = this;
 				// A single call returns at most MaxTrendSamples samples.
 				var trendRecords = this.citectConnection.ReadTrendData(tag.Tag, tag.Cluster, startTime, endTime, MaxTrendSamples);
 				// Timestamps are shifted to the connection's time zone offset at each sample's own
@@ -276,7 +275,7 @@ namespace JaldeMex.HistorianConnector.Citect
 						Value = s.ValueAsDouble,
 						StringValue = s.Value,
 						Quality = ConvertTrendValueQualityToOpc(s.Quality),
-						Timestamp = s.Time.ToOffset(host.citectConnection.TimeZone.GetUtcOffset(s.Time)),
+						Timestamp = s.Time.ToOffset(this.citectConnection.TimeZone.GetUtcOffset(s.Time)),
 					})
 					.ToArray();
 
@@ -341,13 +340,11 @@ namespace JaldeMex.HistorianConnector.Citect
 			{
 				var split = clusterFilter.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 
-				var clusters = split
+				return split
 					.Select(cluster => cluster.Trim())
 					.Where(cluster => !string.IsNullOrWhiteSpace(cluster) && cluster != "*")
 					.Distinct()
 					.ToList();
-
-				return clusters;
 			}
 
 			return new[] { clusterFilter };
@@ -356,7 +353,7 @@ namespace JaldeMex.HistorianConnector.Citect
         private IReadOnlyCollection<string> ClustersToRetrieveTags(List<string> parsedClusters,
 	        IReadOnlyCollection<string> availableClusters)
         {
-	        List<string> retVal = new List<string>();
+	        List<string> clustersToUse = new List<string>();
 	        // Every active cluster is returned here without the per-cluster IsClusterActive check.
 	        if (parsedClusters.Count == 1 && parsedClusters.Contains(string.Empty)) return availableClusters;
 	        foreach (var cluster in parsedClusters)
@@ -367,12 +364,12 @@ namespace JaldeMex.HistorianConnector.Citect
 		        {
 			        if (string.IsNullOrEmpty(cluster) || this.citectConnection.IsClusterActive(cluster))
 			        {
-				        retVal.Add(cluster);
+				        clustersToUse.Add(cluster);
 			        } else logger.LogWarning(CitectResource.Log_ClusterIsUnavailable, cluster);
 		        } else logger.LogError(CitectResource.Log_ClusterNotFound ,cluster);
 	        }
 
-	        return retVal;
+	        return clustersToUse;
         }
 
 		private void Dispose(bool disposing)
