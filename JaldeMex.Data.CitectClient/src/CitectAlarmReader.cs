@@ -578,17 +578,17 @@ namespace JaldeMex.Data.CitectClient
                         case CitectAlarmType.TimeStamped:
                         case CitectAlarmType.TimeStampedDigital:
                             {
-                                bool v_Multiple = false;
-                                bool v_Unack = false;
-                                bool v_Fault = false;
-                                bool v_Active = !firstEventForTag.Value.IsOn;
-                                bool v_Init = false;
+                                bool isGood = false;
+                                bool isDisabled = false;
+                                bool isMultiple = false;
+                                bool isOn = !firstEventForTag.Value.IsOn;
+                                bool isAcknowledged = false;
                                 var value = new AlarmQueryValue(
-                                    v_Multiple,
-                                    v_Unack,
-                                    v_Fault,
-                                    v_Active,
-                                    v_Init,
+                                    isGood,
+                                    isDisabled,
+                                    isMultiple,
+                                    isOn,
+                                    isAcknowledged,
                                     AlarmState.Expired);
                                 var lastRecord = new AlarmQueryRecord
                                 {
@@ -621,17 +621,17 @@ namespace JaldeMex.Data.CitectClient
                                 {
                                     // No record before the sample time; generate an inactive sample.
 
-                                    bool v_Multiple = false;
-                                    bool v_Unack = false;
-                                    bool v_Fault = false;
-                                    bool v_Active = false;
-                                    bool v_Init = false;
+                                    bool isGood = false;
+                                    bool isDisabled = false;
+                                    bool isMultiple = false;
+                                    bool isOn = false;
+                                    bool isAcknowledged = false;
                                     var value = new AlarmQueryValue(
-                                        v_Multiple,
-                                        v_Unack,
-                                        v_Fault,
-                                        v_Active,
-                                        v_Init,
+                                        isGood,
+                                        isDisabled,
+                                        isMultiple,
+                                        isOn,
+                                        isAcknowledged,
                                         AlarmState.Expired);
                                     lastRecord = new AlarmQueryRecord
                                     {
