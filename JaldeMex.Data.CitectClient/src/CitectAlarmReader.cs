@@ -111,7 +111,7 @@ namespace JaldeMex.Data.CitectClient
         /// <exception cref="CitectException" />
         public IReadOnlyCollection<BasicAlarmTag> ReadAlarmTags(string filter, string cluster)
         {
-            return Read<BasicAlarmTag>("Alarm", filter, cluster ?? string.Empty);
+            return Read<BasicAlarmTag>(CitectTables.Alarm, filter, cluster ?? string.Empty);
         }
 
         /// <summary>
@@ -378,21 +378,21 @@ namespace JaldeMex.Data.CitectClient
                 case CitectAlarmType.Unknown:
                     return " ";  // Yes really - a space.
                 case CitectAlarmType.Digital:
-                    return "DigAlm";
+                    return CitectTables.DigitalAlarms;
                 case CitectAlarmType.Analog:
-                    return "AnaAlm";
+                    return CitectTables.AnalogAlarms;
                 case CitectAlarmType.Advanced:
-                    return "AdvAlm";
+                    return CitectTables.AdvancedAlarms;
                 case CitectAlarmType.MultiDigital:
-                    return "ArgDigAlm";
+                    return CitectTables.MultiStateDigitalAlarms;
                 case CitectAlarmType.ArgyleAnalog:
-                    return "ArgAnaAlm";
+                    return CitectTables.ArgyleAnalogAlarms;
                 case CitectAlarmType.TimeStamped:
-                    return "HResAlm";
+                    return CitectTables.HighResolutionAlarms;
                 case CitectAlarmType.TimeStampedDigital:
-                    return "TsDigAlm";
+                    return CitectTables.TimeStampedDigitalAlarms;
                 case CitectAlarmType.TimeStampedAnalog:
-                    return "TsAnaAlm";
+                    return CitectTables.TimeStampedAnalogAlarms;
                 default:
                     throw new NotImplementedException();
             }

@@ -179,7 +179,7 @@ namespace JaldeMex.Data.CitectClient
         {
             // Filter "*" matches every row of the Cluster table, and only the Name field is
             // returned.
-            return this.BaseConnection.Read<string>("Cluster", "*", string.Empty, FieldName);
+            return this.BaseConnection.Read<string>(CitectTables.Cluster, "*", string.Empty, FieldName);
         }
 
         /// <summary>Gets all active clusters.</summary>
@@ -187,7 +187,7 @@ namespace JaldeMex.Data.CitectClient
         public IReadOnlyCollection<string> FindActiveClusters()
         {
             // Same query as ReadClusters, restricted to rows whose ACTIVE field is 1.
-            return this.BaseConnection.Read<string>("Cluster", "ACTIVE=1", string.Empty, FieldName);
+            return this.BaseConnection.Read<string>(CitectTables.Cluster, "ACTIVE=1", string.Empty, FieldName);
         }
 
         /// <summary>Finds the active cluster.</summary>

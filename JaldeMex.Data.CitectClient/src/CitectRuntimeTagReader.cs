@@ -100,7 +100,7 @@ namespace JaldeMex.Data.CitectClient
         {
             // A null cluster is normalised to an empty string so that the query always receives a
             // string.
-            return Read<BasicTag>("Tag", filter, cluster ?? string.Empty);
+            return Read<BasicTag>(CitectTables.Tag, filter, cluster ?? string.Empty);
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace JaldeMex.Data.CitectClient
         {
             // Trend tags are read from the "Trend" table, while run-time tags use "Tag"; the
             // filter is passed through unchanged.
-            return Read<BasicTag>("Trend", filter, cluster ?? string.Empty);
+            return Read<BasicTag>(CitectTables.Trend, filter, cluster ?? string.Empty);
         }
 
         /// <summary>
