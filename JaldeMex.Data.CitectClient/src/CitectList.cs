@@ -258,7 +258,7 @@ namespace JaldeMex.Data.CitectClient
 
             // One buffer is reused for every property of every item. Each value is copied out with
             // ToString before the next read overwrites it.
-            StringBuilder fieldValue = new StringBuilder(256);
+            StringBuilder fieldValue = new StringBuilder(CitectConnection.MaxFieldWidth);
             // Iterating a copy keeps the loop valid if items is changed while the reads are in
             // progress. Items whose re-add after a reconnect failed carry a zero handle and are
             // skipped.
@@ -279,7 +279,7 @@ namespace JaldeMex.Data.CitectClient
         private int ReadEvents(ListItemProperty[] properties)
         {
             int count = 0;
-            StringBuilder fieldValue = new StringBuilder(256);
+            StringBuilder fieldValue = new StringBuilder(CitectConnection.MaxFieldWidth);
 
             // Each call returns the next pending event handle, and the loop drains them until
             // IntPtr.Zero. Events for handles not held by any item are consumed but not counted.

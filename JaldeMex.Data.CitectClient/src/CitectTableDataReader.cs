@@ -365,7 +365,7 @@ namespace JaldeMex.Data.CitectClient
                     DataRow row = schemaTable.NewRow();
                     row["ColumnName"] = name;
                     row["ColumnOrdinal"] = schemaTable.Rows.Count;
-                    row["ColumnSize"] = 256;
+                    row["ColumnSize"] = CitectConnection.MaxFieldWidth;
                     row["DataType"] = typeof(string);
                     row["IsUnique"] = false;
                     row["IsKey"] = false;
