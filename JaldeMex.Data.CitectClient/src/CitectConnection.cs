@@ -218,10 +218,10 @@ namespace JaldeMex.Data.CitectClient
             // Built as a long because 0x80000002 does not fit a signed int as a constant. Outside
             // a checked context the cast at the call keeps the same 32-bit pattern, and the
             // web-client bit is ORed in before that cast.
-            long flags = 0x80000002L;
+            long openMode = 0x80000002L;
             if (connectionBuilder.DisplayMode == DisplayMode.CitectWebClient)
             {
-                flags |= 0x40000000L;
+                openMode |= (long)CitectOpenMode.WebClient;
             }
             // A fresh client handle is created on every Open, and Close and Dispose reset the
             // field to Zero. While it is Zero every guarded member throws ConnectionNotOpen. A
@@ -240,7 +240,7 @@ namespace JaldeMex.Data.CitectClient
             using (var openTimer = new CitectRequestTimer(ConnectionTimeout, OnConnectionTimeout))
             {
                 openTimer.Start();
-                result = NativeMethods.Open(connectionBuilder.DataSource, connectionBuilder.UserId, connectionBuilder.Password, (int)flags,
+                result = NativeMethods.Open(connectionBuilder.DataSource, connectionBuilder.UserId, connectionBuilder.Password, (int)openMode,
                                                                    ctapiInstance);
             }
             // A failed native open throws here, before CheckConnectionState could move the state
