@@ -188,14 +188,14 @@ namespace JaldeMex.Data.CitectClient
                 }
                 else if ((previousSample.Value != record.Value) || ((previousSample.EventTime != record.EventTime)))
                 {
-                    // A tag with no alarm configuration is logged with alarm type -1.
-                    logger.LogWarning("Sample dropped: {0} {1}.{2} ({6})=> {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : (CitectAlarmType)(-1), record.Value.State);
+                    // A tag with no alarm configuration is logged with alarm type Unknown.
+                    logger.LogWarning("Sample dropped: {0} {1}.{2} ({6})=> {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : CitectAlarmType.Unknown, record.Value.State);
                     logger.LogTrace("tagConfiguration={0}, previousRecord.Value={1}, record.Value={2}, previousRecord.ReceiptTime={3}, record.ReceiptTime={4}, previousRecord.EventTime={5}, record.EventTime={6}", tagConfiguration, previousSample.Value, record.Value, previousSample.ReceiptTime, record.ReceiptTime, previousSample.EventTime, record.EventTime);
                 }
             }
             else if (previousSampleExpected)
             {
-                logger.LogWarning("Sample dropped (no previous sample): {0} {1}.{2} ({6}) => {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : (CitectAlarmType)(-1), record.Value.State);
+                logger.LogWarning("Sample dropped (no previous sample): {0} {1}.{2} ({6}) => {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : CitectAlarmType.Unknown, record.Value.State);
             }
 
             // Stored before LastReceiptTime is updated; a stale record still replaces the last
