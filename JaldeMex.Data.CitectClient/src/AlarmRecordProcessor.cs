@@ -489,8 +489,7 @@ namespace JaldeMex.Data.CitectClient
             if (newRecord.Value.IsOn && !previousRecord.Value.IsOn)
             {
                 // New alarm can be raised
-                string newAlarmId = observer.GenerateAlarmId();
-                raiseTransition = new AlarmTransition(CitectCondition.Discrete, CitectSubCondition.True, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, newAlarmId);
+                raiseTransition = new AlarmTransition(CitectCondition.Discrete, CitectSubCondition.True, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
                 GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Discrete, CitectSubCondition.True, raiseTransition);
             }
             else if (!newRecord.Value.IsOn && previousRecord.Value.IsOn)

@@ -905,8 +905,7 @@ namespace JaldeMex.Data.CitectClient
             var major = Convert.ToInt16(majorVersion, CultureInfo.InvariantCulture);
             var minor = Convert.ToInt16(minorVersion, CultureInfo.InvariantCulture);
             var patch = Convert.ToInt16(patchNumber, CultureInfo.InvariantCulture);
-            var version = new Version(major, minor, patch);
-            return version;
+            return new Version(major, minor, patch);
         }
 
         /// <summary>
@@ -920,7 +919,7 @@ namespace JaldeMex.Data.CitectClient
             // Creating the culture from its name gives a writable instance, which the NumberFormat
             // and DateTimeFormat setters below need. The decimal separator is fixed to "."
             // whatever the configured culture uses.
-            var citectCulture = new CultureInfo(connectionBuilder.Culture.Name)
+            return new CultureInfo(connectionBuilder.Culture.Name)
             {
                 NumberFormat = {
                     NumberDecimalSeparator = "."
@@ -932,7 +931,6 @@ namespace JaldeMex.Data.CitectClient
                     PMDesignator = pmDesignator
                 }
             };
-            return citectCulture;
         }
 
         private String GetDateFormat()

@@ -698,8 +698,6 @@ namespace JaldeMex.Data.CitectClient
             // would floor to zero.
             ThrowHelper.ThrowIfArgumentOutOfRange(samplePeriod.TotalMilliseconds < 1, "samplePeriod");
 
-            var culture = CultureInfo.InvariantCulture;
-
             const string TrendQueryFormatString = "TRNQUERY,{0},{1},{2},{3},{4},{5},{6},{7},{8}";
 
             // The argument order must match the placeholder positions in the format string; the
@@ -736,7 +734,7 @@ namespace JaldeMex.Data.CitectClient
                                (long)Math.Floor(samplePeriod.TotalMilliseconds)
                            };
 
-            return string.Format(culture, TrendQueryFormatString, args);
+            return string.Format(CultureInfo.InvariantCulture, TrendQueryFormatString, args);
         }
 
         /// <summary>
