@@ -562,8 +562,8 @@ namespace JaldeMex.Data.CitectClient
                     GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, CitectSubCondition.Low, newRaiseTransition);
                     GenerateAlarmEvent(tagConfiguration, newRecord, AlarmEvent.AlarmEventType.Clear, CitectCondition.Limit, CitectSubCondition.Low, newRaiseTransition);
 
-                    var newRaiseTransition2 = new AlarmTransition(CitectCondition.Limit, CitectSubCondition.LowLow, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
-                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, CitectSubCondition.LowLow, newRaiseTransition2);
+                    var lowLowRaiseTransition = new AlarmTransition(CitectCondition.Limit, CitectSubCondition.LowLow, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
+                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, CitectSubCondition.LowLow, lowLowRaiseTransition);
                     break;
             }
         }
@@ -594,8 +594,8 @@ namespace JaldeMex.Data.CitectClient
                     // Normal behaviour
                     GenerateAlarmEvent(tagConfiguration, newRecord, AlarmEvent.AlarmEventType.Clear, CitectCondition.Limit, raiseTransition.SubCondition, raiseTransition);
 
-                    var newRaiseTransition2 = new AlarmTransition(CitectCondition.Limit, subCondition, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
-                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, subCondition, newRaiseTransition2);
+                    var newRaiseTransition = new AlarmTransition(CitectCondition.Limit, subCondition, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
+                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, subCondition, newRaiseTransition);
                }
             }
             else

@@ -49,8 +49,8 @@ namespace JaldeMex.Data.CitectClient
                 do
                 {
                     original = comparand;
-                    EventHandler<ConnectionStateChangedEventArgs> value2 = (EventHandler<ConnectionStateChangedEventArgs>)Delegate.Combine(original, value);
-                    comparand = System.Threading.Interlocked.CompareExchange(ref this.stateChanged, value2, original);
+                    EventHandler<ConnectionStateChangedEventArgs> combined = (EventHandler<ConnectionStateChangedEventArgs>)Delegate.Combine(original, value);
+                    comparand = System.Threading.Interlocked.CompareExchange(ref this.stateChanged, combined, original);
                 }
                 while (comparand != original);
             }
@@ -62,8 +62,8 @@ namespace JaldeMex.Data.CitectClient
                 do
                 {
                     original = comparand;
-                    EventHandler<ConnectionStateChangedEventArgs> value2 = (EventHandler<ConnectionStateChangedEventArgs>)Delegate.Remove(original, value);
-                    comparand = System.Threading.Interlocked.CompareExchange(ref this.stateChanged, value2, original);
+                    EventHandler<ConnectionStateChangedEventArgs> remaining = (EventHandler<ConnectionStateChangedEventArgs>)Delegate.Remove(original, value);
+                    comparand = System.Threading.Interlocked.CompareExchange(ref this.stateChanged, remaining, original);
                 }
                 while (comparand != original);
             }

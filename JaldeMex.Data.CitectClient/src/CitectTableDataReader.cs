@@ -34,13 +34,13 @@ namespace JaldeMex.Data.CitectClient
             // Fields are copied once, so FieldCount and ordinals stay fixed even if the caller's
             // sequence changes or is lazy. Duplicate names are kept. Cluster is not checked and
             // may be null, and filter may be empty but not null.
-            string[] array = fields.ToArray();
+            string[] fieldNames = fields.ToArray();
             this.connection = connection;
             this.tableName = tableName;
             this.filter = filter;
             this.cluster = cluster;
-            this.fields = array;
-            FieldCount = array.Length;
+            this.fields = fieldNames;
+            FieldCount = fieldNames.Length;
             Depth = 1;
             RecordsAffected = 0;
             // The schema is built here, so GetSchemaTable works before any Read.
