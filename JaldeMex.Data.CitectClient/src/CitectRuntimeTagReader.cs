@@ -311,7 +311,7 @@ namespace JaldeMex.Data.CitectClient
             // invalid: the time range is checked before the epoch bound and the count.
             ThrowHelper.ThrowArgumentException(endTime <= startTime, "endTime", Resource.Exception_EndTimeBeforeStartTime);
             ThrowHelper.ThrowIfArgumentOutOfRange(startTime < DateTimeConverter.EpochTime, "startTime");
-            ThrowHelper.ThrowIfArgumentOutOfRange(sampleCount < 1, "numSamples");
+            ThrowHelper.ThrowIfArgumentOutOfRange(sampleCount < 1, "sampleCount");
 
             // The range is split into sampleCount equal steps using integer tick division, so any
             // remainder is dropped. For example, a one-hour range with 4 samples gives a period of
@@ -742,7 +742,7 @@ namespace JaldeMex.Data.CitectClient
         /// or extended trend tag (TrendTagi).
         /// </summary>
         /// 
-        /// <param name="table">
+        /// <param name="query">
         /// The query string to extra the trend tags from. 
         /// </param>
         /// <param name="cluster">
@@ -763,12 +763,12 @@ namespace JaldeMex.Data.CitectClient
         /// <exception cref="CitectException">
         /// An error condition was returned by the CitectSCADA server.
         /// </exception>
-        private IReadOnlyCollection<TrendRecord> InternalReadTrendData(string table, string cluster, DateTimeOffset endTime)
+        private IReadOnlyCollection<TrendRecord> InternalReadTrendData(string query, string cluster, DateTimeOffset endTime)
         {
             // Converting to UTC first keeps the comparison below consistent with record times,
             // whatever the caller's offset.
             endTime = endTime.ToUniversalTime();
-            var records = Read<TrendRecord>(table, string.Empty, cluster).Where(t => t.Time <= endTime).ToArray();
+            var records = Read<TrendRecord>(query, string.Empty, cluster).Where(t => t.Time <= endTime).ToArray();
 
             foreach (var record in records)
             {
