@@ -574,7 +574,7 @@ namespace JaldeMex.Data.CitectClient
         /// <summary>
         ///     Creates a new list and returns its handle.
         /// </summary>
-        /// <param name="mode">If <see cref="ListCreationMode"/> is <see cref="ListCreationMode.OneActiveList"/> then only one list can be open to the Citect Client. An existing list is closed if a new list is created. If <see cref="ListCreationMode"/> is <see cref="ListCreationMode.MultipleConcurrentLists"/> then multiple lists can be open to the Citect Client.</param>
+        /// <param name="mode"><see cref="ListCreationMode.Event"/> creates an event list; any other value creates a lightweight list.</param>
         /// <returns>The handle of the newly created list object.</returns>
         /// <exception cref="Win32Exception">A system-level error occurred in the Win32_32 stack.</exception>
         /// <exception cref="CitectException">A system-level error occurred in Citect SCADA.</exception>
@@ -700,7 +700,7 @@ namespace JaldeMex.Data.CitectClient
         }
 
         /// <summary>
-        ///     Refreshes all the items in a list created with the <see cref="CitectListModes.OneActiveListWithEvents"/> or <see cref="CitectListModes.MultipleConcurrentListsWithEvents"/> options.
+        ///     Refreshes all the items in a list created with the <see cref="ListCreationMode.Event"/> option.
         /// </summary>
         /// <param name="listHandle">The handle of the list object.</param>
         /// <param name="modes">Specifies how items are refreshed when an attempt is made to change them after a digital item has been toggled.</param>
@@ -725,7 +725,7 @@ namespace JaldeMex.Data.CitectClient
         }
 
         /// <summary>
-        ///     Refresh all items in a list created with the <see cref="CitectListModes.OneActiveList"/> or <see cref="CitectListModes.MultipleConcurrentLists"/> options.
+        ///     Refresh all items in a list created with the <see cref="ListCreationMode.Lightweight"/> option.
         /// </summary>
         /// <param name="listHandle">The handle of the list object.</param>
         /// <exception cref="Win32Exception">A system-level error occurred in the Win32_32 stack.</exception>

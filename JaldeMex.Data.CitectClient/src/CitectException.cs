@@ -4,7 +4,7 @@ using System.Runtime.Serialization;
 namespace JaldeMex.Data.CitectClient
 {
 	/// <summary>
-	/// Represents an exception originating from a failed <see cref="CitectDbConnection"/> instance.
+	/// Represents an exception originating from a failed <see cref="ICitectConnection"/> instance.
 	/// </summary>
 	[Serializable]
 	public class CitectException : Exception
