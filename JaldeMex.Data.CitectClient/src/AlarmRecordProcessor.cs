@@ -188,14 +188,14 @@ namespace JaldeMex.Data.CitectClient
                 }
                 else if ((previousSample.Value != record.Value) || ((previousSample.EventTime != record.EventTime)))
                 {
-                    // A tag with no alarm configuration is logged with alarm type -1.
-                    logger.LogWarning("Sample dropped: {0} {1}.{2} ({6})=> {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : (CitectAlarmType)(-1), record.Value.State);
+                    // A tag with no alarm configuration is logged with alarm type Unknown.
+                    logger.LogWarning("Sample dropped: {0} {1}.{2} ({6})=> {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : CitectAlarmType.Unknown, record.Value.State);
                     logger.LogTrace("tagConfiguration={0}, previousRecord.Value={1}, record.Value={2}, previousRecord.ReceiptTime={3}, record.ReceiptTime={4}, previousRecord.EventTime={5}, record.EventTime={6}", tagConfiguration, previousSample.Value, record.Value, previousSample.ReceiptTime, record.ReceiptTime, previousSample.EventTime, record.EventTime);
                 }
             }
             else if (previousSampleExpected)
             {
-                logger.LogWarning("Sample dropped (no previous sample): {0} {1}.{2} ({6}) => {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : (CitectAlarmType)(-1), record.Value.State);
+                logger.LogWarning("Sample dropped (no previous sample): {0} {1}.{2} ({6}) => {3}|{4}|{5} ({7})", record.EventTime, record.Cluster, record.Tag, record.Value.IsOn ? "ON" : "OFF", record.Value.IsAcknowledged ? "ACK" : "UNACK", record.Value.IsDisabled ? "DISABLED" : "ENABLED", tagConfiguration != null ? tagConfiguration.AlarmType : CitectAlarmType.Unknown, record.Value.State);
             }
 
             // Stored before LastReceiptTime is updated; a stale record still replaces the last
@@ -489,8 +489,7 @@ namespace JaldeMex.Data.CitectClient
             if (newRecord.Value.IsOn && !previousRecord.Value.IsOn)
             {
                 // New alarm can be raised
-                string newAlarmId = observer.GenerateAlarmId();
-                raiseTransition = new AlarmTransition(CitectCondition.Discrete, CitectSubCondition.True, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, newAlarmId);
+                raiseTransition = new AlarmTransition(CitectCondition.Discrete, CitectSubCondition.True, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
                 GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Discrete, CitectSubCondition.True, raiseTransition);
             }
             else if (!newRecord.Value.IsOn && previousRecord.Value.IsOn)
@@ -563,8 +562,8 @@ namespace JaldeMex.Data.CitectClient
                     GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, CitectSubCondition.Low, newRaiseTransition);
                     GenerateAlarmEvent(tagConfiguration, newRecord, AlarmEvent.AlarmEventType.Clear, CitectCondition.Limit, CitectSubCondition.Low, newRaiseTransition);
 
-                    var newRaiseTransition2 = new AlarmTransition(CitectCondition.Limit, CitectSubCondition.LowLow, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
-                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, CitectSubCondition.LowLow, newRaiseTransition2);
+                    var lowLowRaiseTransition = new AlarmTransition(CitectCondition.Limit, CitectSubCondition.LowLow, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
+                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, CitectSubCondition.LowLow, lowLowRaiseTransition);
                     break;
             }
         }
@@ -595,8 +594,8 @@ namespace JaldeMex.Data.CitectClient
                     // Normal behaviour
                     GenerateAlarmEvent(tagConfiguration, newRecord, AlarmEvent.AlarmEventType.Clear, CitectCondition.Limit, raiseTransition.SubCondition, raiseTransition);
 
-                    var newRaiseTransition2 = new AlarmTransition(CitectCondition.Limit, subCondition, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
-                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, subCondition, newRaiseTransition2);
+                    var newRaiseTransition = new AlarmTransition(CitectCondition.Limit, subCondition, newRecord.EventTime, newRecord.EventTimeDstOffsetMinutes, observer.GenerateAlarmId());
+                    GenerateAlarmSetEvent(tagConfiguration, newRecord, CitectCondition.Limit, subCondition, newRaiseTransition);
                }
             }
             else

@@ -111,7 +111,7 @@ namespace JaldeMex.Data.CitectClient
         /// <exception cref="CitectException" />
         public IReadOnlyCollection<BasicAlarmTag> ReadAlarmTags(string filter, string cluster)
         {
-            return Read<BasicAlarmTag>("Alarm", filter, cluster ?? string.Empty);
+            return Read<BasicAlarmTag>(CitectTables.Alarm, filter, cluster ?? string.Empty);
         }
 
         /// <summary>
@@ -378,21 +378,21 @@ namespace JaldeMex.Data.CitectClient
                 case CitectAlarmType.Unknown:
                     return " ";  // Yes really - a space.
                 case CitectAlarmType.Digital:
-                    return "DigAlm";
+                    return CitectTables.DigitalAlarms;
                 case CitectAlarmType.Analog:
-                    return "AnaAlm";
+                    return CitectTables.AnalogAlarms;
                 case CitectAlarmType.Advanced:
-                    return "AdvAlm";
+                    return CitectTables.AdvancedAlarms;
                 case CitectAlarmType.MultiDigital:
-                    return "ArgDigAlm";
+                    return CitectTables.MultiStateDigitalAlarms;
                 case CitectAlarmType.ArgyleAnalog:
-                    return "ArgAnaAlm";
+                    return CitectTables.ArgyleAnalogAlarms;
                 case CitectAlarmType.TimeStamped:
-                    return "HResAlm";
+                    return CitectTables.HighResolutionAlarms;
                 case CitectAlarmType.TimeStampedDigital:
-                    return "TsDigAlm";
+                    return CitectTables.TimeStampedDigitalAlarms;
                 case CitectAlarmType.TimeStampedAnalog:
-                    return "TsAnaAlm";
+                    return CitectTables.TimeStampedAnalogAlarms;
                 default:
                     throw new NotImplementedException();
             }
@@ -578,17 +578,17 @@ namespace JaldeMex.Data.CitectClient
                         case CitectAlarmType.TimeStamped:
                         case CitectAlarmType.TimeStampedDigital:
                             {
-                                bool v_Multiple = false;
-                                bool v_Unack = false;
-                                bool v_Fault = false;
-                                bool v_Active = !firstEventForTag.Value.IsOn;
-                                bool v_Init = false;
+                                bool isGood = false;
+                                bool isDisabled = false;
+                                bool isMultiple = false;
+                                bool isOn = !firstEventForTag.Value.IsOn;
+                                bool isAcknowledged = false;
                                 var value = new AlarmQueryValue(
-                                    v_Multiple,
-                                    v_Unack,
-                                    v_Fault,
-                                    v_Active,
-                                    v_Init,
+                                    isGood,
+                                    isDisabled,
+                                    isMultiple,
+                                    isOn,
+                                    isAcknowledged,
                                     AlarmState.Expired);
                                 var lastRecord = new AlarmQueryRecord
                                 {
@@ -621,17 +621,17 @@ namespace JaldeMex.Data.CitectClient
                                 {
                                     // No record before the sample time; generate an inactive sample.
 
-                                    bool v_Multiple = false;
-                                    bool v_Unack = false;
-                                    bool v_Fault = false;
-                                    bool v_Active = false;
-                                    bool v_Init = false;
+                                    bool isGood = false;
+                                    bool isDisabled = false;
+                                    bool isMultiple = false;
+                                    bool isOn = false;
+                                    bool isAcknowledged = false;
                                     var value = new AlarmQueryValue(
-                                        v_Multiple,
-                                        v_Unack,
-                                        v_Fault,
-                                        v_Active,
-                                        v_Init,
+                                        isGood,
+                                        isDisabled,
+                                        isMultiple,
+                                        isOn,
+                                        isAcknowledged,
                                         AlarmState.Expired);
                                     lastRecord = new AlarmQueryRecord
                                     {

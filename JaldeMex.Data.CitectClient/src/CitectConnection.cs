@@ -218,10 +218,10 @@ namespace JaldeMex.Data.CitectClient
             // Built as a long because 0x80000002 does not fit a signed int as a constant. Outside
             // a checked context the cast at the call keeps the same 32-bit pattern, and the
             // web-client bit is ORed in before that cast.
-            long flags = 0x80000002L;
+            long openMode = 0x80000002L;
             if (connectionBuilder.DisplayMode == DisplayMode.CitectWebClient)
             {
-                flags |= 0x40000000L;
+                openMode |= (long)CitectOpenMode.WebClient;
             }
             // A fresh client handle is created on every Open, and Close and Dispose reset the
             // field to Zero. While it is Zero every guarded member throws ConnectionNotOpen. A
@@ -240,7 +240,7 @@ namespace JaldeMex.Data.CitectClient
             using (var openTimer = new CitectRequestTimer(ConnectionTimeout, OnConnectionTimeout))
             {
                 openTimer.Start();
-                result = NativeMethods.Open(connectionBuilder.DataSource, connectionBuilder.UserId, connectionBuilder.Password, (int)flags,
+                result = NativeMethods.Open(connectionBuilder.DataSource, connectionBuilder.UserId, connectionBuilder.Password, (int)openMode,
                                                                    ctapiInstance);
             }
             // A failed native open throws here, before CheckConnectionState could move the state
@@ -574,7 +574,7 @@ namespace JaldeMex.Data.CitectClient
         /// <summary>
         ///     Creates a new list and returns its handle.
         /// </summary>
-        /// <param name="mode">If <see cref="ListCreationMode"/> is <see cref="ListCreationMode.OneActiveList"/> then only one list can be open to the Citect Client. An existing list is closed if a new list is created. If <see cref="ListCreationMode"/> is <see cref="ListCreationMode.MultipleConcurrentLists"/> then multiple lists can be open to the Citect Client.</param>
+        /// <param name="mode"><see cref="ListCreationMode.Event"/> creates an event list; any other value creates a lightweight list.</param>
         /// <returns>The handle of the newly created list object.</returns>
         /// <exception cref="Win32Exception">A system-level error occurred in the Win32_32 stack.</exception>
         /// <exception cref="CitectException">A system-level error occurred in Citect SCADA.</exception>
@@ -700,7 +700,7 @@ namespace JaldeMex.Data.CitectClient
         }
 
         /// <summary>
-        ///     Refreshes all the items in a list created with the <see cref="CitectListModes.OneActiveListWithEvents"/> or <see cref="CitectListModes.MultipleConcurrentListsWithEvents"/> options.
+        ///     Refreshes all the items in a list created with the <see cref="ListCreationMode.Event"/> option.
         /// </summary>
         /// <param name="listHandle">The handle of the list object.</param>
         /// <param name="modes">Specifies how items are refreshed when an attempt is made to change them after a digital item has been toggled.</param>
@@ -725,7 +725,7 @@ namespace JaldeMex.Data.CitectClient
         }
 
         /// <summary>
-        ///     Refresh all items in a list created with the <see cref="CitectListModes.OneActiveList"/> or <see cref="CitectListModes.MultipleConcurrentLists"/> options.
+        ///     Refresh all items in a list created with the <see cref="ListCreationMode.Lightweight"/> option.
         /// </summary>
         /// <param name="listHandle">The handle of the list object.</param>
         /// <exception cref="Win32Exception">A system-level error occurred in the Win32_32 stack.</exception>
@@ -905,8 +905,7 @@ namespace JaldeMex.Data.CitectClient
             var major = Convert.ToInt16(majorVersion, CultureInfo.InvariantCulture);
             var minor = Convert.ToInt16(minorVersion, CultureInfo.InvariantCulture);
             var patch = Convert.ToInt16(patchNumber, CultureInfo.InvariantCulture);
-            var version = new Version(major, minor, patch);
-            return version;
+            return new Version(major, minor, patch);
         }
 
         /// <summary>
@@ -920,7 +919,7 @@ namespace JaldeMex.Data.CitectClient
             // Creating the culture from its name gives a writable instance, which the NumberFormat
             // and DateTimeFormat setters below need. The decimal separator is fixed to "."
             // whatever the configured culture uses.
-            var citectCulture = new CultureInfo(connectionBuilder.Culture.Name)
+            return new CultureInfo(connectionBuilder.Culture.Name)
             {
                 NumberFormat = {
                     NumberDecimalSeparator = "."
@@ -932,7 +931,6 @@ namespace JaldeMex.Data.CitectClient
                     PMDesignator = pmDesignator
                 }
             };
-            return citectCulture;
         }
 
         private String GetDateFormat()

@@ -100,7 +100,7 @@ namespace JaldeMex.Data.CitectClient
         {
             // A null cluster is normalised to an empty string so that the query always receives a
             // string.
-            return Read<BasicTag>("Tag", filter, cluster ?? string.Empty);
+            return Read<BasicTag>(CitectTables.Tag, filter, cluster ?? string.Empty);
         }
 
         /// <summary>
@@ -259,7 +259,7 @@ namespace JaldeMex.Data.CitectClient
         {
             // Trend tags are read from the "Trend" table, while run-time tags use "Tag"; the
             // filter is passed through unchanged.
-            return Read<BasicTag>("Trend", filter, cluster ?? string.Empty);
+            return Read<BasicTag>(CitectTables.Trend, filter, cluster ?? string.Empty);
         }
 
         /// <summary>
@@ -311,7 +311,7 @@ namespace JaldeMex.Data.CitectClient
             // invalid: the time range is checked before the epoch bound and the count.
             ThrowHelper.ThrowArgumentException(endTime <= startTime, "endTime", Resource.Exception_EndTimeBeforeStartTime);
             ThrowHelper.ThrowIfArgumentOutOfRange(startTime < DateTimeConverter.EpochTime, "startTime");
-            ThrowHelper.ThrowIfArgumentOutOfRange(sampleCount < 1, "numSamples");
+            ThrowHelper.ThrowIfArgumentOutOfRange(sampleCount < 1, "sampleCount");
 
             // The range is split into sampleCount equal steps using integer tick division, so any
             // remainder is dropped. For example, a one-hour range with 4 samples gives a period of
@@ -698,8 +698,6 @@ namespace JaldeMex.Data.CitectClient
             // would floor to zero.
             ThrowHelper.ThrowIfArgumentOutOfRange(samplePeriod.TotalMilliseconds < 1, "samplePeriod");
 
-            var culture = CultureInfo.InvariantCulture;
-
             const string TrendQueryFormatString = "TRNQUERY,{0},{1},{2},{3},{4},{5},{6},{7},{8}";
 
             // The argument order must match the placeholder positions in the format string; the
@@ -736,7 +734,7 @@ namespace JaldeMex.Data.CitectClient
                                (long)Math.Floor(samplePeriod.TotalMilliseconds)
                            };
 
-            return string.Format(culture, TrendQueryFormatString, args);
+            return string.Format(CultureInfo.InvariantCulture, TrendQueryFormatString, args);
         }
 
         /// <summary>
@@ -744,7 +742,7 @@ namespace JaldeMex.Data.CitectClient
         /// or extended trend tag (TrendTagi).
         /// </summary>
         /// 
-        /// <param name="table">
+        /// <param name="query">
         /// The query string to extra the trend tags from. 
         /// </param>
         /// <param name="cluster">
@@ -765,12 +763,12 @@ namespace JaldeMex.Data.CitectClient
         /// <exception cref="CitectException">
         /// An error condition was returned by the CitectSCADA server.
         /// </exception>
-        private IReadOnlyCollection<TrendRecord> InternalReadTrendData(string table, string cluster, DateTimeOffset endTime)
+        private IReadOnlyCollection<TrendRecord> InternalReadTrendData(string query, string cluster, DateTimeOffset endTime)
         {
             // Converting to UTC first keeps the comparison below consistent with record times,
             // whatever the caller's offset.
             endTime = endTime.ToUniversalTime();
-            var records = Read<TrendRecord>(table, string.Empty, cluster).Where(t => t.Time <= endTime).ToArray();
+            var records = Read<TrendRecord>(query, string.Empty, cluster).Where(t => t.Time <= endTime).ToArray();
 
             foreach (var record in records)
             {
