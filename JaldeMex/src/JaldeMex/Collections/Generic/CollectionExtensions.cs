@@ -126,7 +126,7 @@ namespace JaldeMex.Collections.Generic
         public static TSource MinBy<TSource, TValue>(this IEnumerable<TSource> source, Func<TSource, TValue> selector, IComparer<TValue> comparer)
         {
             ThrowHelper.ThrowIfArgumentNull(source, "source");
-            ThrowHelper.ThrowIfArgumentNull(selector, "valueSelector");
+            ThrowHelper.ThrowIfArgumentNull(selector, "selector");
             ThrowHelper.ThrowIfArgumentNull(comparer, "comparer");
 
             using (var enumerator = source.GetEnumerator())
@@ -163,7 +163,7 @@ namespace JaldeMex.Collections.Generic
         public static TSource MaxBy<TSource, TValue>(this IEnumerable<TSource> source, Func<TSource, TValue> selector, IComparer<TValue> comparer)
         {
             ThrowHelper.ThrowIfArgumentNull(source, "source");
-            ThrowHelper.ThrowIfArgumentNull(selector, "valueSelector");
+            ThrowHelper.ThrowIfArgumentNull(selector, "selector");
             ThrowHelper.ThrowIfArgumentNull(comparer, "comparer");
 
             using (var enumerator = source.GetEnumerator())
